@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using com.zennedex.empire.common.util.xml;
 using com.zennedex.empire.common.game.unit;
 using com.zennedex.empire.ai.expand.player;
-using com.zennedex.empire.common.game.orderProcessor;
-using com.zennedex.empire.common.game.producer;
 using com.zennedex.empire.common.game.order;
 using com.zennedex.empire.common.game.map;
 

@@ -1,13 +1,9 @@
 using System;
 using System.Collections.Generic;
-using com.zennedex.empire.ai.expand.airforce;
 using com.zennedex.empire.ai.expand.island;
 using com.zennedex.empire.ai.expand.player;
-using com.zennedex.empire.ai.expand.ships;
 using com.zennedex.empire.common.game.map;
 using com.zennedex.empire.common.game.unit;
-using com.zennedex.empire.common.game.unit.trade;
-using com.zennedex.empire.common.util.log;
 using com.zennedex.empire.common.util.xml;
 
 namespace com.zennedex.empire.ai.expand.group {

@@ -4,11 +4,7 @@ using com.zennedex.empire.common.game.order;
 using com.zennedex.empire.common.game.unit;
 using com.zennedex.empire.common.game.map;
 using System;
-using com.zennedex.empire.common.game.producer;
-using com.zennedex.empire.common.client.game.unit;
 using com.zennedex.empire.common.util.xml;
-using com.zennedex.empire.ai.expand.unit;
-using com.zennedex.empire.ai.common.player;
 
 namespace com.zennedex.empire.ai.expand.group {
   /// <summary>

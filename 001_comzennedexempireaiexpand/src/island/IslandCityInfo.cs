@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using com.zennedex.empire.common.game.map;
-using com.zennedex.empire.common.game.unit;
 using com.zennedex.empire.common.util.xml;
 
 namespace com.zennedex.empire.ai.expand.island {

@@ -1,10 +1,8 @@
 using System;
 using System.Collections.Generic;
 using com.zennedex.empire.ai.expand.player;
-using com.zennedex.empire.common.game.map;
 using com.zennedex.empire.common.game.unit;
 using com.zennedex.empire.common.util.xml;
-using com.zennedex.empire.ai.common.player;
 using com.zennedex.empire.common.game.order;
 
 /**

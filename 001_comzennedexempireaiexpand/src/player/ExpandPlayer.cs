@@ -10,7 +10,6 @@ using com.zennedex.empire.common.util.log;
 using com.zennedex.empire.ai.expand.airforce;
 using com.zennedex.empire.ai.expand.group;
 using com.zennedex.empire.common.util.loops;
-using com.zennedex.empire.ai.common.@base;
 using com.zennedex.empire.common.game.map;
 using com.zennedex.empire.ai.common.player;
 
