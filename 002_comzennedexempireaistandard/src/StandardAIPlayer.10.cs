@@ -5,7 +5,6 @@ using com.zennedex.empire.ai.standard.mass;
 using com.zennedex.empire.ai.standard.unit;
 using com.zennedex.empire.ai.common.player;
 using com.zennedex.empire.common.game.map;
-using com.zennedex.empire.common.game.unit;
 using com.zennedex.empire.common.game.proc;
 
 namespace com.zennedex.empire.ai.standard

@@ -4,7 +4,6 @@ using System.Text;
 using System.Collections.Generic;
 
 using com.zennedex.empire.common.util.xml;
-using com.zennedex.empire.framework.player;
 
 using com.zennedex.empire.ai.common.player;
 using com.zennedex.empire.ai.standard.common;

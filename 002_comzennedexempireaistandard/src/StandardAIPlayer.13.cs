@@ -3,21 +3,11 @@ using System.Collections.Generic;
 using com.zennedex.empire.ai.common.player;
 using com.zennedex.empire.ai.common.proc;
 using com.zennedex.empire.ai.standard.common;
-using com.zennedex.empire.ai.standard.landmass;
 using com.zennedex.empire.ai.standard.mass;
 using com.zennedex.empire.ai.standard.unit;
 using com.zennedex.empire.common.game.hints;
-using com.zennedex.empire.common.game.log;
 using com.zennedex.empire.common.game.map;
-using com.zennedex.empire.common.game.player;
-using com.zennedex.empire.common.game.script;
-using com.zennedex.empire.common.game.specification;
-using com.zennedex.empire.common.game.specification.action;
-using com.zennedex.empire.common.game.specification.building;
-using com.zennedex.empire.common.game.specification.landmass;
-using com.zennedex.empire.common.game.specification.unit;
 using com.zennedex.empire.common.util.log;
-using com.zennedex.empire.common.util.rc;
 using com.zennedex.empire.common.util.xml;
 
 namespace com.zennedex.empire.ai.standard

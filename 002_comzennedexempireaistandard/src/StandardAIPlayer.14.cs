@@ -1,18 +1,13 @@
 using System;
 using System.Collections.Generic;
 using com.zennedex.empire.ai.common.cevent;
-using com.zennedex.empire.ai.common.components;
 using com.zennedex.empire.ai.common.proc;
-using com.zennedex.empire.ai.common.route;
 using com.zennedex.empire.ai.standard.common;
 using com.zennedex.empire.ai.standard.mass;
-using com.zennedex.empire.ai.standard.order;
 using com.zennedex.empire.ai.standard.unit;
-using com.zennedex.empire.ai.standard.victory;
 using com.zennedex.empire.common.game.hints;
 using com.zennedex.empire.common.game.map;
 using com.zennedex.empire.common.game.order;
-using com.zennedex.empire.common.game.player;
 using com.zennedex.empire.common.game.unit;
 using com.zennedex.empire.common.util.log;
 using com.zennedex.empire.common.util.xml;
@@ -364,7 +359,7 @@ namespace com.zennedex.empire.ai.standard {
             CDLLHints hints = new CDLLHints(new CDLLInfo("EnhancedStandardAI", "Enhanced AI", "AI Used in EDEE", "1.0"));
 
             hints.addInfo(getGeneralNameHint());
-            hints.addInfo(new EmpireCommon.com.zennedex.empire.common.game.hints.CDLLFileValueHintInfo(SCRIPT_FILE_NAME,
+            hints.addInfo(new com.zennedex.empire.common.game.hints.CDLLFileValueHintInfo(SCRIPT_FILE_NAME,
                                                         "AI Script Name",
                                                         "Full Path Location Of The AI Script To Use",
                                                         "NULL"));

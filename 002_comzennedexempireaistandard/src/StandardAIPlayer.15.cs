@@ -1,22 +1,12 @@
 using System;
 using System.Collections.Generic;
 
-using com.zennedex.empire.common.android.util;
-using com.zennedex.empire.common.data.production;
-using com.zennedex.empire.common.data.unit;
 using com.zennedex.empire.common.game.map;
 using com.zennedex.empire.ai.common.player;
-using com.zennedex.empire.common.game.player;
 using com.zennedex.empire.common.game.unit;
-using com.zennedex.empire.common.util.xml;
 
-using com.zennedex.empire.ai.common;
-using com.zennedex.empire.common.util;
 using com.zennedex.empire.ai.standard.unit;
-using com.zennedex.empire.ai.standard.common;
 
-using com.zennedex.empire.ai.standard.mass;
-using com.zennedex.empire.ai.standard.dt;
 using com.zennedex.empire.ai.standard.defs;
 
 //------------------------------------------------

@@ -1,7 +1,4 @@
-using System;
 using System.Collections.Generic;
-using com.zennedex.empire.common.game;
-using com.zennedex.empire.common.util;
 using com.zennedex.empire.common.game.map;
 using com.zennedex.empire.common.game.unit;
 using com.zennedex.empire.ai.standard.mass;
@@ -9,10 +6,6 @@ using com.zennedex.empire.ai.standard.unit;
 using com.zennedex.empire.ai.standard.defs;
 using com.zennedex.empire.ai.standard.common;
 using com.zennedex.empire.common.game.order;
-using com.zennedex.empire.common.game.order.processor;
-using com.zennedex.empire.common.util.log;
-using com.zennedex.empire.common.util.math;
-using com.zennedex.empire.ai.common.util;
 using com.zennedex.empire.ai.common.player;
 
 namespace com.zennedex.empire.ai.standard

@@ -1,31 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
-using com.zennedex.empire.common.game.player;
-using com.zennedex.empire.common.game.city;
 using com.zennedex.empire.ai.common.player;
 using com.zennedex.empire.ai.standard.mass;
 using com.zennedex.empire.common.game.unit;
 using com.zennedex.empire.ai.standard.unit;
-using com.zennedex.empire.common.game.map;
-using com.zennedex.empire.ai.standard.threat;
-using com.zennedex.empire.ai.standard.mod;
-using com.zennedex.empire.ai.standard.short_term_goal;
-using com.zennedex.empire.common.game.pools;
 using com.zennedex.empire.ai.standard.defs;
-using com.zennedex.empire.common.game.unit.order;
-using com.zennedex.empire.ai.standard.exploration;
-using com.zennedex.empire.ai.standard.utils;
 using com.zennedex.empire.ai.standard.common;
-using com.zennedex.empire.common.game.map.segmap;
-using com.zennedex.empire.common.game.jdata;
-using com.zennedex.empire.@base.game.map;
-using com.zennedex.empire.common.game.unit.movement;
-using com.zennedex.empire.common.util.log;
-using com.zennedex.empire.common.util.statemanager;
-using com.zennedex.empire.ai.standard.text_log;
-using com.zennedex.empire.common.game.game;
-using com.zennedex.empire.common.game.tech;
 
 namespace com.zennedex.empire.ai.standard
 {

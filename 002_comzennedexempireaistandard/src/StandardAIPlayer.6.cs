@@ -1,18 +1,11 @@
-using System;
 using System.Collections.Generic;
-using com.zennedex.empire.ai.common.enums;
-using com.zennedex.empire.ai.common.map;
 using com.zennedex.empire.ai.common.player;
-using com.zennedex.empire.ai.common.util;
 using com.zennedex.empire.ai.standard.common;
-using com.zennedex.empire.ai.standard.map.path;
 using com.zennedex.empire.ai.standard.mass;
 using com.zennedex.empire.ai.standard.unit;
 using com.zennedex.empire.common.util.xml;
-using com.zennedex.empire.common.util;
 using com.zennedex.empire.common.game.unit;
 using com.zennedex.empire.common.game.map;
-using com.zennedex.empire.common.game.card;
 using com.zennedex.empire.ai.common.cevent;
 using com.zennedex.empire.ai.standard.defs;
 
@@ -254,7 +247,7 @@ namespace com.zennedex.empire.ai.standard
 
                     if (sea_mass != null)
                         FindClosestLandBetweenSea(sea_mass, obj_lm, cm.objective_loc,
-                            ref cm.m_landing_zone, cm.m_staging_loc);
+                            out cm.m_landing_zone, cm.m_staging_loc);
                 }
 
 
@@ -699,7 +692,7 @@ namespace com.zennedex.empire.ai.standard
 
                 LandMass lm = GetLandMass(id);
                 //land explorers
-                int need = m_exp_num_land_units_exp + (m_exp_num_land_units_exp > 0 ? (lm.Size() / m_exp_num_land_units_exp_size) : 0);
+                need = m_exp_num_land_units_exp + (m_exp_num_land_units_exp > 0 ? (lm.Size() / m_exp_num_land_units_exp_size) : 0);
 
                 foreach (SAIUnit u in m_explorers.Values)
                 {
@@ -796,7 +789,7 @@ namespace com.zennedex.empire.ai.standard
                 // For example, size 600 at 200 squares per explorer gives 3; with 2000 of 4000
                 // cells blank that is 1, plus 1, so 2. The +1 means every unexplored sea mass
                 // wants at least one explorer.
-                int need = ((lm.Size() / m_exp_num_sea_sq_per_exp) * m_blank_count) / (mapUtil_.width_ * mapUtil_.height_) + 1;
+                need = ((lm.Size() / m_exp_num_sea_sq_per_exp) * m_blank_count) / (mapUtil_.width_ * mapUtil_.height_) + 1;
 
                 foreach (SAIUnit u in m_explorers.Values)
                 {
@@ -887,7 +880,7 @@ namespace com.zennedex.empire.ai.standard
                 if (lm.IsExplored() || m_exp_num_sea_sq_per_exp == 0)
                     continue; // no need, we already have everything there explored
 
-                int need = ((lm.Size() / m_exp_num_sea_sq_per_exp) * m_blank_count) / (mapUtil_.height_ * mapUtil_.width_) + 1;
+                need = ((lm.Size() / m_exp_num_sea_sq_per_exp) * m_blank_count) / (mapUtil_.height_ * mapUtil_.width_) + 1;
 
                 foreach (SAIUnit u in m_explorers.Values)
                 {

@@ -2,7 +2,6 @@ using com.zennedex.empire.ai.common.player;
 using com.zennedex.empire.common.game.map;
 using com.zennedex.empire.common.game.proc;
 using com.zennedex.empire.common.game.unit;
-using com.zennedex.empire.common.util.log;
 using com.zennedex.empire.ai.standard.unit;
 using com.zennedex.empire.ai.standard.mass;
 using com.zennedex.empire.ai.standard.defs;

@@ -1,18 +1,11 @@
 using System.Collections.Generic;
-using com.zennedex.empire.common.game;
 using com.zennedex.empire.common.game.order;
-using System;
 using com.zennedex.empire.common.game.map;
 using com.zennedex.empire.common.game.unit;
-using com.zennedex.empire.common.message;
-using com.zennedex.empire.common.game.player;
-using com.zennedex.empire.common.game.tech;
 using com.zennedex.empire.ai.common.player;
 using com.zennedex.empire.ai.standard.mass;
-using com.zennedex.empire.common.game.combat;
 using com.zennedex.empire.ai.standard.unit;
 using com.zennedex.empire.ai.standard.common;
-using com.zennedex.empire.ai.standard.plan;
 using com.zennedex.empire.ai.standard.defs;
 
 // setUnitOrder and setAndExecuteUnitOrder return a string indicating

@@ -1,23 +1,15 @@
 using System;
 using System.Collections.Generic;
-using com.zennedex.empire.ai.common.cevent;
 using com.zennedex.empire.ai.common.player;
 using com.zennedex.empire.ai.standard.common;
-using com.zennedex.empire.ai.standard.cmd;
 using com.zennedex.empire.ai.standard.defs;
 using com.zennedex.empire.ai.standard.mass;
-using com.zennedex.empire.ai.standard.region;
 using com.zennedex.empire.ai.standard.unit;
-using com.zennedex.empire.common.command;
-using com.zennedex.empire.common.game.comm;
-using com.zennedex.empire.common.game.comp;
 using com.zennedex.empire.common.game.def;
-using com.zennedex.empire.common.game.error;
 using com.zennedex.empire.common.game.map;
 using com.zennedex.empire.common.game.order;
 using com.zennedex.empire.common.game.proc;
 using com.zennedex.empire.common.game.unit;
-using com.zennedex.empire.common.runtime;
 
 namespace com.zennedex.empire.ai.standard {
     public partial class StandardAIPlayer : AIPlayerData {

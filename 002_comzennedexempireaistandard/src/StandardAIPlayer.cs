@@ -1,23 +1,11 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using com.zennedex.empire.common.game.map;
-using com.zennedex.empire.op;
 using com.zennedex.empire.common.game.unit;
-using com.zennedex.empire.ai.common;
 using com.zennedex.empire.ai.common.player;
-using com.zennedex.empire.common.game.factory;
-using com.zennedex.empire.common.game.artifact;
-using com.zennedex.empire.ai.static_ai;
 using com.zennedex.empire.ai.standard.unit;
 using com.zennedex.empire.ai.standard.mass;
 using com.zennedex.empire.ai.standard.common;
-using com.zennedex.empire.ai.common.unit;
-using com.zennedex.empire.ai.common.city;
-using com.zennedex.empire.common.game.answers;
-using com.zennedex.empire.common.util;
-using com.zennedex.empire.common.util.log;
-using com.zennedex.empire.common.game.survey;
 
 namespace com.zennedex.empire.ai.standard
 {

@@ -1,10 +1,8 @@
-using com.zennedex.empire.ai.standard.defs;
 using com.zennedex.empire.ai.standard.unit;
 using com.zennedex.empire.common.game.map;
 using com.zennedex.empire.common.util.xml;
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using System.Text;
 
 namespace com.zennedex.empire.ai.standard.common {

@@ -1,7 +1,5 @@
 using com.zennedex.empire.ai.standard.mass;
-using System;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace com.zennedex.empire.ai.standard.common {
     public class LandMassCitySorter : IComparer<LandMass> {

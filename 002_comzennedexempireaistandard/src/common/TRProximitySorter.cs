@@ -1,4 +1,3 @@
-using com.zennedex.empire.ai.standard;
 using com.zennedex.empire.ai.standard.unit;
 using com.zennedex.empire.common.game.map;
 using System.Collections.Generic;

@@ -2,7 +2,6 @@ namespace com.zennedex.empire.ai.standard.unit {
 
     using System;
 
-    using com.zennedex.empire.ai.standard;
 
     using com.zennedex.empire.common.game.unit;
 

@@ -3,7 +3,6 @@ namespace com.zennedex.empire.ai.standard.unit {
 	using System;
 	using System.Collections.Generic;
 
-	using com.zennedex.empire.ai.standard;
 	using com.zennedex.empire.ai.standard.common;
 	using com.zennedex.empire.ai.standard.defs;
 
