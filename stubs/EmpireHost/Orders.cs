@@ -1,0 +1,284 @@
+// Stand-in for the game: how the plain game carries out a unit's order, one square a step, one move a
+// step. Result codes: "SS" done, "MOR" out of moves, "NP" no path, "UD" unit destroyed, "FA" refused.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using com.zennedex.empire.common.game.map;
+using com.zennedex.empire.common.game.order;
+using com.zennedex.empire.common.game.unit;
+
+namespace EmpireHost {
+   public static class Orders {
+      public static string execute(Game g, CUnit u) {
+         COrder o = u.ord_;
+         switch (o.ordType_) {
+            case "NO":
+               return "SS";
+            case "MI2":
+            case "M2":
+            case "PL":
+               return moveTo(g, u, o.locs_[0], false);
+            case "EX":
+               return explore(g, u);
+            case "HM":
+               return home(g, u);
+            case "ES":
+               return escort(g, u);
+            case "LA":
+               return loadAll(g, u);
+            case "LSO":
+               return loadOnto(g, u);
+            case "DU":
+               return unload(g, u);
+            default:
+               return "FA";
+         }
+      }
+
+      private static void done(CUnit u) {
+         u.ord_ = new COrder("NO");
+      }
+
+      private static int range(Game g, CLoc a, CLoc b) {
+         return Math.Max(Math.Abs(a.x - b.x), Math.Abs(a.y - b.y));
+      }
+
+      /// <summary>Whether u may pass through a square: no foreign unit there, and terrain it moves on
+      /// or an own city.</summary>
+      private static bool canPass(Game g, CUnit u, CLoc n) {
+         if (g.foreignAt(n, u.owner_).Any()) return false;
+         CProducerUnit city = g.cityAt(n);
+         if (city != null) return city.owner_ == u.owner_;
+         if (u.entry_.isLand()) return g.isLand(n);
+         if (u.entry_.isSea()) return !g.isLand(n);
+         return true;
+      }
+
+      /// <summary>Whether u may end a move on a square: pass it, attack there, or board an own carrier.</summary>
+      private static bool canEnd(Game g, CUnit u, CLoc n) {
+         if (canPass(g, u, n)) return true;
+         if (g.foreignAt(n, u.owner_).Any()) return true;
+         return g.ownAt(n, u.owner_).Any(h => g.roomFor(h, u));
+      }
+
+      /// <summary>Breadth-first search from the unit; the first square where found holds, and the
+      /// first step towards it. Null when there is none.</summary>
+      private static CLoc search(Game g, CUnit u, Func<CLoc, bool> found, Func<CLoc, bool> pass, out CLoc target) {
+         Dictionary<string, CLoc> parent = new Dictionary<string, CLoc>();
+         Queue<CLoc> todo = new Queue<CLoc>();
+         CLoc start = u.getLoc();
+         parent[start.getKey()] = null;
+         todo.Enqueue(start);
+         target = null;
+         while (todo.Count > 0) {
+            CLoc l = todo.Dequeue();
+            if (l != start && found(l)) {
+               target = l;
+               CLoc step = l;
+               while (!parent[step.getKey()].areEqual(start)) step = parent[step.getKey()];
+               return step;
+            }
+            if (l != start && !pass(l)) continue;
+            foreach (CLoc n in g.neighbours(l)) {
+               if (parent.ContainsKey(n.getKey())) continue;
+               parent[n.getKey()] = l;
+               todo.Enqueue(n);
+            }
+         }
+         return null;
+      }
+
+      /// <summary>The first step towards goal; when goal can't be reached, towards the reachable square
+      /// nearest to it.</summary>
+      private static CLoc firstStep(Game g, CUnit u, CLoc goal) {
+         CLoc target;
+         CLoc step = search(g, u, l => l.areEqual(goal) && canEnd(g, u, l), l => canPass(g, u, l), out target);
+         if (step != null) return step;
+         int best = range(g, u.getLoc(), goal);
+         CLoc nearest = null;
+         search(g, u, l => {
+            if (canPass(g, u, l) && range(g, l, goal) < best) {
+               best = range(g, l, goal);
+               nearest = l;
+            }
+            return false;
+         }, l => canPass(g, u, l), out target);
+         if (nearest == null) return null;
+         return search(g, u, l => l.areEqual(nearest), l => canPass(g, u, l), out target);
+      }
+
+      /// <summary>One step onto an adjacent square: a move, an attack or the taking of a city.</summary>
+      private static string step(Game g, CUnit u, CLoc n) {
+         if (u.rmvs_ <= 0) return "MOR";
+         List<CUnit> foreign = g.foreignAt(n, u.owner_).ToList();
+         if (foreign.Count > 0) {
+            CUnit d = foreign.FirstOrDefault(f => !(f is CProducerUnit));
+            if (d == null) {
+               CProducerUnit city = (CProducerUnit)foreign[0];
+               d = city.cunits_.Select(g.byId).FirstOrDefault();
+               if (d == null) {
+                  if (!u.entry_.isLand()) return "FA";
+                  u.rmvs_--;
+                  g.takeCity(city, u);
+                  return "SS";
+               }
+            }
+            if (!u.entry_.canMoveCombat(d.utype_)) return "FA";
+            u.rmvs_--;
+            g.log("P" + u.owner_ + " " + u + " attacks " + d);
+            if (((UnitType)u.entry_).attack_ >= ((UnitType)d.entry_).defence_) {
+               g.destroy(d);
+               return "SS";
+            }
+            g.destroy(u);
+            return "UD";
+         }
+         if (!canEnd(g, u, n)) return "FA";
+         u.rmvs_--;
+         g.moveUnit(u, n);
+         return "SS";
+      }
+
+      /// <summary>Goes to goal (or next to it, when adjacent is set) by the shortest path.</summary>
+      private static string moveTo(Game g, CUnit u, CLoc goal, bool adjacent) {
+         Func<bool> there = () => adjacent ? range(g, u.getLoc(), goal) <= 1 : u.getLoc().areEqual(goal);
+         if (there()) {
+            if (!adjacent) done(u);
+            return "SS";
+         }
+         if (u.rmvs_ <= 0) return "MOR";
+         bool acted = false;
+         while (u.rmvs_ > 0) {
+            CLoc next = firstStep(g, u, goal);
+            string r = next == null ? "NP" : step(g, u, next);
+            if (r == "UD") return r;
+            if (r != "SS") {
+               if (acted) break;
+               done(u);
+               return r;
+            }
+            acted = true;
+            if (there()) {
+               if (!adjacent) done(u);
+               return "SS";
+            }
+         }
+         return "SS";
+      }
+
+      /// <summary>Towards the nearest square the player has not seen.</summary>
+      private static string explore(Game g, CUnit u) {
+         if (u.rmvs_ <= 0) return "MOR";
+         bool moved = false;
+         while (u.rmvs_ > 0) {
+            CLoc target;
+            CLoc next = search(g, u, l => canPass(g, u, l) && g.neighbours(l).Any(n => !g.seenBy(u.owner_, n.x, n.y)),
+                               l => canPass(g, u, l), out target);
+            string r = next == null ? "NP" : step(g, u, next);
+            if (r == "UD") return r;
+            if (r != "SS") {
+               if (moved) break;
+               done(u);
+               return r;
+            }
+            moved = true;
+         }
+         return "SS";
+      }
+
+      /// <summary>To the nearest own city.</summary>
+      private static string home(Game g, CUnit u) {
+         CProducerUnit here = g.cityAt(u.getLoc());
+         if (here != null && here.owner_ == u.owner_) {
+            done(u);
+            return "SS";
+         }
+         CLoc city;
+         if (search(g, u, l => g.cityAt(l) != null && g.cityAt(l).owner_ == u.owner_, l => canPass(g, u, l), out city) == null) {
+            done(u);
+            return "NP";
+         }
+         return moveTo(g, u, city, false);
+      }
+
+      /// <summary>Next to the escorted unit; the order stands.</summary>
+      private static string escort(Game g, CUnit u) {
+         CUnit e = g.byId(u.ord_.gid_);
+         if (e == null || e.owner_ != u.owner_) {
+            done(u);
+            return "FA";
+         }
+         return moveTo(g, u, e.getLoc(), true);
+      }
+
+      /// <summary>A transport in a city takes aboard the units there that it carries.</summary>
+      private static string loadAll(Game g, CUnit u) {
+         done(u);
+         CProducerUnit city = g.byId(u.host_) as CProducerUnit;
+         if (city == null) return "FA";
+         foreach (CUnit c in city.cunits_.Select(g.byId).ToList()) {
+            if (c != u && g.roomFor(u, c)) g.boardUnit(c, u);
+         }
+         return "SS";
+      }
+
+      /// <summary>Goes aboard the named transport.</summary>
+      private static string loadOnto(Game g, CUnit u) {
+         CUnit tr = g.byId(u.ord_.gid_);
+         if (tr == null || tr.owner_ != u.owner_ || !g.roomFor(tr, u)) {
+            done(u);
+            return "FA";
+         }
+         if (u.getLoc().areEqual(tr.getLoc())) {
+            done(u);
+            g.boardUnit(u, tr);
+            return "SS";
+         }
+         string r = moveTo(g, u, tr.getLoc(), false);
+         if (u.host_ == tr.gid_) done(u);
+         return r;
+      }
+
+      /// <summary>Carried units go ashore next to their carrier.</summary>
+      private static string unload(Game g, CUnit u) {
+         done(u);
+         List<CUnit> cargo = u.cunits_.Count > 0 ? u.cunits_.Select(g.byId).ToList() : new List<CUnit> { u };
+         bool any = false;
+         foreach (CUnit c in cargo) {
+            CUnit host = g.byId(c.host_);
+            if (host == null || host is CProducerUnit || !c.entry_.isLand() || c.rmvs_ <= 0) continue;
+            CLoc shore = g.neighbours(c.getLoc()).FirstOrDefault(n => canPass(g, c, n));
+            if (shore == null) continue;
+            c.rmvs_--;
+            g.moveUnit(c, shore);
+            any = true;
+         }
+         return any ? "SS" : "FA";
+      }
+
+      /// <summary>A path over the terrain a movement class ("L", "S", "A", "O") moves on, whatever
+      /// units stand there: the squares after from, up to to. Null when there is none.</summary>
+      public static List<CLoc> terrainPath(Game g, CLoc from, CLoc to, string lsa) {
+         Func<CLoc, bool> pass = l => lsa == "L" ? g.isLand(l) : lsa == "S" ? !g.isLand(l) || g.cityAt(l) != null : true;
+         Dictionary<string, CLoc> parent = new Dictionary<string, CLoc>();
+         Queue<CLoc> todo = new Queue<CLoc>();
+         parent[from.getKey()] = null;
+         todo.Enqueue(from);
+         while (todo.Count > 0) {
+            CLoc l = todo.Dequeue();
+            if (l.areEqual(to)) {
+               List<CLoc> path = new List<CLoc>();
+               for (CLoc s = l; !s.areEqual(from); s = parent[s.getKey()]) path.Insert(0, s);
+               return path;
+            }
+            if (l != from && !pass(l)) continue;
+            foreach (CLoc n in g.neighbours(l)) {
+               if (parent.ContainsKey(n.getKey())) continue;
+               parent[n.getKey()] = l;
+               todo.Enqueue(n);
+            }
+         }
+         return null;
+      }
+   }
+}
