@@ -101,6 +101,9 @@ namespace EmpireHost {
 
       // ---- setting up ----
 
+      /// <summary>One factory serves every player of its AI, as in the game.</summary>
+      private readonly Dictionary<string, AIPlayerFactory> factories_ = new Dictionary<string, AIPlayerFactory>();
+
       public static AIPlayerFactory factory(string name) {
          switch (name) {
             case "Expand": return new ExpandAI();
@@ -113,7 +116,8 @@ namespace EmpireHost {
       public void addAI(int pos, string name, Dictionary<string, string> hintValues) {
          Slot s = slots_[pos];
          s.aiName_ = name;
-         s.factory_ = factory(name);
+         if (!factories_.ContainsKey(name)) factories_[name] = factory(name);
+         s.factory_ = factories_[name];
          s.hints_ = s.factory_.getHints();
          foreach (KeyValuePair<string, string> h in hintValues) s.hints_.hints_[h.Key].setValue(h.Value);
          players_[pos].human_ = false;
