@@ -33,6 +33,8 @@ namespace EmpireHost {
          public bool holdAsked_;
          public bool holdAcked_;
          public uint progress_;
+         /// <summary>Facilities built since the player's last turn, reported at its next.</summary>
+         public readonly List<CProductionReportData> built_ = new List<CProductionReportData>();
          public bool immune_;
       }
 
@@ -169,6 +171,12 @@ namespace EmpireHost {
                if (turn_ == 1 && !(u is CProducerUnit)) ste.unitAdds_.Add(u);
             }
             produce(s.pos_, ste);
+            foreach (CProductionReportData pd in s.built_) {
+               ste.prodData_.Add(pd);
+               CUnit made = byId(pd.ckey_);
+               if (made != null) ste.unitAdds_.Add(made);
+            }
+            s.built_.Clear();
             int cities = units_.Count(u => u.owner_ == s.pos_ && u is CProducerUnit);
             ste.unitsBeforeDrain_ = Math.Max(0, cities * DRAIN_PER_CITY - (units_.Count(u => u.owner_ == s.pos_) - cities));
             see(s, true);
@@ -220,7 +228,7 @@ namespace EmpireHost {
          u.loc_ = loc;
          u.rmvs_ = t.mvs();
          u.rmvr_ = t.mvr();
-         u.level_ = t.isOrbital() ? "O" : "L";
+         u.level_ = t.level_;
          units_.Add(u);
          if (!t.isCity()) {
             CUnit host = topAt(loc).FirstOrDefault(h => h != u && h.owner_ == owner && hasRoom(h, u));
@@ -238,6 +246,7 @@ namespace EmpireHost {
          leaveHost(u);
          u.host_ = host.gid_;
          u.stackLayer_ = 0;
+         u.landed_ = u.entry_.isAir() || ((UnitType)u.entry_).isOrbital();
          host.cunits_.Add(u.gid_);
          setLoc(u, host.getLoc());
       }
@@ -247,6 +256,7 @@ namespace EmpireHost {
          CUnit host = byId(u.host_);
          if (host != null) host.cunits_.Remove(u.gid_);
          u.host_ = 0;
+         u.landed_ = false;
          if (u.entry_.isAir()) u.stackLayer_ = 1;
       }
 
@@ -533,8 +543,9 @@ namespace EmpireHost {
 
       // ---- for the orders ----
 
-      internal IEnumerable<CUnit> foreignAt(CLoc loc, int owner) {
-         return topAt(loc).Where(u => u.owner_ != owner);
+      /// <summary>Foreign units u meets at a square: those on its level, and a city for a surface unit.</summary>
+      internal IEnumerable<CUnit> foreignAt(CLoc loc, CUnit u) {
+         return topAt(loc).Where(f => f.owner_ != u.owner_ && (f.level_ == u.level_ || (f is CProducerUnit && u.level_ == "L")));
       }
 
       internal IEnumerable<CUnit> ownAt(CLoc loc, int owner) {
@@ -559,6 +570,22 @@ namespace EmpireHost {
       internal void takeCity(CProducerUnit city, CUnit u) {
          capture(city, u.owner_);
          board(u, city);
+      }
+
+      internal void constructed(CUnit by, CUnit made) {
+         slots_[by.owner_].built_.Add(new CProductionReportData { rtype_ = "PC", pkey_ = by.gid_, ckey_ = made.gid_ });
+         out_.WriteLine("T" + turn_ + " P" + by.owner_ + " " + by + " built " + made);
+      }
+
+      internal void takeOff(CUnit u) {
+         leaveHost(u);
+      }
+
+      /// <summary>Everything on the square is destroyed, and the square is wasteland.</summary>
+      internal void detonate(CLoc at) {
+         out_.WriteLine("T" + turn_ + " detonation at " + at);
+         foreach (CUnit u in topAt(at).ToList()) destroy(u);
+         waste_[at.x, at.y] = true;
       }
 
       internal void log(string text) {

@@ -30,6 +30,24 @@ namespace EmpireHost {
                return loadOnto(g, u);
             case "DU":
                return unload(g, u);
+            case "RF":
+               return rangeFire(g, u, o.locs_[0]);
+            case "MO":
+               return morph(g, u, o.arg_);
+            case "CS":
+               return construct(g, u, o);
+            case "LCH":
+               return launch(g, u);
+            case "REE":
+               done(u);
+               if (u.level_ != "O") return "FA";
+               u.level_ = "L";
+               u.stackLayer_ = 1;
+               return "SS";
+            case "DET":
+               done(u);
+               g.detonate(u.getLoc());
+               return "UD";
             default:
                return "FA";
          }
@@ -46,7 +64,8 @@ namespace EmpireHost {
       /// <summary>Whether u may pass through a square: no foreign unit there, and terrain it moves on
       /// or an own city.</summary>
       private static bool canPass(Game g, CUnit u, CLoc n) {
-         if (g.foreignAt(n, u.owner_).Any()) return false;
+         if (g.foreignAt(n, u).Any()) return false;
+         if (u.level_ == "O") return true;
          CProducerUnit city = g.cityAt(n);
          if (city != null) return city.owner_ == u.owner_;
          if (u.entry_.isLand()) return g.isLand(n);
@@ -57,7 +76,7 @@ namespace EmpireHost {
       /// <summary>Whether u may end a move on a square: pass it, attack there, or board an own carrier.</summary>
       private static bool canEnd(Game g, CUnit u, CLoc n) {
          if (canPass(g, u, n)) return true;
-         if (g.foreignAt(n, u.owner_).Any()) return true;
+         if (g.foreignAt(n, u).Any()) return true;
          return g.ownAt(n, u.owner_).Any(h => g.roomFor(h, u));
       }
 
@@ -110,7 +129,7 @@ namespace EmpireHost {
       /// <summary>One step onto an adjacent square: a move, an attack or the taking of a city.</summary>
       private static string step(Game g, CUnit u, CLoc n) {
          if (u.rmvs_ <= 0) return "MOR";
-         List<CUnit> foreign = g.foreignAt(n, u.owner_).ToList();
+         List<CUnit> foreign = g.foreignAt(n, u).ToList();
          if (foreign.Count > 0) {
             CUnit d = foreign.FirstOrDefault(f => !(f is CProducerUnit));
             if (d == null) {
@@ -254,6 +273,53 @@ namespace EmpireHost {
             any = true;
          }
          return any ? "SS" : "FA";
+      }
+
+      /// <summary>Fires at the first foreign unit on a square within range, once a turn.</summary>
+      private static string rangeFire(Game g, CUnit u, CLoc at) {
+         done(u);
+         CUnit d = g.foreignAt(at, u).FirstOrDefault(f => !(f is CProducerUnit));
+         if (u.fired_ || d == null || range(g, u.getLoc(), at) > u.entry_.rfRange() || !u.entry_.canRangeFireAttack(d.utype_)) return "FA";
+         u.fired_ = true;
+         g.log("P" + u.owner_ + " " + u + " fires at " + d);
+         if (((UnitType)u.entry_).attack_ >= ((UnitType)d.entry_).defence_) g.destroy(d);
+         return "SS";
+      }
+
+      /// <summary>Becomes one of the types its type morphs to.</summary>
+      private static string morph(Game g, CUnit u, string utype) {
+         done(u);
+         if (utype == null || (utype != u.entry_.morphAType() && utype != u.entry_.morphBType())) return "FA";
+         UnitType t = g.types_[utype];
+         u.utype_ = utype;
+         u.entry_ = t;
+         u.level_ = t.level_;
+         u.rmvs_ = Math.Min(u.rmvs_, t.mvs());
+         return "SS";
+      }
+
+      /// <summary>Builds a facility type as a new unit on the square, or sets or clears a road or mine.</summary>
+      private static string construct(Game g, CUnit u, COrder o) {
+         done(u);
+         CLoc at = u.getLoc();
+         if (o.arg_ == "RD" || o.arg_ == "MN") {
+            (o.arg_ == "RD" ? g.roads_ : g.mines_)[at.x, at.y] = o.flag_;
+            g.log("P" + u.owner_ + " " + u + (o.flag_ ? " builds " : " clears ") + o.arg_);
+            return "SS";
+         }
+         if (o.arg_ == null || !g.types_.ContainsKey(o.arg_) || g.types_[o.arg_].isCity() || !g.isLand(at)) return "FA";
+         u.rmvs_ = 0;
+         g.constructed(u, g.create(o.arg_, u.owner_, at.copy()));
+         return "SS";
+      }
+
+      /// <summary>A landed unit takes off; an orbital one goes into orbit.</summary>
+      private static string launch(Game g, CUnit u) {
+         done(u);
+         if (!u.landed_) return "FA";
+         g.takeOff(u);
+         if (((UnitType)u.entry_).isOrbital()) u.level_ = "O";
+         return "SS";
       }
 
       /// <summary>A path over the terrain a movement class ("L", "S", "A", "O") moves on, whatever

@@ -8,7 +8,7 @@ using com.zennedex.empire.common.game.hints;
 namespace EmpireHost {
    public static class Program {
       private const string USAGE = "usage: EmpireHost MAP [--ai POS=Expand|Standard]... [--turns N] [--hint POS:KEY=VALUE]... " +
-                                   "[--buypoints POS=N]... [--log DIR] [--list]";
+                                   "[--buypoints POS=N]... [--supply] [--log DIR] [--list]";
 
       public static int Main(string[] args) {
          return run(args, Console.Out);
@@ -17,7 +17,7 @@ namespace EmpireHost {
       public static int run(string[] args, TextWriter output) {
          string map = null, logDir = "logs";
          int turns = 10;
-         bool list = false;
+         bool list = false, supply = false;
          Dictionary<int, string> ais = new Dictionary<int, string>();
          Dictionary<int, Dictionary<string, string>> hints = new Dictionary<int, Dictionary<string, string>>();
          Dictionary<int, int> buypoints = new Dictionary<int, int>();
@@ -26,6 +26,7 @@ namespace EmpireHost {
             string v = i + 1 < args.Length ? args[i + 1] : null;
             switch (a) {
                case "--list": list = true; continue;
+               case "--supply": supply = true; continue;
                case "--ai": ais[int.Parse(v.Split('=')[0])] = v.Split('=')[1]; break;
                case "--turns": turns = int.Parse(v); break;
                case "--log": logDir = v; break;
@@ -64,6 +65,7 @@ namespace EmpireHost {
          string units = Path.Combine(AppContext.BaseDirectory, "units.txt");
          Game game = new Game(File.ReadAllText(map), UnitType.load(units), output);
          game.logDir_ = logDir;
+         game.rules_.useSupply_ = supply;
          foreach (KeyValuePair<int, int> bp in buypoints) game.players_[bp.Key].buypoints_ = bp.Value;
          foreach (KeyValuePair<int, string> ai in ais) {
             game.addAI(ai.Key, ai.Value, hints.ContainsKey(ai.Key) ? hints[ai.Key] : new Dictionary<string, string>());

@@ -9,7 +9,7 @@ namespace EmpireHost {
       public string code_;
       public string class_;
       public int mvs_, mvr_, buypoints_, buildTurns_, attack_, defence_, capacity_, rfRange_;
-      public string cargo_, morphA_, morphB_;
+      public string cargo_, morphA_, morphB_, level_;
       private Dictionary<string, UnitType> set_;
 
       /// <summary>Reads a unit set: one type a line, '#' starts a comment.</summary>
@@ -22,7 +22,7 @@ namespace EmpireHost {
             UnitType t = new UnitType {
                code_ = f[0], class_ = f[1], mvs_ = int.Parse(f[2]), mvr_ = int.Parse(f[3]), buypoints_ = int.Parse(f[4]),
                buildTurns_ = int.Parse(f[5]), attack_ = int.Parse(f[6]), defence_ = int.Parse(f[7]),
-               capacity_ = int.Parse(f[8]), cargo_ = f[9], rfRange_ = int.Parse(f[10]), morphA_ = f[11], morphB_ = f[12],
+               capacity_ = int.Parse(f[8]), cargo_ = f[9], rfRange_ = int.Parse(f[10]), morphA_ = f[11], morphB_ = f[12], level_ = f[13],
                set_ = set
             };
             set[t.code_] = t;
