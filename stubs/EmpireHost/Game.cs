@@ -12,6 +12,7 @@ using com.zennedex.empire.common.game.map;
 using com.zennedex.empire.common.game.order;
 using com.zennedex.empire.common.game.proc;
 using com.zennedex.empire.common.game.unit;
+using com.zennedex.empire.common.util.xml;
 
 namespace EmpireHost {
    public class Game : AIEventInterfaceI, AICommandInterfaceI, AIQueryI, AICheatI {
@@ -51,6 +52,8 @@ namespace EmpireHost {
       public readonly Slot[] slots_;
       public int turn_ = 0;
       public string logDir_ = "logs";
+      /// <summary>The turn in which the AIs are saved and reloaded, -1 for none.</summary>
+      public int reloadAt_ = -1;
       private uint nextGid_ = 1;
       private readonly TextWriter out_;
       private int[,] landMass_;
@@ -159,29 +162,21 @@ namespace EmpireHost {
 
       // ---- the turn ----
 
-      /// <summary>One turn: each AI in position order gets its moves, its production and the turn.</summary>
+      /// <summary>One turn: each AI in position order gets its moves, its production and the turn. In
+      /// the reload turn each AI is asked to hold, then saved, rebuilt from the save and let play.</summary>
       public void playTurn() {
          turn_++;
+         bool reloading = turn_ == reloadAt_;
          foreach (Slot s in aiSlots()) {
-            CStartTurn ste = new CStartTurn(turn_);
-            foreach (CUnit u in units_.Where(u => u.owner_ == s.pos_)) {
-               u.rmvs_ = u.entry_.mvs();
-               u.rmvr_ = u.entry_.mvr();
-               u.fired_ = false;
-               if (turn_ == 1 && !(u is CProducerUnit)) ste.unitAdds_.Add(u);
-            }
-            produce(s.pos_, ste);
-            foreach (CProductionReportData pd in s.built_) {
-               ste.prodData_.Add(pd);
-               CUnit made = byId(pd.ckey_);
-               if (made != null) ste.unitAdds_.Add(made);
-            }
-            s.built_.Clear();
-            int cities = units_.Count(u => u.owner_ == s.pos_ && u is CProducerUnit);
-            ste.unitsBeforeDrain_ = Math.Max(0, cities * DRAIN_PER_CITY - (units_.Count(u => u.owner_ == s.pos_) - cities));
-            see(s, true);
-            s.events_.Enqueue(ste);
+            prepare(s);
+            s.holdAsked_ = reloading;
             s.ai_.playTurn();
+         }
+         if (reloading) {
+            string path = Path.Combine(logDir_, "save-" + turn_ + ".xml");
+            reload(save(path));
+            out_.WriteLine("T" + turn_ + " saved the AIs to " + path + " and reloaded them");
+            foreach (Slot s in aiSlots()) s.ai_.playTurn();
          }
          foreach (Slot s in slots_) {
             List<CUnit> own = units_.Where(u => u.owner_ == s.pos_).ToList();
@@ -189,6 +184,62 @@ namespace EmpireHost {
                            string.Join(" ", own.Where(u => u is CProducerUnit).Select(u => u.getLoc().getKey())) +
                            " | units " + (own.Count - own.Count(u => u is CProducerUnit)) + ": " +
                            string.Join(" ", own.Where(u => !(u is CProducerUnit)).GroupBy(u => u.utype_).Select(g => g.Key + "x" + g.Count())));
+         }
+      }
+
+      /// <summary>The start of a player's turn: moves, production, what it sees, "STE".</summary>
+      private void prepare(Slot s) {
+         CStartTurn ste = new CStartTurn(turn_);
+         foreach (CUnit u in units_.Where(u => u.owner_ == s.pos_)) {
+            u.rmvs_ = u.entry_.mvs();
+            u.rmvr_ = u.entry_.mvr();
+            u.fired_ = false;
+            if (turn_ == 1 && !(u is CProducerUnit)) ste.unitAdds_.Add(u);
+         }
+         produce(s.pos_, ste);
+         foreach (CProductionReportData pd in s.built_) {
+            ste.prodData_.Add(pd);
+            CUnit made = byId(pd.ckey_);
+            if (made != null) ste.unitAdds_.Add(made);
+         }
+         s.built_.Clear();
+         int cities = units_.Count(u => u.owner_ == s.pos_ && u is CProducerUnit);
+         ste.unitsBeforeDrain_ = Math.Max(0, cities * DRAIN_PER_CITY - (units_.Count(u => u.owner_ == s.pos_) - cities));
+         see(s, true);
+         s.events_.Enqueue(ste);
+      }
+
+      /// <summary>Saves every AI, each under an "AIP" start tag, into one file; returns its text.</summary>
+      public string save(string path) {
+         CXmlOutputBuffer output = new CXmlOutputBuffer();
+         output.openObject("SAVE");
+         output.addAttr("TURN", Convert.ToString(turn_));
+         foreach (Slot s in aiSlots()) {
+            output.openObject("AIP");
+            output.addAttr("GPOS", Convert.ToString(s.pos_));
+            output.addAttr("GAI", s.aiName_);
+            s.ai_.encodeInternal(output);
+            output.objectEnd();
+         }
+         output.objectEnd();
+         Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(path)));
+         output.save(path);
+         return output.ToString();
+      }
+
+      /// <summary>Rebuilds every AI from a save through its factory and hands it the game's state.</summary>
+      public void reload(string text) {
+         foreach (Slot s in aiSlots()) {
+            CXmlInputBuffer bin = new CXmlInputBuffer(text);
+            bin.nextTag("AIP");
+            while (bin.getAttributes()["GPOS"] != Convert.ToString(s.pos_)) {
+               bin.endTag("AIP");
+               bin.nextTag("AIP");
+            }
+            s.ai_ = s.factory_.reloadAIPlayer(s.pos_, bin, logDir_, logName(s.pos_), this, this, this, this, 0);
+            s.holdAsked_ = false;
+            s.holdAcked_ = false;
+            s.ai_.aiRestored(stateFor(s));
          }
       }
 

@@ -8,7 +8,7 @@ using com.zennedex.empire.common.game.hints;
 namespace EmpireHost {
    public static class Program {
       private const string USAGE = "usage: EmpireHost MAP [--ai POS=Expand|Standard]... [--turns N] [--hint POS:KEY=VALUE]... " +
-                                   "[--buypoints POS=N]... [--supply] [--log DIR] [--list]";
+                                   "[--buypoints POS=N]... [--supply] [--reload-at T] [--log DIR] [--list]";
 
       public static int Main(string[] args) {
          return run(args, Console.Out);
@@ -16,7 +16,7 @@ namespace EmpireHost {
 
       public static int run(string[] args, TextWriter output) {
          string map = null, logDir = "logs";
-         int turns = 10;
+         int turns = 10, reloadAt = -1;
          bool list = false, supply = false;
          Dictionary<int, string> ais = new Dictionary<int, string>();
          Dictionary<int, Dictionary<string, string>> hints = new Dictionary<int, Dictionary<string, string>>();
@@ -30,6 +30,7 @@ namespace EmpireHost {
                case "--ai": ais[int.Parse(v.Split('=')[0])] = v.Split('=')[1]; break;
                case "--turns": turns = int.Parse(v); break;
                case "--log": logDir = v; break;
+               case "--reload-at": reloadAt = int.Parse(v); break;
                case "--buypoints": buypoints[int.Parse(v.Split('=')[0])] = int.Parse(v.Split('=')[1]); break;
                case "--hint": {
                      int colon = v.IndexOf(':'), eq = v.IndexOf('=');
@@ -66,6 +67,7 @@ namespace EmpireHost {
          Game game = new Game(File.ReadAllText(map), UnitType.load(units), output);
          game.logDir_ = logDir;
          game.rules_.useSupply_ = supply;
+         game.reloadAt_ = reloadAt;
          foreach (KeyValuePair<int, int> bp in buypoints) game.players_[bp.Key].buypoints_ = bp.Value;
          foreach (KeyValuePair<int, string> ai in ais) {
             game.addAI(ai.Key, ai.Value, hints.ContainsKey(ai.Key) ? hints[ai.Key] : new Dictionary<string, string>());
