@@ -726,11 +726,12 @@ namespace com.zennedex.empire.ai.standard
 					}
 					// bad_flag may have been set by the type or operator groups as well as by the
 					// value. It is only acted on here, after the value group is read, so a triplet
-					// cut short before its value ends the list without a log entry.
+					// cut short before its value ends the list without a log entry. A bad line
+					// stores no rule.
 					if (bad_flag)
 					{
 						elogger_.info("Bad AI Script Data : " + ls);
-						break;
+						return;
 					}
 				}
 				else

@@ -268,8 +268,8 @@ namespace EmpireHost {
          return units_.Where(u => u.host_ == 0 && u.getLoc().areEqual(loc));
       }
 
-      /// <summary>A new unit at loc; it goes aboard an own city or carrier there with room.</summary>
-      public CUnit create(string utype, int owner, CLoc loc) {
+      /// <summary>A new unit at loc; unless aboard is false, it goes aboard an own city or carrier there with room.</summary>
+      public CUnit create(string utype, int owner, CLoc loc, bool aboard = true) {
          UnitType t = types_[utype];
          CUnit u = t.isCity() ? new CProducerUnit { name_ = "City " + nextGid_ } : new CUnit();
          u.gid_ = nextGid_++;
@@ -281,7 +281,7 @@ namespace EmpireHost {
          u.rmvr_ = t.mvr();
          u.level_ = t.level_;
          units_.Add(u);
-         if (!t.isCity()) {
+         if (!t.isCity() && aboard) {
             CUnit host = topAt(loc).FirstOrDefault(h => h != u && h.owner_ == owner && hasRoom(h, u));
             if (host != null) board(u, host);
             else if (t.isAir()) u.stackLayer_ = 1;
@@ -353,8 +353,10 @@ namespace EmpireHost {
 
       // ---- vision ----
 
+      /// <summary>What a player sees of a square: "C" city, "L" land, "S" sea, "E" the map's edge.</summary>
       public string terrain(int x, int y) {
          if (cityAt(new CLoc(x, y)) != null) return "C";
+         if (x == 0 || y == 0 || x == width_ - 1 || y == height_ - 1) return "E";
          return land_[x, y] ? "L" : "S";
       }
 

@@ -309,16 +309,19 @@ namespace EmpireHost {
          }
          if (o.arg_ == null || !g.types_.ContainsKey(o.arg_) || g.types_[o.arg_].isCity() || !g.isLand(at)) return "FA";
          u.rmvs_ = 0;
-         g.constructed(u, g.create(o.arg_, u.owner_, at.copy()));
+         g.constructed(u, g.create(o.arg_, u.owner_, at.copy(), false));
          return "SS";
       }
 
-      /// <summary>A landed unit takes off; an orbital one goes into orbit.</summary>
+      /// <summary>A landed unit takes off; an orbital one goes into orbit, where its launch order stands.</summary>
       private static string launch(Game g, CUnit u) {
-         done(u);
-         if (!u.landed_) return "FA";
+         if (!u.landed_) {
+            done(u);
+            return "FA";
+         }
          g.takeOff(u);
          if (((UnitType)u.entry_).isOrbital()) u.level_ = "O";
+         else done(u);
          return "SS";
       }
 

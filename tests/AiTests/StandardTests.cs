@@ -1,0 +1,119 @@
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+using com.zennedex.empire.common.game.unit;
+using Xunit;
+
+namespace AiTests {
+   /// <summary>The Standard AI's jobs, played through its factory in the stand-in game.</summary>
+   public class StandardTests {
+      private const string HOME = @"
+..........
+.0+++++*..
+.+++++++..
+.+++++++..
+..........
+IN 0 2 2
+IN 0 3 2
+";
+
+      private const string FORCES = @"
+..................
+.0++++++++........
+.+++++++++........
+.+++++++++........
+..................
+..........+++.....
+..........+++.....
+..........+++.....
+..................
+IN 0 2 2
+EN 0 3 2
+SA 0 1 1
+MI 0 1 1
+SU 0 6 6
+";
+
+      private static XElement saved(GameRun run) {
+         return XElement.Parse(run.game_.save(Path.Combine(run.logDir_, "check.xml"))).Element("AIP");
+      }
+
+      private static XElement rulesOf(XElement player, string utype) {
+         return player.Element("S_CNM").Elements("I").FirstOrDefault(i => i.Element("S_UT").Value == utype);
+      }
+
+      [Fact]
+      public void ScriptFileIsReadOnTheFirstTurnAndBadDataIsLeftOut() {
+         string script = Path.GetTempFileName();
+         File.WriteAllLines(script, new[] {
+            "[SAI_UT_AIR_EXPLORE][IN][ZZ]",
+            "[SAI_DRAIN_LIMIT][42]",
+            "[SAI_ROE_DEF][IN][ME]",
+            "[SAI_ROE][IN][(O)(TYPE)(EQ)(TR)][NA]",
+            "[SAI_ROE][DE][(O)(TYPE)(XX)(TR)][ME]",
+         });
+         GameRun run = new GameRun(HOME).ai(0, "Standard", "AI_SCRIPT=" + script).start();
+         run.play(1);
+         XElement player = saved(run);
+         Assert.Equal("42", player.Attribute("S_DL").Value);
+         Assert.Equal(new[] { "IN" }, player.Element("S_UAX").Elements("I").Select(i => i.Value).ToArray());
+         Assert.Contains("Bad BID: ZZ", run.log(0));
+         Assert.Contains("Bad AI Script Data", run.log(0));
+         Assert.Single(rulesOf(player, "IN").Descendants("RCC"));
+         Assert.Empty(rulesOf(player, "DE")?.Descendants("RCC") ?? Enumerable.Empty<XElement>());
+
+         GameRun builtIn = new GameRun(HOME).ai(0, "Standard").start();
+         builtIn.play(1);
+         XElement standard = saved(builtIn);
+         Assert.Equal("6", standard.Attribute("S_DL").Value);
+         Assert.NotNull(rulesOf(standard, "BB"));
+      }
+
+      [Fact]
+      public void ExplorationRevealsLandAndSea() {
+         GameRun run = new GameRun(FORCES).ai(0, "Standard").start();
+         string[,] seen = run.game_.slots_[0].seen_;
+         int land = seen.Cast<string>().Count(c => c == "L"), sea = seen.Cast<string>().Count(c => c == "S");
+         run.play(8);
+         Assert.True(seen.Cast<string>().Count(c => c == "L") > land);
+         Assert.True(seen.Cast<string>().Count(c => c == "S") > sea + 10);
+      }
+
+      [Fact]
+      public void TakesTheNeutralCityOfItsIsland() {
+         GameRun run = new GameRun(HOME).ai(0, "Standard").start();
+         Assert.True(run.playUntil(() => run.owner(7, 1) == 0, 15));
+      }
+
+      [Fact]
+      public void SetsProductionFromTheScriptLists() {
+         GameRun run = new GameRun(HOME).ai(0, "Standard").start();
+         run.play(1);
+         string producing = ((CProducerUnit)run.at(1, 1)).producing_;
+         Assert.Contains(producing, new[] { "IN", "FI", "TR", "DE" });
+      }
+
+      [Fact]
+      public void SubMorphsSatelliteLaunchesEngineerBuilds() {
+         GameRun run = new GameRun(FORCES).ai(0, "Standard").start();
+         run.play(2);
+         Assert.Contains(run.unitsOf(0), u => u.utype_ == "SS" || u.utype_ == "SD");
+         Assert.Contains(run.unitsOf(0), u => u.utype_ == "SA" && u.level_ == "O");
+         Assert.Contains(run.unitsOf(0), u => new[] { "OF", "PT", "FT", "AB" }.Contains(u.utype_));
+      }
+
+      [Fact]
+      public void BothAisPlaySixtyTurnsOfOneMap() {
+         string map = File.ReadAllText(Path.Combine(AppContext(), "islands.map"));
+         GameRun run = new GameRun(map).ai(0, "Expand").ai(1, "Standard").start();
+         run.play(60);
+         Assert.DoesNotContain("Exception", run.log(0));
+         Assert.DoesNotContain("Exception", run.log(1));
+         Assert.NotEmpty(run.game_.units_.Where(u => u.owner_ == 1 && u is CProducerUnit));
+      }
+
+      private static string AppContext() {
+         return Path.Combine(System.AppContext.BaseDirectory, "maps");
+      }
+   }
+}
