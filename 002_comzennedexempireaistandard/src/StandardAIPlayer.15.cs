@@ -114,7 +114,7 @@ namespace com.zennedex.empire.ai.standard {
 
 			for (int i=0;i<m_cities.Count;i++) {
 				SAIUnit atr = m_cities[i];
-				if (atr.unit_.getLoc() == L) return true;
+				if (atr.unit_.getLoc().areEqual(L)) return true;
 			}
 			return false;
 		} /*IsACityLoc*/

@@ -670,10 +670,10 @@ namespace com.zennedex.empire.ai.standard
                         int v = 0;
                         while (v < l_airsource.Count) {
                             SAIUnit m = l_airsource[v];
-                            if (d_use.ContainsKey(m.unit_.getLoc().getKey())) {
+                            if (!d_use.ContainsKey(m.unit_.getLoc().getKey())) {
                                 int rad = (m.unit_.entry_.mvr() * m.unit_.entry_.mvs()) + m.unit_.entry_.mvs();
                                 int val = mapUtil_.getLocRange(l, m.unit_.getLoc());
-                                if (val <= rad && val > value) {
+                                if (val <= rad && val < value) {
                                     value = val;
                                     pick = m;
                                 }

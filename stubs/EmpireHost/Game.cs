@@ -205,8 +205,14 @@ namespace EmpireHost {
          s.built_.Clear();
          int cities = units_.Count(u => u.owner_ == s.pos_ && u is CProducerUnit);
          ste.unitsBeforeDrain_ = Math.Max(0, cities * DRAIN_PER_CITY - (units_.Count(u => u.owner_ == s.pos_) - cities));
-         see(s, true);
+         // The turn's start comes after the game's state but before what the player was told since
+         // its last turn, so it knows its new units before it hears of anything near them.
+         List<CGameEvent> earlier = s.events_.ToList();
+         s.events_.Clear();
+         foreach (CGameEvent ge in earlier.Where(e => e is CStateEvent)) s.events_.Enqueue(ge);
          s.events_.Enqueue(ste);
+         foreach (CGameEvent ge in earlier.Where(e => !(e is CStateEvent))) s.events_.Enqueue(ge);
+         see(s, true);
       }
 
       /// <summary>Saves every AI, each under an "AIP" start tag, into one file; returns its text.</summary>
@@ -279,7 +285,7 @@ namespace EmpireHost {
          u.loc_ = loc;
          u.rmvs_ = t.mvs();
          u.rmvr_ = t.mvr();
-         u.level_ = t.level_;
+         u.level_ = t.level_ == "O" && !t.isOrbital() ? "L" : t.level_;
          units_.Add(u);
          if (!t.isCity() && aboard) {
             CUnit host = topAt(loc).FirstOrDefault(h => h != u && h.owner_ == owner && hasRoom(h, u));
@@ -612,6 +618,7 @@ namespace EmpireHost {
       internal void moveUnit(CUnit u, CLoc to) {
          leaveHost(u);
          setLoc(u, to);
+         if (slots_[u.owner_].ai_ != null) see(slots_[u.owner_], true);
          CUnit host = ownAt(to, u.owner_).FirstOrDefault(h => h != u && (h is CProducerUnit || !u.entry_.isAir()) && hasRoom(h, u));
          if (host != null) board(u, host);
       }

@@ -41,8 +41,7 @@ namespace EmpireHost {
             case "REE":
                done(u);
                if (u.level_ != "O") return "FA";
-               u.level_ = "L";
-               u.stackLayer_ = 1;
+               u.inReentry_ = true;
                return "SS";
             case "DET":
                done(u);
@@ -147,7 +146,7 @@ namespace EmpireHost {
             g.log("P" + u.owner_ + " " + u + " attacks " + d);
             if (((UnitType)u.entry_).attack_ >= ((UnitType)d.entry_).defence_) {
                g.destroy(d);
-               return "SS";
+               if (!u.entry_.isAir() || ((UnitType)u.entry_).level_ != "O") return "SS";
             }
             g.destroy(u);
             return "UD";
@@ -320,8 +319,8 @@ namespace EmpireHost {
             return "FA";
          }
          g.takeOff(u);
-         if (((UnitType)u.entry_).isOrbital()) u.level_ = "O";
-         else done(u);
+         u.level_ = ((UnitType)u.entry_).level_;
+         if (u.level_ != "O" || !((UnitType)u.entry_).isOrbital()) done(u);
          return "SS";
       }
 

@@ -51,7 +51,7 @@ namespace EmpireHost {
       public bool canMoveCombat(string utype) {
          if (attack_ == 0 || !set_.ContainsKey(utype)) return false;
          UnitType t = set_[utype];
-         if (isAir()) return !t.isOrbital();
+         if (isAir()) return !t.isOrbital() || level_ == "O";
          if (isLand()) return t.isLand() || t.isCity();
          if (isSea()) return t.isSea();
          return false;
@@ -63,7 +63,8 @@ namespace EmpireHost {
       public bool canRepair(string utype) { return isCity() || (set_.ContainsKey(utype) && carries(set_[utype])); }
       public bool asRoad() { return false; }
       public int capacity() { return capacity_; }
-      public int portage() { return cargo_ == "air" ? capacity_ : 0; }
+      /// <summary>The room the unit takes aboard a carrier.</summary>
+      public int portage() { return isLand() || isAir() ? 1 : 0; }
       public int initProduce(string utype) { return set_.ContainsKey(utype) ? set_[utype].buildTurns_ : 0; }
       /// <summary>The movement class: "L" land, "S" sea, "A" air, "O" orbit, "C" city.</summary>
       public string lsaCode() { return isLand() ? "L" : isSea() ? "S" : isAir() ? "A" : isOrbital() ? "O" : "C"; }

@@ -102,6 +102,24 @@ SU 0 6 6
          Assert.Contains(run.unitsOf(0), u => new[] { "OF", "PT", "FT", "AB" }.Contains(u.utype_));
       }
 
+      private static string[] missionTargets(XElement player, string list) {
+         return player.Element(list).Elements("S_CAP").Select(c => c.Attribute("S_CRID").Value).ToArray();
+      }
+
+      [Fact]
+      public void CityChangingOwnerMovesTheMissionsAimedAtIt() {
+         GameRun run = new GameRun(HOME + "IN 1 7 2\n").ai(0, "Standard").start();
+         run.play(1);
+         CProducerUnit city = (CProducerUnit)run.at(7, 1);
+         string gid = city.gid_.ToString();
+         Assert.Contains(gid, missionTargets(saved(run), "S_NCAP"));
+         run.game_.takeCity(city, run.game_.units_.First(u => u.owner_ == 1));
+         run.play(1);
+         XElement player = saved(run);
+         Assert.DoesNotContain(gid, missionTargets(player, "S_NCAP"));
+         Assert.Contains(gid, missionTargets(player, "S_ECAP"));
+      }
+
       [Fact]
       public void BothAisPlaySixtyTurnsOfOneMap() {
          string map = File.ReadAllText(Path.Combine(AppContext(), "islands.map"));
