@@ -169,7 +169,7 @@ namespace EmpireHost {
          bool reloading = turn_ == reloadAt_;
          foreach (Slot s in aiSlots()) {
             prepare(s);
-            s.holdAsked_ = reloading;
+            if (reloading) s.holdAsked_ = true;
             s.ai_.playTurn();
          }
          if (reloading) {
@@ -434,6 +434,7 @@ namespace EmpireHost {
 
       public void acknowledgeHold(int position) {
          slots_[position].holdAcked_ = true;
+         out_.WriteLine("T" + turn_ + " P" + position + " holds");
       }
 
       public void setProgress(int position, uint progress) {

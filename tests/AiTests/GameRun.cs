@@ -9,10 +9,11 @@ namespace AiTests {
    /// <summary>A game of the stand-in on a small map, with its printout and its players' logs.</summary>
    public class GameRun {
       public readonly Game game_;
-      public readonly StringWriter out_ = new StringWriter();
+      public readonly StringWriter out_;
       public readonly string logDir_ = Path.Combine(Path.GetTempPath(), "aitests-" + Guid.NewGuid().ToString("N"));
 
-      public GameRun(string map) {
+      public GameRun(string map, StringWriter output = null) {
+         out_ = output ?? new StringWriter();
          game_ = new Game(map, UnitType.load(Path.Combine(AppContext.BaseDirectory, "units.txt")), out_);
          game_.logDir_ = logDir_;
       }

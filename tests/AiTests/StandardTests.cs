@@ -32,6 +32,9 @@ EN 0 3 2
 SA 0 1 1
 MI 0 1 1
 SU 0 6 6
+SA 1 4 3
+BB 0 13 2
+DE 1 14 3
 ";
 
       private static XElement saved(GameRun run) {
@@ -100,6 +103,34 @@ SU 0 6 6
          Assert.Contains(run.unitsOf(0), u => u.utype_ == "SS" || u.utype_ == "SD");
          Assert.Contains(run.unitsOf(0), u => u.utype_ == "SA" && u.level_ == "O");
          Assert.Contains(run.unitsOf(0), u => new[] { "OF", "PT", "FT", "AB" }.Contains(u.utype_));
+         Assert.Contains("MI#5@1,1 execute LCH -> SS", run.printout());
+      }
+
+      [Fact]
+      public void SightedEnemyDrawsItsRoeReaction() {
+         GameRun run = new GameRun(FORCES).ai(0, "Standard").start();
+         run.play(1);
+         Assert.Contains("BB#8@13,2 fires at DE#", run.printout());
+         Assert.DoesNotContain(run.game_.units_, u => u.utype_ == "DE");
+      }
+
+      [Fact]
+      public void TakesANeutralCityAcrossWaterWithATransport() {
+         GameRun run = new GameRun(@"
+..............
+.+++..........
+.++0..........
+.+++....+++...
+........*++...
+........+++...
+..............
+IN 0 2 1
+IN 0 1 3
+IN 0 2 3
+TR 0 3 2
+").ai(0, "Standard").start();
+         Assert.True(run.playUntil(() => run.owner(8, 4) == 0, 35));
+         Assert.Matches(@"execute LSO #\d+ -> SS", run.printout());
       }
 
       private static string[] missionTargets(XElement player, string list) {
@@ -108,9 +139,15 @@ SU 0 6 6
 
       [Fact]
       public void CityChangingOwnerMovesTheMissionsAimedAtIt() {
-         GameRun run = new GameRun(HOME + "IN 1 7 2\n").ai(0, "Standard").start();
+         // The neutral city is next to the AI's and on its island; P1's infantry is out of its sight.
+         GameRun run = new GameRun(@"
+.....
+.0*+.
+.....
+IN 1 3 1
+").ai(0, "Standard").start();
          run.play(1);
-         CProducerUnit city = (CProducerUnit)run.at(7, 1);
+         CProducerUnit city = (CProducerUnit)run.at(2, 1);
          string gid = city.gid_.ToString();
          Assert.Contains(gid, missionTargets(saved(run), "S_NCAP"));
          run.game_.takeCity(city, run.game_.units_.First(u => u.owner_ == 1));

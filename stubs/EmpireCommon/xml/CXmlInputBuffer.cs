@@ -2,12 +2,14 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Xml;
 using System.Xml.Linq;
 
 namespace com.zennedex.empire.common.util.xml {
    public class CXmlInputBuffer : CEncodedObjectInputBufferI {
       private class Token {
          public XElement element_;
+         public string name_;
          public bool start_;
          public int match_;
       }
@@ -20,12 +22,13 @@ namespace com.zennedex.empire.common.util.xml {
       }
 
       private void add(XElement e) {
-         Token start = new Token { element_ = e, start_ = true };
+         string name = XmlConvert.DecodeName(e.Name.LocalName);
+         Token start = new Token { element_ = e, name_ = name, start_ = true };
          int at = tokens_.Count;
          tokens_.Add(start);
          foreach (XElement c in e.Elements()) add(c);
          start.match_ = tokens_.Count;
-         tokens_.Add(new Token { element_ = e, start_ = false, match_ = at });
+         tokens_.Add(new Token { element_ = e, name_ = name, start_ = false, match_ = at });
       }
 
       private Token current() {
@@ -34,17 +37,17 @@ namespace com.zennedex.empire.common.util.xml {
       }
 
       public void nextTag(string tag) {
-         while (!(current().start_ && current().element_.Name.LocalName == tag)) cursor_++;
+         while (!(current().start_ && current().name_ == tag)) cursor_++;
       }
 
       public void endTag(string tag) {
          Token t = current();
-         if (t.start_ && t.element_.Name.LocalName == tag) {
+         if (t.start_ && t.name_ == tag) {
             cursor_ = t.match_ + 1;
             return;
          }
          int i = cursor_;
-         while (tokens_[i].start_ || tokens_[i].element_.Name.LocalName != tag || tokens_[i].match_ > cursor_) i++;
+         while (tokens_[i].start_ || tokens_[i].name_ != tag || tokens_[i].match_ > cursor_) i++;
          cursor_ = i + 1;
       }
 
@@ -58,16 +61,16 @@ namespace com.zennedex.empire.common.util.xml {
 
       public bool reachedEndTag(string tag) {
          Token t = current();
-         return !t.start_ && t.element_.Name.LocalName == tag;
+         return !t.start_ && t.name_ == tag;
       }
 
       public string thisTag() {
          Token t = current();
-         return t.start_ ? t.element_.Name.LocalName : null;
+         return t.start_ ? t.name_ : null;
       }
 
       public Dictionary<string, string> getAttributes() {
-         return current().element_.Attributes().ToDictionary(a => a.Name.LocalName, a => a.Value);
+         return current().element_.Attributes().ToDictionary(a => XmlConvert.DecodeName(a.Name.LocalName), a => a.Value);
       }
 
       public string getObjectText(string tag) {

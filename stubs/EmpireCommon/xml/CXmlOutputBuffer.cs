@@ -4,6 +4,8 @@ using System.Text;
 using System.Xml;
 
 namespace com.zennedex.empire.common.util.xml {
+   /// <summary>Names that XML does not allow (such as ones starting with a digit) are escaped with
+   /// XmlConvert.EncodeLocalName; CXmlInputBuffer reads them back.</summary>
    public class CXmlOutputBuffer : CEncodedObjectOutputBufferI {
       private readonly StringBuilder text_ = new StringBuilder();
       private readonly XmlWriter writer_;
@@ -16,15 +18,15 @@ namespace com.zennedex.empire.common.util.xml {
       }
 
       public void openObject(string tag) {
-         writer_.WriteStartElement(tag);
+         writer_.WriteStartElement(XmlConvert.EncodeLocalName(tag));
       }
 
       public void addAttr(string name, string value) {
-         writer_.WriteAttributeString(name, value);
+         writer_.WriteAttributeString(XmlConvert.EncodeLocalName(name), value);
       }
 
       public void addTextObject(string tag, string text) {
-         writer_.WriteElementString(tag, text);
+         writer_.WriteElementString(XmlConvert.EncodeLocalName(tag), text);
       }
 
       public void objectEnd() {
