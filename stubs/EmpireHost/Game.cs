@@ -147,7 +147,8 @@ namespace EmpireHost {
          }
       }
 
-      /// <summary>The game as a player knows it: the map it has seen, the players, its own units.</summary>
+      /// <summary>The game as a player knows it: the map it has seen, the players, its own units (but
+      /// for facilities it hears of at its next turn).</summary>
       public CStateEvent stateFor(Slot s) {
          CStateEvent cse = new CStateEvent { w_ = width_, h_ = height_, turn_ = turn_, rules_ = rules_, players_ = players_ };
          cse.map_ = new CGameMap(width_, height_);
@@ -156,7 +157,7 @@ namespace EmpireHost {
                if (s.seen_[x, y] != null) cse.map_.update(locInfo(x, y));
             }
          }
-         cse.units_.AddRange(units_.Where(u => u.owner_ == s.pos_));
+         cse.units_.AddRange(units_.Where(u => u.owner_ == s.pos_ && !s.built_.Any(b => b.ckey_ == u.gid_)));
          return cse;
       }
 
@@ -335,12 +336,14 @@ namespace EmpireHost {
       }
 
       /// <summary>A city changes owner: the taker gets it as its own, the loser loses it, others
-      /// that know it see the new owner.</summary>
-      private void capture(CProducerUnit city, int owner) {
-         int old = city.owner_;
-         city.owner_ = owner;
-         city.producing_ = "CNUT";
-         city.turnsToCompletion_ = 0;
+      /// that know it see the new owner. The loser keeps the object it knew, unchanged.</summary>
+      private CProducerUnit capture(CProducerUnit old_city, int owner) {
+         int old = old_city.owner_;
+         CProducerUnit city = new CProducerUnit {
+            gid_ = old_city.gid_, utype_ = old_city.utype_, entry_ = old_city.entry_, loc_ = old_city.loc_.copy(),
+            name_ = old_city.name_, owner_ = owner, level_ = old_city.level_
+         };
+         units_[units_.IndexOf(old_city)] = city;
          foreach (Slot s in aiSlots()) {
             if (s.pos_ == owner) {
                if (s.known_.Remove(city.gid_)) s.events_.Enqueue(new CGameEvent("DOE") { gid_ = city.gid_ });
@@ -355,6 +358,7 @@ namespace EmpireHost {
          }
          out_.WriteLine("T" + turn_ + " P" + owner + " took city " + city.gid_ + "@" + city.getLoc() +
                         (old >= 0 ? " from P" + old : " (neutral)"));
+         return city;
       }
 
       // ---- vision ----
@@ -629,8 +633,7 @@ namespace EmpireHost {
       }
 
       internal void takeCity(CProducerUnit city, CUnit u) {
-         capture(city, u.owner_);
-         board(u, city);
+         board(u, capture(city, u.owner_));
       }
 
       internal void constructed(CUnit by, CUnit made) {
