@@ -79,12 +79,11 @@ namespace EmpireHost {
          return g.ownAt(n, u.owner_).Any(h => g.roomFor(h, u));
       }
 
-      /// <summary>Breadth-first search from the unit; the first square where found holds, and the
-      /// first step towards it. Null when there is none.</summary>
-      private static CLoc search(Game g, CUnit u, Func<CLoc, bool> found, Func<CLoc, bool> pass, out CLoc target) {
+      /// <summary>Breadth-first search from start, passing squares where pass holds: the squares after
+      /// start up to the first where found holds (target). Null when there is none.</summary>
+      private static List<CLoc> path(Game g, CLoc start, Func<CLoc, bool> found, Func<CLoc, bool> pass, out CLoc target) {
          Dictionary<string, CLoc> parent = new Dictionary<string, CLoc>();
          Queue<CLoc> todo = new Queue<CLoc>();
-         CLoc start = u.getLoc();
          parent[start.getKey()] = null;
          todo.Enqueue(start);
          target = null;
@@ -92,9 +91,9 @@ namespace EmpireHost {
             CLoc l = todo.Dequeue();
             if (l != start && found(l)) {
                target = l;
-               CLoc step = l;
-               while (!parent[step.getKey()].areEqual(start)) step = parent[step.getKey()];
-               return step;
+               List<CLoc> steps = new List<CLoc>();
+               for (CLoc s = l; s != start; s = parent[s.getKey()]) steps.Insert(0, s);
+               return steps;
             }
             if (l != start && !pass(l)) continue;
             foreach (CLoc n in g.neighbours(l)) {
@@ -104,6 +103,12 @@ namespace EmpireHost {
             }
          }
          return null;
+      }
+
+      /// <summary>The first step from the unit towards the nearest square where found holds.</summary>
+      private static CLoc search(Game g, CUnit u, Func<CLoc, bool> found, Func<CLoc, bool> pass, out CLoc target) {
+         List<CLoc> steps = path(g, u.getLoc(), found, pass, out target);
+         return steps == null ? null : steps[0];
       }
 
       /// <summary>The first step towards goal; when goal can't be reached, towards the reachable square
@@ -327,26 +332,10 @@ namespace EmpireHost {
       /// <summary>A path over the terrain a movement class ("L", "S", "A", "O") moves on, whatever
       /// units stand there: the squares after from, up to to. Null when there is none.</summary>
       public static List<CLoc> terrainPath(Game g, CLoc from, CLoc to, string lsa) {
-         Func<CLoc, bool> pass = l => lsa == "L" ? g.isLand(l) : lsa == "S" ? !g.isLand(l) || g.cityAt(l) != null : true;
-         Dictionary<string, CLoc> parent = new Dictionary<string, CLoc>();
-         Queue<CLoc> todo = new Queue<CLoc>();
-         parent[from.getKey()] = null;
-         todo.Enqueue(from);
-         while (todo.Count > 0) {
-            CLoc l = todo.Dequeue();
-            if (l.areEqual(to)) {
-               List<CLoc> path = new List<CLoc>();
-               for (CLoc s = l; !s.areEqual(from); s = parent[s.getKey()]) path.Insert(0, s);
-               return path;
-            }
-            if (l != from && !pass(l)) continue;
-            foreach (CLoc n in g.neighbours(l)) {
-               if (parent.ContainsKey(n.getKey())) continue;
-               parent[n.getKey()] = l;
-               todo.Enqueue(n);
-            }
-         }
-         return null;
+         if (from.areEqual(to)) return new List<CLoc>();
+         CLoc target;
+         return path(g, from, l => l.areEqual(to),
+                     l => lsa == "L" ? g.isLand(l) : lsa == "S" ? !g.isLand(l) || g.cityAt(l) != null : true, out target);
       }
    }
 }
