@@ -164,7 +164,8 @@ IN 1 3 1
          run.play(60);
          Assert.DoesNotContain("Exception", run.log(0));
          Assert.DoesNotContain("Exception", run.log(1));
-         Assert.NotEmpty(run.game_.units_.Where(u => u.owner_ == 1 && u is CProducerUnit));
+         Assert.Matches(@"T\d+ P0 \S+ execute", run.printout());
+         Assert.Matches(@"T\d+ P1 \S+ execute", run.printout());
       }
 
       private static string AppContext() {
