@@ -107,6 +107,14 @@ DE 1 14 3
       }
 
       [Fact]
+      public void NukeIsLaunchedAtAnEnemyCityAndDetonates() {
+         GameRun run = new GameRun(File.ReadAllText(Path.Combine(AppContext(), "forces.map"))).ai(0, "Standard").start();
+         Assert.True(run.playUntil(() => run.printout().Contains("detonation at 21,11"), 25));
+         Assert.Null(run.at(21, 11));
+         Assert.Matches(@"NU#\d+@\S+ execute REE -> SS", run.printout());
+      }
+
+      [Fact]
       public void SightedEnemyDrawsItsRoeReaction() {
          GameRun run = new GameRun(FORCES).ai(0, "Standard").start();
          run.play(1);
