@@ -41,6 +41,7 @@ namespace EmpireHost {
 
       public readonly int width_;
       public readonly int height_;
+      public readonly CMapUtil mapUtil_;
       private readonly bool[,] land_;
       public readonly bool[,] roads_;
       public readonly bool[,] mines_;
@@ -75,6 +76,7 @@ namespace EmpireHost {
          }
          height_ = grid.Count;
          width_ = grid.Max(l => l.Length);
+         mapUtil_ = new CMapUtil(width_, height_, false, false);
          land_ = new bool[width_, height_];
          roads_ = new bool[width_, height_];
          mines_ = new bool[width_, height_];
@@ -296,11 +298,11 @@ namespace EmpireHost {
          return u;
       }
 
-      private bool hasRoom(CUnit host, CUnit u) {
+      internal bool hasRoom(CUnit host, CUnit u) {
          return ((UnitType)host.entry_).carries((UnitType)u.entry_) && host.cunits_.Count < host.entry_.capacity();
       }
 
-      private void board(CUnit u, CUnit host) {
+      internal void board(CUnit u, CUnit host) {
          leaveHost(u);
          u.host_ = host.gid_;
          u.stackLayer_ = 0;
@@ -309,7 +311,7 @@ namespace EmpireHost {
          setLoc(u, host.getLoc());
       }
 
-      private void leaveHost(CUnit u) {
+      internal void leaveHost(CUnit u) {
          if (u.host_ == 0) return;
          CUnit host = byId(u.host_);
          if (host != null) host.cunits_.Remove(u.gid_);
@@ -556,8 +558,8 @@ namespace EmpireHost {
 
       public IEnumerable<CLoc> neighbours(CLoc l) {
          for (int dir = 0; dir < 8; dir++) {
-            int x = l.x + CMapUtil.XDir(dir), y = l.y + CMapUtil.YDir(dir);
-            if (x >= 0 && y >= 0 && x < width_ && y < height_) yield return new CLoc(x, y);
+            CLoc n = mapUtil_.getLocationFromDir(l, dir, 1);
+            if (n != null) yield return n;
          }
       }
 
@@ -596,8 +598,7 @@ namespace EmpireHost {
       }
 
       public List<CUnit> getUnitsInRange(int position, string level, CLoc loc, int range) {
-         CMapUtil mu = new CMapUtil(width_, height_, false, false);
-         return units_.Where(u => u.host_ == 0 && u.level_ == level && mu.getLocRange(loc, u.getLoc()) <= range).ToList();
+         return units_.Where(u => u.host_ == 0 && u.level_ == level && mapUtil_.getLocRange(loc, u.getLoc()) <= range).ToList();
       }
 
       public List<CLoc> buildPath(int position, CLoc from, CLoc to, string utype) {
@@ -616,20 +617,12 @@ namespace EmpireHost {
          return topAt(loc).Where(u => u.owner_ == owner);
       }
 
-      internal void boardUnit(CUnit u, CUnit host) {
-         board(u, host);
-      }
-
       internal void moveUnit(CUnit u, CLoc to) {
          leaveHost(u);
          setLoc(u, to);
          if (slots_[u.owner_].ai_ != null) see(slots_[u.owner_], true);
          CUnit host = ownAt(to, u.owner_).FirstOrDefault(h => h != u && (h is CProducerUnit || !u.entry_.isAir()) && hasRoom(h, u));
          if (host != null) board(u, host);
-      }
-
-      internal bool roomFor(CUnit host, CUnit u) {
-         return hasRoom(host, u);
       }
 
       internal void takeCity(CProducerUnit city, CUnit u) {
@@ -639,10 +632,6 @@ namespace EmpireHost {
       internal void constructed(CUnit by, CUnit made) {
          slots_[by.owner_].built_.Add(new CProductionReportData { rtype_ = "PC", pkey_ = by.gid_, ckey_ = made.gid_ });
          out_.WriteLine("T" + turn_ + " P" + by.owner_ + " " + by + " built " + made);
-      }
-
-      internal void takeOff(CUnit u) {
-         leaveHost(u);
       }
 
       /// <summary>Everything on the square is destroyed, and the square is wasteland.</summary>

@@ -56,10 +56,6 @@ namespace EmpireHost {
          u.ord_ = new COrder("NO");
       }
 
-      private static int range(Game g, CLoc a, CLoc b) {
-         return Math.Max(Math.Abs(a.x - b.x), Math.Abs(a.y - b.y));
-      }
-
       /// <summary>Whether u may pass through a square: no foreign unit there, and terrain it moves on
       /// or an own city.</summary>
       private static bool canPass(Game g, CUnit u, CLoc n) {
@@ -76,7 +72,7 @@ namespace EmpireHost {
       private static bool canEnd(Game g, CUnit u, CLoc n) {
          if (canPass(g, u, n)) return true;
          if (g.foreignAt(n, u).Any()) return true;
-         return g.ownAt(n, u.owner_).Any(h => g.roomFor(h, u));
+         return g.ownAt(n, u.owner_).Any(h => g.hasRoom(h, u));
       }
 
       /// <summary>Breadth-first search from start, passing squares where pass holds: the squares after
@@ -117,11 +113,11 @@ namespace EmpireHost {
          CLoc target;
          CLoc step = search(g, u, l => l.areEqual(goal) && canEnd(g, u, l), l => canPass(g, u, l), out target);
          if (step != null) return step;
-         int best = range(g, u.getLoc(), goal);
+         int best = g.mapUtil_.getLocRange(u.getLoc(), goal);
          CLoc nearest = null;
          search(g, u, l => {
-            if (canPass(g, u, l) && range(g, l, goal) < best) {
-               best = range(g, l, goal);
+            if (canPass(g, u, l) && g.mapUtil_.getLocRange(l, goal) < best) {
+               best = g.mapUtil_.getLocRange(l, goal);
                nearest = l;
             }
             return false;
@@ -164,7 +160,7 @@ namespace EmpireHost {
 
       /// <summary>Goes to goal (or next to it, when adjacent is set) by the shortest path.</summary>
       private static string moveTo(Game g, CUnit u, CLoc goal, bool adjacent) {
-         Func<bool> there = () => adjacent ? range(g, u.getLoc(), goal) <= 1 : u.getLoc().areEqual(goal);
+         Func<bool> there = () => adjacent ? g.mapUtil_.getLocRange(u.getLoc(), goal) <= 1 : u.getLoc().areEqual(goal);
          if (there()) {
             if (!adjacent) done(u);
             return "SS";
@@ -240,7 +236,7 @@ namespace EmpireHost {
          CProducerUnit city = g.byId(u.host_) as CProducerUnit;
          if (city == null) return "FA";
          foreach (CUnit c in city.cunits_.Select(g.byId).ToList()) {
-            if (c != u && g.roomFor(u, c)) g.boardUnit(c, u);
+            if (c != u && g.hasRoom(u, c)) g.board(c, u);
          }
          return "SS";
       }
@@ -248,13 +244,13 @@ namespace EmpireHost {
       /// <summary>Goes aboard the named transport.</summary>
       private static string loadOnto(Game g, CUnit u) {
          CUnit tr = g.byId(u.ord_.gid_);
-         if (tr == null || tr.owner_ != u.owner_ || !g.roomFor(tr, u)) {
+         if (tr == null || tr.owner_ != u.owner_ || !g.hasRoom(tr, u)) {
             done(u);
             return "FA";
          }
          if (u.getLoc().areEqual(tr.getLoc())) {
             done(u);
-            g.boardUnit(u, tr);
+            g.board(u, tr);
             return "SS";
          }
          string r = moveTo(g, u, tr.getLoc(), false);
@@ -283,7 +279,7 @@ namespace EmpireHost {
       private static string rangeFire(Game g, CUnit u, CLoc at) {
          done(u);
          CUnit d = g.foreignAt(at, u).FirstOrDefault(f => !(f is CProducerUnit));
-         if (u.fired_ || d == null || range(g, u.getLoc(), at) > u.entry_.rfRange() || !u.entry_.canRangeFireAttack(d.utype_)) return "FA";
+         if (u.fired_ || d == null || g.mapUtil_.getLocRange(u.getLoc(), at) > u.entry_.rfRange() || !u.entry_.canRangeFireAttack(d.utype_)) return "FA";
          u.fired_ = true;
          g.log("P" + u.owner_ + " " + u + " fires at " + d);
          if (((UnitType)u.entry_).attack_ >= ((UnitType)d.entry_).defence_) g.destroy(d);
@@ -323,7 +319,7 @@ namespace EmpireHost {
             done(u);
             return "FA";
          }
-         g.takeOff(u);
+         g.leaveHost(u);
          u.level_ = ((UnitType)u.entry_).level_;
          if (u.level_ != "O" || !((UnitType)u.entry_).isOrbital()) done(u);
          return "SS";
