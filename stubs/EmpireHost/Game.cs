@@ -352,6 +352,8 @@ namespace EmpireHost {
                s.events_.Enqueue(new CGameEvent("NUE") { gid_ = city.gid_, unit_ = city });
             } else if (s.pos_ == old) {
                s.events_.Enqueue(new CGameEvent("DOE") { gid_ = city.gid_ });
+               s.known_.Remove(city.gid_);
+               sight(s, city, true);
             } else if (s.known_.ContainsKey(city.gid_)) {
                CUpdate cu = new CUpdate { gid_ = city.gid_ };
                cu.updates_["OW"] = Convert.ToString(owner);
@@ -383,6 +385,10 @@ namespace EmpireHost {
          };
       }
 
+      private string squareCode(int x, int y) {
+         return terrain(x, y) + (roads_[x, y] ? "r" : "") + (mines_[x, y] ? "m" : "") + (waste_[x, y] ? "w" : "");
+      }
+
       private CUnit snapshot(CUnit u) {
          CUnit s = u is CProducerUnit ? new CProducerUnit { name_ = ((CProducerUnit)u).name_ } : new CUnit();
          s.gid_ = u.gid_;
@@ -407,20 +413,22 @@ namespace EmpireHost {
                for (int dy = -1; dy <= 1; dy++) {
                   int x = own.getLoc().x + dx, y = own.getLoc().y + dy;
                   if (x < 0 || y < 0 || x >= width_ || y >= height_ || !done.Add(x + "," + y)) continue;
-                  string code = terrain(x, y) + (roads_[x, y] ? "r" : "") + (mines_[x, y] ? "m" : "") + (waste_[x, y] ? "w" : "");
-                  if (s.seen_[x, y] != code) {
-                     s.seen_[x, y] = code;
+                  if (s.seen_[x, y] != squareCode(x, y)) {
+                     s.seen_[x, y] = squareCode(x, y);
                      if (tell) s.events_.Enqueue(new CGameEvent("MLE") { locInfo_ = locInfo(x, y) });
                   }
-                  foreach (CUnit f in topAt(new CLoc(x, y)).Where(u => u.owner_ != s.pos_).ToList()) {
-                     string key = f.getLoc().getKey() + "|" + f.owner_ + "|" + f.utype_ + "|" + f.level_ + "|" + turn_;
-                     if (s.known_.ContainsKey(f.gid_) && s.known_[f.gid_] == key) continue;
-                     s.known_[f.gid_] = key;
-                     if (tell) s.events_.Enqueue(new CGameEvent("NUE") { gid_ = f.gid_, unit_ = snapshot(f) });
-                  }
+                  foreach (CUnit f in topAt(new CLoc(x, y)).Where(u => u.owner_ != s.pos_).ToList()) sight(s, f, tell);
                }
             }
          }
+      }
+
+      /// <summary>A player sees a foreign unit: a "NUE" (when tell is set) unless it knows it as it is.</summary>
+      private void sight(Slot s, CUnit f, bool tell) {
+         string key = f.getLoc().getKey() + "|" + f.owner_ + "|" + f.utype_ + "|" + f.level_ + "|" + turn_;
+         if (s.known_.ContainsKey(f.gid_) && s.known_[f.gid_] == key) return;
+         s.known_[f.gid_] = key;
+         if (tell) s.events_.Enqueue(new CGameEvent("NUE") { gid_ = f.gid_, unit_ = snapshot(f) });
       }
 
       private void seeAll() {
@@ -634,11 +642,21 @@ namespace EmpireHost {
          out_.WriteLine("T" + turn_ + " P" + by.owner_ + " " + by + " built " + made);
       }
 
-      /// <summary>Everything on the square is destroyed, and the square is wasteland.</summary>
+      /// <summary>Everything on the square is destroyed, and the square is wasteland; each player that
+      /// has seen the square is told its new state.</summary>
       internal void detonate(CLoc at) {
          out_.WriteLine("T" + turn_ + " detonation at " + at);
          foreach (CUnit u in topAt(at).ToList()) destroy(u);
          waste_[at.x, at.y] = true;
+         foreach (Slot s in aiSlots().Where(s => s.seen_[at.x, at.y] != null)) {
+            s.seen_[at.x, at.y] = squareCode(at.x, at.y);
+            s.events_.Enqueue(new CGameEvent("MLE") { locInfo_ = locInfo(at.x, at.y) });
+         }
+      }
+
+      /// <summary>Whether a unit other than u is in orbit above loc: there is room for one.</summary>
+      internal bool orbitTaken(CLoc loc, CUnit u) {
+         return topAt(loc).Any(o => o != u && o.level_ == "O");
       }
 
       internal void log(string text) {

@@ -57,10 +57,10 @@ namespace EmpireHost {
       }
 
       /// <summary>Whether u may pass through a square: no foreign unit there, and terrain it moves on
-      /// or an own city.</summary>
+      /// or an own city; in orbit, no other unit in orbit there.</summary>
       private static bool canPass(Game g, CUnit u, CLoc n) {
          if (g.foreignAt(n, u).Any()) return false;
-         if (u.level_ == "O") return true;
+         if (u.level_ == "O") return !g.orbitTaken(n, u);
          CProducerUnit city = g.cityAt(n);
          if (city != null) return city.owner_ == u.owner_;
          if (u.entry_.isLand()) return g.isLand(n);
@@ -313,9 +313,10 @@ namespace EmpireHost {
          return "SS";
       }
 
-      /// <summary>A landed unit takes off; an orbital one goes into orbit, where its launch order stands.</summary>
+      /// <summary>A landed unit takes off; an orbital one goes into orbit, where its launch order stands,
+      /// unless another unit is in orbit there.</summary>
       private static string launch(Game g, CUnit u) {
-         if (!u.landed_) {
+         if (!u.landed_ || (((UnitType)u.entry_).level_ == "O" && g.orbitTaken(u.getLoc(), u))) {
             done(u);
             return "FA";
          }

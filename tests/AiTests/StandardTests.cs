@@ -1,6 +1,8 @@
 using System.IO;
 using System.Linq;
 using System.Xml.Linq;
+using com.zennedex.empire.common.game.map;
+using com.zennedex.empire.ai.common.player;
 using com.zennedex.empire.common.game.unit;
 using Xunit;
 
@@ -108,10 +110,20 @@ DE 1 14 3
 
       [Fact]
       public void NukeIsLaunchedAtAnEnemyCityAndDetonates() {
-         GameRun run = new GameRun(File.ReadAllText(Path.Combine(AppContext(), "forces.map"))).ai(0, "Standard").start();
-         Assert.True(run.playUntil(() => run.printout().Contains("detonation at 21,11"), 25));
-         Assert.Null(run.at(21, 11));
+         // The enemy city is on the AI's home land mass, which loses it with the detonation.
+         GameRun run = new GameRun(@"
+.........
+.0++++1..
+.++++++..
+.........
+NU 0 1 1
+IN 0 2 2
+FT 1 6 1
+").ai(0, "Standard").start();
+         Assert.True(run.playUntil(() => run.printout().Contains("detonation at 6,1"), 20));
+         Assert.Null(run.at(6, 1));
          Assert.Matches(@"NU#\d+@\S+ execute REE -> SS", run.printout());
+         run.play(3);
       }
 
       [Fact]
@@ -163,6 +175,26 @@ IN 1 3 1
          XElement player = saved(run);
          Assert.DoesNotContain(gid, missionTargets(player, "S_NCAP"));
          Assert.Contains(gid, missionTargets(player, "S_ECAP"));
+      }
+
+      [Fact]
+      public void PlaysOnAfterLosingACityAndSeesItsTaker() {
+         // P0's second city is out of the sight of its other city when P1 takes it.
+         GameRun run = new GameRun(@"
+.........
+.0++++0..
+.+++++++.
+.........
+....+....
+.........
+IN 1 4 4
+").ai(0, "Standard").start();
+         run.play(1);
+         CProducerUnit city = (CProducerUnit)run.at(6, 1);
+         run.game_.takeCity(city, run.game_.units_.First(u => u.owner_ == 1));
+         run.play(3);
+         CUnit seen = ((AIPlayerData)run.game_.slots_[0].ai_).getHostAtLoc(new CLoc(6, 1), "L", 0);
+         Assert.Equal(1, seen.owner_);
       }
 
       [Fact]
