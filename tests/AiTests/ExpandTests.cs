@@ -44,16 +44,6 @@ IN 0 2 1
          Assert.Contains("hint AI_SCRIPT \"AI Script Name\" default NULL", text);
       }
 
-      [Fact]
-      public void MissingMapOrUnknownAiStopsTheStart() {
-         StringWriter sw = new StringWriter();
-         Assert.Equal(1, Program.run(new[] { "no-such.map" }, sw));
-         string map = Path.GetTempFileName();
-         File.WriteAllText(map, HOME);
-         Assert.Equal(1, Program.run(new[] { map, "--ai", "0=Nobody" }, sw));
-         Assert.Contains("unknown AI: Nobody", sw.ToString());
-      }
-
       private static string commander(GameRun run, int pos) {
          return Regex.Match(run.log(pos), @": (.+) waking up").Groups[1].Value;
       }

@@ -199,7 +199,7 @@ IN 1 4 4
 
       [Fact]
       public void BothAisPlaySixtyTurnsOfOneMap() {
-         string map = File.ReadAllText(Path.Combine(AppContext(), "islands.map"));
+         string map = File.ReadAllText(Path.Combine(mapsFolder(), "islands.map"));
          GameRun run = new GameRun(map).ai(0, "Expand").ai(1, "Standard").start();
          run.play(60);
          Assert.DoesNotContain("Exception", run.log(0));
@@ -208,7 +208,7 @@ IN 1 4 4
          Assert.Matches(@"T\d+ P1 \S+ execute", run.printout());
       }
 
-      private static string AppContext() {
+      private static string mapsFolder() {
          return Path.Combine(System.AppContext.BaseDirectory, "maps");
       }
    }
