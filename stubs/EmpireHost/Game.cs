@@ -352,7 +352,6 @@ namespace EmpireHost {
                s.events_.Enqueue(new CGameEvent("NUE") { gid_ = city.gid_, unit_ = city });
             } else if (s.pos_ == old) {
                s.events_.Enqueue(new CGameEvent("DOE") { gid_ = city.gid_ });
-               s.known_.Remove(city.gid_);
                sight(s, city, true);
             } else if (s.known_.ContainsKey(city.gid_)) {
                CUpdate cu = new CUpdate { gid_ = city.gid_ };
@@ -385,10 +384,6 @@ namespace EmpireHost {
          };
       }
 
-      private string squareCode(int x, int y) {
-         return terrain(x, y) + (roads_[x, y] ? "r" : "") + (mines_[x, y] ? "m" : "") + (waste_[x, y] ? "w" : "");
-      }
-
       private CUnit snapshot(CUnit u) {
          CUnit s = u is CProducerUnit ? new CProducerUnit { name_ = ((CProducerUnit)u).name_ } : new CUnit();
          s.gid_ = u.gid_;
@@ -413,14 +408,19 @@ namespace EmpireHost {
                for (int dy = -1; dy <= 1; dy++) {
                   int x = own.getLoc().x + dx, y = own.getLoc().y + dy;
                   if (x < 0 || y < 0 || x >= width_ || y >= height_ || !done.Add(x + "," + y)) continue;
-                  if (s.seen_[x, y] != squareCode(x, y)) {
-                     s.seen_[x, y] = squareCode(x, y);
-                     if (tell) s.events_.Enqueue(new CGameEvent("MLE") { locInfo_ = locInfo(x, y) });
-                  }
+                  look(s, x, y, tell);
                   foreach (CUnit f in topAt(new CLoc(x, y)).Where(u => u.owner_ != s.pos_).ToList()) sight(s, f, tell);
                }
             }
          }
+      }
+
+      /// <summary>A player looks at a square: an "MLE" (when tell is set) if it changed since it last looked.</summary>
+      private void look(Slot s, int x, int y, bool tell) {
+         string code = terrain(x, y) + (roads_[x, y] ? "r" : "") + (mines_[x, y] ? "m" : "") + (waste_[x, y] ? "w" : "");
+         if (s.seen_[x, y] == code) return;
+         s.seen_[x, y] = code;
+         if (tell) s.events_.Enqueue(new CGameEvent("MLE") { locInfo_ = locInfo(x, y) });
       }
 
       /// <summary>A player sees a foreign unit: a "NUE" (when tell is set) unless it knows it as it is.</summary>
@@ -648,10 +648,7 @@ namespace EmpireHost {
          out_.WriteLine("T" + turn_ + " detonation at " + at);
          foreach (CUnit u in topAt(at).ToList()) destroy(u);
          waste_[at.x, at.y] = true;
-         foreach (Slot s in aiSlots().Where(s => s.seen_[at.x, at.y] != null)) {
-            s.seen_[at.x, at.y] = squareCode(at.x, at.y);
-            s.events_.Enqueue(new CGameEvent("MLE") { locInfo_ = locInfo(at.x, at.y) });
-         }
+         foreach (Slot s in aiSlots().Where(s => s.seen_[at.x, at.y] != null)) look(s, at.x, at.y, true);
       }
 
       /// <summary>Whether a unit other than u is in orbit above loc: there is room for one.</summary>
