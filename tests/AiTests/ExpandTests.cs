@@ -100,6 +100,47 @@ IN 0 2 1
          Assert.Contains("attacks IN#", run.printout());
       }
 
+      // The first city is the wings' origin: a smaller y is north, a smaller x east, and a distance
+      // of half the map or more counts the other way round.
+      private const string WINGS_FAR_SOUTH = @"
+............
+.....0..0...
+.+++++++++..
+.++0++++++..
+.+++++++++..
+............
+FI 0 5 1
+";
+
+      private const string WINGS_FAR_NORTH = @"
+............
+......0.....
+.++++++++++.
+.0+++++++++.
+.++++++++++.
+.++++++++++.
+.++++++++++.
+.++++++++++.
+.++++++++++.
+.++++++++++.
+.++++++0+++.
+............
+FI 0 6 1
+";
+
+      [Theory]
+      [InlineData(WINGS_FAR_SOUTH, 2, 3)]
+      [InlineData(WINGS_FAR_NORTH, 3, 2)]
+      public void WingGroupsAreBasedInTheirDirectionAndOrderedOnceATurn(string map, int northWest, int southEast) {
+         GameRun run = new GameRun(map).ai(0, "Expand").start();
+         run.play(3);
+         string bases = string.Join(" ", Regex.Matches(run.log(0), @"Setting Base City (\d+) for Wing Group (\d)")
+            .Select(m => m.Groups[2].Value + "=" + m.Groups[1].Value));
+         Assert.Equal($"0={northWest} 1={northWest} 2={northWest} 4={southEast} 5={southEast} 6={southEast}", bases);
+         // The fighter, in group 0, is sent towards its base once in each turn.
+         Assert.Equal(3, Regex.Matches(run.log(0), "Checking Wing Base :").Count);
+      }
+
       [Fact]
       public void ImmuneHintAsksForDrainImmunity() {
          GameRun immune = new GameRun(HOME).ai(0, "Expand", "IMMUNE=TRUE");

@@ -40,6 +40,10 @@ IN 0 3 2
          Assert.True(File.Exists(Path.Combine(run.logDir_, "save-3.xml")));
          Assert.NotEqual(0, run.owner(9, 1));
          Assert.True(run.playUntil(() => run.owner(9, 1) == 0, 20));
+         if (ai == "Expand") {
+            // The conquered island's stage city gathers its infantry, and the first one in is dropped.
+            Assert.True(run.playUntil(() => run.log(0).Contains("Removing Inf"), 10));
+         }
       }
 
       /// <summary>Asks position 0 to hold as soon as it has carried out its first order.</summary>

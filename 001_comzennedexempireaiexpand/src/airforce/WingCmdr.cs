@@ -126,7 +126,7 @@ namespace com.zennedex.empire.ai.expand.airforce {
           // than its holder. The diagonal slots need both distances to be larger.
           switch (n) {
             case (0):
-              if (north && newbases[n] == null || disty > ndisty)
+              if (north && (newbases[n] == null || disty > ndisty))
                 newbases[n] = cpu;
               break;
             case (1):
@@ -138,15 +138,15 @@ namespace com.zennedex.empire.ai.expand.airforce {
                 newbases[n] = cpu;
               break;
             case (2):
-              if (!east && newbases[n] == null || distx > ndistx)
+              if (!east && (newbases[n] == null || distx > ndistx))
                 newbases[n] = cpu;
               break;
             case (6):
-              if (east && newbases[n] == null || distx > ndistx)
+              if (east && (newbases[n] == null || distx > ndistx))
                 newbases[n] = cpu;
               break;
             case (4):
-              if (!north && newbases[n] == null || disty > ndisty)
+              if (!north && (newbases[n] == null || disty > ndisty))
                 newbases[n] = cpu;
               break;
             case (3):

@@ -492,7 +492,7 @@ namespace com.zennedex.empire.ai.expand.island
 					CUnit u = player_.getUnit(gid);
 					if(u is null)
 						infantry_.Remove(gid);
-					else
+					else if(infantry_.ContainsKey(gid))
 						player_.setAndExecuteUnitOrder(u.gid_, new COrder("NO"));
 				}
 			}
@@ -736,7 +736,7 @@ namespace com.zennedex.empire.ai.expand.island
 						while(!bin.reachedEndTag(LIST_TAG))
 						{
 							IslandCityInfo n = new IslandCityInfo(bin);
-							val.Add(n);
+							val.Add(decoded(n));
 						}
 					}
 					bin.endTag(LIST_TAG);
@@ -791,10 +791,23 @@ namespace com.zennedex.empire.ai.expand.island
 				while(!bin.reachedEndTag(tag))
 				{
 					IslandCityInfo n = new IslandCityInfo(bin);
-					dic.Add(n.gid_, n);
+					dic.Add(n.gid_, decoded(n));
 				}
 			}
 			bin.endTag(tag);
+		}
+		
+		/// <summary>
+		/// A city's entry in stageables_ or notStageables_ is the same object as in cowned_ or cneed_,
+		/// so a stage flag set through one is seen through the other.
+		/// </summary>
+		private IslandCityInfo decoded(IslandCityInfo n)
+		{
+			if(cowned_.ContainsKey(n.gid_))
+				return cowned_[n.gid_];
+			if(cneed_.ContainsKey(n.gid_))
+				return cneed_[n.gid_];
+			return n;
 		}
 	}
 }

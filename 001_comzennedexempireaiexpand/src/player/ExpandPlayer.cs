@@ -129,8 +129,6 @@ namespace com.zennedex.empire.ai.expand.player {
                wingCmdr_.update();
 
                setProgress((uint)9500);
-
-               wingCmdr_.update();
             }
          } catch (Exception e) {
             elogger_.info(e);
