@@ -86,12 +86,12 @@ public class StandardAI : AIPlayerFactory
 	private static readonly String[] leaders_ = new String[]
 	{
 		"Napoleon", "Sun Tzu", "Lysander", "Ghengis Khan", "Caesar", "Scipio", "Lee",
-		"Charlemagne", "Spartacus", "Subotai Ba'atur", "Alexander", "Napoleon", "Hannibal",
+		"Charlemagne", "Spartacus", "Subotai Ba'atur", "Alexander", "Hannibal",
 		"Alexander the Great", "Uesugi Kenshin", "Takeda Shingen", "Ike", "TemuJin", "Alaric",
 		"Zhukov", "Richard", "Heinz Guderian", "Octavian", "Hadrian", "Patton", "Gustavus",
 		"Von Wallenstein", "Frederick the Great", "Rommel", "Eugene of Savoy", "Henry V",
 		"Tokugawa Ieyasu", "Tamerlane", "Techumsah", "Longstreet", "Bismark", "Phillip Augustus",
-		"MacArthur", "Yamamoto", "Belisarius", "Heinz Guderian", "George Washington", "Montgomery",
+		"MacArthur", "Yamamoto", "Belisarius", "George Washington", "Montgomery",
 		"Monteczuma", "Oda Nobunago", "Crassus", "Turenne", "Marius", "Lucullus", "Tigranes",
 		"Darius III", "Varro", "Khan", "Hoss", "Adam", "Ben", "Little Joe", "Mobray", "Vader",
 		"Yo Mama", "Slade", "Kaiser"

@@ -215,7 +215,7 @@ namespace com.zennedex.empire.ai.standard
                 foreach (var u in spots_) {
                     CLoc t = u.getLoc();
                     if (lm.HasLand(t)) {
-                        if (NoOtherSubAssigned(t)) {
+                        if (NoOtherSubAssigned(t, a_sub)) {
                             if (u.entry_.isCity()) {
                                 // A city counts only when no real target is stored, or when it is
                                 // that same target and passes PortCheck.
@@ -323,12 +323,11 @@ namespace com.zennedex.empire.ai.standard
             return loc;//if we can't find anything.
         }
 
-        private bool NoOtherSubAssigned(CLoc loc)
+        private bool NoOtherSubAssigned(CLoc loc, SAIUnit a_sub)
         {
             foreach (var su in m_subs.Values) {
-                // Every sub in m_subs is checked, the caller included. Any r_loc equal to loc
-                // blocks it.
-                if (su.r_loc != null && loc.areEqual(su.r_loc))
+                // Every other sub in m_subs is checked. Any r_loc equal to loc blocks it.
+                if (su != a_sub && su.r_loc != null && loc.areEqual(su.r_loc))
                     return false;
             }
             return true;

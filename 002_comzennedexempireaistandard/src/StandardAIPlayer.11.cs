@@ -585,7 +585,7 @@ namespace com.zennedex.empire.ai.standard
 			// CT_LEVEL/1/LEVEL_SUB and CT_DIST/3/"3".
 			if (GetCurvedBracketedString(1, j, tempUse.s))
 			{
-				if (j.s.ToCharArray()[0] == 'A') use_and = true;
+				if (j.s.StartsWith('A')) use_and = true;
 			}
 
 			RoeConditionSet rcs = new RoeConditionSet(use_and);
@@ -699,7 +699,7 @@ namespace com.zennedex.empire.ai.standard
 						case "CT_HOSTED":
 							// Only the first character counts: any value starting with 'T' is
 							// TRUE, and every other value is FALSE.
-							if (j.s.ToCharArray()[0] == 'T')
+							if (j.s.StartsWith('T'))
 							{
 								valuation = "TRUE";
 							}
@@ -709,7 +709,7 @@ namespace com.zennedex.empire.ai.standard
 							}
 							break;
 						case "CT_UNITS":
-							if (j.s.ToCharArray()[0] == 'T')
+							if (j.s.StartsWith('T'))
 							{
 								valuation = "TRUE";
 							}

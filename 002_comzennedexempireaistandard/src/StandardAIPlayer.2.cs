@@ -443,10 +443,11 @@ namespace com.zennedex.empire.ai.standard
                             {
                                 break;
                             }
-                            // Unlike the on-shore case, a granted request (3) ends the loop
-                            // without adding to attack_count.
+                            // Unlike the on-shore case, a granted request (3) ends the loop; it
+                            // still counts, so the transports wait for the queued attacker.
                             if (cfs == 3)
                             {
+                                ++attack_count;
                                 break;
                             }
                             RemoveType(att_types[0], att_types);
@@ -549,6 +550,9 @@ namespace com.zennedex.empire.ai.standard
             List<string> types = GetUnitTypes(mission_sel);
             LandMass lm = LocBelongsToLM(cm.m_staging_loc);
             int attack_count = 0;
+            // BadMatches is kept for the whole call, so a rejected unit is not picked again and
+            // the three-reject limit ends the search.
+            Dictionary<UInt32, SAIUnit> BadMatches = new Dictionary<UInt32, SAIUnit>();
             // With no transports yet the quota falls back to NumAttackers instead of zero.
             while (attack_count < NumAttackers * (cm.NumTransports() > 0 ? cm.NumTransports():1))
             {
@@ -558,9 +562,6 @@ namespace com.zennedex.empire.ai.standard
                 if (types.Count > 0) sai = UM_FindUnusedUnitOnTR(cm, types);
                 if (sai != null) have_one = true;
                 int i = 0;
-                // BadMatches is rebuilt on every pass, so the three-reject limit applies to a
-                // single unit search, not to the whole call.
-                Dictionary<UInt32, SAIUnit> BadMatches = new Dictionary<UInt32, SAIUnit>();
                 while (sai == null && i < types.Count && 3 > BadMatches.Count)
                 {
                     UM_Result res = UM_RequestUnit("OffShoreAdditionalAtt1", types[i], true, lm.GetId(), true, cm.m_staging_loc_tr, tr,BadMatches,
@@ -624,6 +625,7 @@ namespace com.zennedex.empire.ai.standard
             int sup_count = cm.NumLandSupport();
             List<string> types = GetUnitTypes(mission_sel);
             LandMass lm = LocBelongsToLM(cm.m_staging_loc);
+            Dictionary<UInt32, SAIUnit> BadMatches = new Dictionary<UInt32, SAIUnit>();
             while (sup_count < NumSupport )
             {
                 int tr = 1;
@@ -632,7 +634,6 @@ namespace com.zennedex.empire.ai.standard
                 if (types.Count > 0) sai = UM_FindUnusedUnitOnTR(cm, types);
                 if (sai != null) have_one = true;
                 int i = 0;
-                Dictionary<UInt32, SAIUnit> BadMatches = new Dictionary<UInt32, SAIUnit>();
                 while (sai == null && i < types.Count && 3 > BadMatches.Count)
                 {
                     UM_Result res = UM_RequestUnit("OffShoreLandSupport1", types[i], true, lm.GetId(), true, cm.m_staging_loc_tr, tr,BadMatches,
@@ -695,13 +696,13 @@ namespace com.zennedex.empire.ai.standard
             List<string> types = GetUnitTypes(mission_sel);
             // Escorts are searched in the sea mass of m_landing_zone_tr; lm must not be null.
             LandMass lm = LocBelongsToSM(cm.m_landing_zone_tr);
+            Dictionary<UInt32, SAIUnit> BadMatches = new Dictionary<UInt32, SAIUnit>();
 
             while (sup_count < NumSupport )
             {
                 int tr = 1;
                 SAIUnit sai = null;
                 int i = 0;
-                Dictionary<UInt32, SAIUnit> BadMatches = new Dictionary<UInt32, SAIUnit>();
                 while (i < types.Count && 3 > BadMatches.Count)
                 {
                     UM_Result res = UM_RequestUnit("OffShoreNavalSupport", types[i], false, lm.GetId(), true, cm.m_landing_zone_tr, tr,
@@ -709,7 +710,7 @@ namespace com.zennedex.empire.ai.standard
                     sai = res.saiu_;
                     tr = res.res_;
 
-                    if (sai != null && sai.unit_.entry_.mvr() > 0 && !cm.m_staging_loc_tr.areEqual(sai.unit_.getLoc()))
+                    if (sai != null && sai.unit_.entry_.mvr() > 0 && !cm.m_landing_zone_tr.areEqual(sai.unit_.getLoc()))
                     {
                         if (!GetUnitPath(sai,cm.m_landing_zone_tr))
                         {

@@ -306,8 +306,8 @@ namespace com.zennedex.empire.ai.standard
                         else
                         {
                             // Missions that still have no units go back into remote_rally under
-                            // their own objective_uid, not under the rally key they were filed
-                            // under. The indexer needs that key to be present.
+                            // their rally key, which is their objective_uid (SortLandOrOffshore
+                            // files them so).
                             List<CaptureMission> rp_list = remote_rally[cm.objective_uid];
                             rp_list.Add(cm);
                         }

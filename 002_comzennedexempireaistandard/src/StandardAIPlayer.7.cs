@@ -751,7 +751,7 @@ namespace com.zennedex.empire.ai.standard
 						}
 					}
 				}
-				if (ok) possibles.Add(L2);
+				if (ok && close_enough) possibles.Add(L2);
 			}
 			if (possibles.Count > 0)
 			{

@@ -361,7 +361,7 @@ namespace com.zennedex.empire.ai.standard {
         }
         private bool NoRegiAssigned(CLoc loc) {
             foreach (var sai in m_regicide_units.Values) {
-                if (sai.t_loc == loc) return false;
+                if (loc.areEqual(sai.t_loc)) return false;
             }
             return true;
         }
@@ -528,6 +528,7 @@ namespace com.zennedex.empire.ai.standard {
                                     if (SightingCode(result)) badThings = true;
                                     if (result == "UD" || result == "UDA") return false;
                                 }
+                                if (badThings) return false;
                                 break;
                             case ROE.ATTACK_STACK_ATTACK:
                                 if (saiu.unit_.entry_.rfAttackCode() != "N" && !saiu.unit_.fired_) {
@@ -538,11 +539,11 @@ namespace com.zennedex.empire.ai.standard {
                                         // "SS" it runs again while the unit still has moves or an
                                         // unfired ranged attack.
                                         if (test != "SS") condition = false;
-                                        SetOrders(dev, saiu.unit_.gid_, false);
                                     }
                                     else condition = false;
                                 }
                                 else condition = false;
+                                SetOrders(dev, saiu.unit_.gid_, false);
                                 break;
                             case ROE.ATTACK_STACK_ATTACK_NO_COVER:
                             case ROE.GOTO_STACK_ATTACK_NO_COVER:

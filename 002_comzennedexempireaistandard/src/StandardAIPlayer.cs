@@ -811,7 +811,7 @@ namespace com.zennedex.empire.ai.standard
             {
                 cm.m_staging_loc_tr = cm.m_staging_loc;
             }
-            else if (!OwnedPortLikeCityOnSeaMass(sea) && !(cm.objective_loc == cm.m_landing_zone))
+            else if (!OwnedPortLikeCityOnSeaMass(sea) && !cm.objective_loc.areEqual(cm.m_landing_zone))
             {
                 cm.m_staging_loc_tr = cm.m_staging_loc;
             }

@@ -132,6 +132,51 @@ FT 1 6 1
          run.play(1);
          Assert.Contains("BB#8@13,2 fires at DE#", run.printout());
          Assert.DoesNotContain(run.game_.units_, u => u.utype_ == "DE");
+
+         // In an OR rule a production condition, which a ship cannot meet, leaves the range
+         // condition to decide.
+         string script = Path.GetTempFileName();
+         File.WriteAllLines(script, new[] { "[SAI_ROE_DEF][BB][NA]", "[SAI_ROE][BB][(O)(PEFF)(GE)(0)(RNG)(LE)(FRNG)][FE]" });
+         GameRun orRule = new GameRun(FORCES).ai(0, "Standard", "AI_SCRIPT=" + script).start();
+         orRule.play(1);
+         Assert.Contains("BB#8@13,2 fires at DE#", orRule.printout());
+      }
+
+      [Fact]
+      public void ReactingShipGoesBackToItsOrders() {
+         GameRun run = new GameRun(@"
+..................
+.0++++++++........
+.+++++++++........
+..................
+..................
+BB 0 16 4
+").ai(0, "Standard").start();
+         run.play(1);
+         CUnit bb = run.unitsOf(0).Single();
+         Assert.Equal("HM", bb.ord_.ordType_);
+         // Two destroyers appear beside it: it fires at one, then, its shot spent, passes over the other.
+         run.game_.create("DE", 1, new CLoc(bb.getLoc().x - 1, bb.getLoc().y));
+         run.game_.create("DE", 1, new CLoc(bb.getLoc().x + 1, bb.getLoc().y));
+         int before = run.printout().Length;
+         run.play(1);
+         string[] orders = System.Text.RegularExpressions.Regex.Matches(run.printout().Substring(before), @"BB#\d+@\S+ set (\w+)")
+            .Select(m => m.Groups[1].Value).Take(5).ToArray();
+         Assert.Equal(new[] { "NO", "RF", "HM", "NO", "HM" }, orders);
+      }
+
+      [Fact]
+      public void GeneralsMakeForDifferentCitiesOfTheirIsland() {
+         GameRun run = new GameRun(@"
+.........
+.0++++0..
+.++++++..
+.........
+GE 0 2 1
+GE 0 3 1
+").ai(0, "Standard").start();
+         Assert.True(run.playUntil(() => run.unitsOf(0).Where(u => u.utype_ == "GE").Select(u => u.getLoc().getKey())
+            .OrderBy(k => k).SequenceEqual(new[] { "1,1", "6,1" }), 5));
       }
 
       [Fact]

@@ -83,15 +83,16 @@ namespace com.zennedex.empire.ai.standard.common {
         /// </summary>
         public void encode(CEncodedObjectOutputBufferI output) {
             output.openObject(TAG);
-            // Only the sighting's gid_ is written. The loader resolves it back to an object
-            // through the player.
-            output.addAttr(OBJ, Convert.ToString(objective.spot_.gid_));
+            // Only the sighting's gid_ is written, 0 with no sighting. The loader resolves it back
+            // to an object through the player.
+            output.addAttr(OBJ, Convert.ToString(objective != null ? objective.spot_.gid_ : 0));
             output.addAttr(ORG_LM, Convert.ToString(org_lm_id));
             output.addAttr(OBJ_UID, Convert.ToString(objective_uid));
             output.addAttr(OBJ_OWNER, Convert.ToString(objective_owner));
             output.addAttr(M_LANDING_TYPE, Convert.ToString(m_landing_type));
             output.addAttr(M_LOSSES, Convert.ToString(m_losses));
-            output.addTextObject(OBJ_LOC, objective_loc.getKey());
+            // With no sighting the objective location is written empty.
+            output.addTextObject(OBJ_LOC, objective_loc != null ? objective_loc.getKey() : "");
             if (m_staging_loc != null)
                 output.addTextObject(STG_LOC, m_staging_loc.getKey());
             if (m_staging_loc_tr != null)
@@ -128,7 +129,8 @@ namespace com.zennedex.empire.ai.standard.common {
             objective_owner = EncodeUtil.parseInt(attr[OBJ_OWNER]);
             m_landing_type = EncodeUtil.parseInt(attr[M_LANDING_TYPE]);
             m_losses = EncodeUtil.parseInt(attr[M_LOSSES]);
-            objective_loc = CLoc.fromKey(bin.getObjectText(OBJ_LOC));
+            String obj_loc = bin.getObjectText(OBJ_LOC);
+            objective_loc = obj_loc.Length > 0 ? CLoc.fromKey(obj_loc) : null;
             // Each optional location is read only if its tag comes next, so absent ones stay null.
             if (bin.thisTag() == STG_LOC)
                 m_staging_loc = CLoc.fromKey(bin.getObjectText(STG_LOC));

@@ -27,7 +27,8 @@ namespace com.zennedex.empire.ai.standard.common {
         public void encode(CEncodedObjectOutputBufferI output) {
             output.openObject(TAG);
             output.addAttr(RESULT, Convert.ToString(result));
-            condition.encode(output);
+            // A check with no condition is saved with an empty set, which also always passes.
+            (condition ?? new RoeConditionSet(true)).encode(output);
             output.objectEnd();
         }
 

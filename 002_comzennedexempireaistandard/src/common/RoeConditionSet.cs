@@ -99,9 +99,10 @@ namespace com.zennedex.empire.ai.standard.common
                             e = false;
                         break;
                     case ROE_Condition.CT_PEFF:
-                        // The cast below needs the target to be a city or a producer.
+                        // The cast below needs the target to be a city or a producer; any other
+                        // target fails this condition.
                         if (!them.spot_.entry_.isCity() && !them.spot_.entry_.isProducer())
-                            return false;
+                            break;
                         com.zennedex.empire.common.game.unit.CProducerUnit cpu = (com.zennedex.empire.common.game.unit.CProducerUnit)them.spot_;
                         e = Check(cpu.efficiency_, EncodeUtil.parseInt(ce.value), ce.operator_type);
                         break;

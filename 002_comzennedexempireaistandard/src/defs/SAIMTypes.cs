@@ -64,7 +64,7 @@ namespace com.zennedex.empire.ai.standard.defs {
         public static readonly SAIMTypes SAI_PORT = new SAIMTypes("SAI_PORT");
         public static readonly SAIMTypes SAI_BASE = new SAIMTypes("SAI_BASE");
         public static readonly SAIMTypes SAI_FORT = new SAIMTypes("SAI_FORT");
-        public static readonly SAIMTypes SAI_MISSILE = new SAIMTypes("");
+        public static readonly SAIMTypes SAI_MISSILE = new SAIMTypes("SAI_MISSILE");
         public static readonly SAIMTypes SAI_NUKE = new SAIMTypes("SAI_NUKE");
         public static readonly SAIMTypes SAI_SUB = new SAIMTypes("SAI_SUB");
         public static readonly SAIMTypes SAI_REGICIDE_UNIT = new SAIMTypes("SAI_REGICIDE_UNIT");
