@@ -32,7 +32,7 @@ public class ExpandAI : AIPlayerFactory {
    {
       // The pool is only refilled once it is empty. Picked names are removed, so random picks
       // never repeat until all the leaders have been used.
-      if (aiGroup_.Count == 0) { // initalize for a new game.
+      if (aiGroup_.Count == 0) { // initialize for a new game.
          for (int i = 0; i < leaders_.Length; i++) {
             aiGroup_.Add(leaders_[i]);
          }

@@ -93,11 +93,11 @@ namespace com.zennedex.empire.ai.expand.player {
                }
             }
 
-            setProgress((uint)500);
+            setProgress(500);
 
             doBuypoints(); // Do this after groupmanagerturnone
 
-            setProgress((uint)1000);
+            setProgress(1000);
 
             // On a buy-point start nothing moves on turn 1. Every owned city is set to IN with a
             // value of 0 and the subsystem updates are skipped.
@@ -111,24 +111,24 @@ namespace com.zennedex.empire.ai.expand.player {
             } else {
                // calibrate runs before the other updates each turn.
                wingCmdr_.calibrate();
-               setProgress((uint)2000);
+               setProgress(2000);
 
 
                tactical_.update();
 
-               setProgress((uint)3500);
+               setProgress(3500);
 
                groups_.update();
 
-               setProgress((uint)5000);
+               setProgress(5000);
 
                admiral_.update();
 
-               setProgress((uint)7500);
+               setProgress(7500);
 
                wingCmdr_.update();
 
-               setProgress((uint)9500);
+               setProgress(9500);
             }
          } catch (Exception e) {
             elogger_.info(e);
@@ -184,7 +184,7 @@ namespace com.zennedex.empire.ai.expand.player {
       }
 
       // East Players will have some free buy points
-      // This will set the mode for the forst turn
+      // This will set the mode for the first turn
       protected override void gameStateReceived() {
          for (int i = 0; i < players_.Count; i++) {
             // Buy points held by any player, not only this one, trigger the delayed start. The
@@ -259,7 +259,7 @@ namespace com.zennedex.empire.ai.expand.player {
 
             elogger_ = new CSubLog("ExpandPlayer:"+Convert.ToString(position),realLog_);
             elogger_.info("D Logger Log Open: "+logpath+" "+logname);
-            elogger_.info("Position "+Convert.ToSingle(position)+" waking up.");
+            elogger_.info("Position "+Convert.ToString(position)+" waking up.");
 
             // If a save lacks the attribute, the flag stays false.
             if (caMap.ContainsKey(NOT_READY_STRAT_ATTR)) notReadyForStrategy_ = EncodeUtil.fromBoolString(caMap[NOT_READY_STRAT_ATTR]);
@@ -359,7 +359,7 @@ namespace com.zennedex.empire.ai.expand.player {
 
                CLoc loc;
                // Every non-city unit is placed on the first city's square.
-               loc = loc = cities_[0].getLoc(); // If city 0 and city 1 have the same place we are hosed anyway
+               loc = cities_[0].getLoc(); // If city 0 and city 1 have the same place we are hosed anyway
                if (buy.Equals("CI")) {
                   CLoc cityLoc = loc;
                   CLoc spot = null; // Reset the anchor
