@@ -91,8 +91,7 @@ namespace com.zennedex.empire.ai.expand.group
 		{
 			if(fleets_.ContainsKey(smid))
 			{
-				Navy val = fleets_[smid];
-				return val.hasTransports();
+				return fleets_[smid].hasTransports();
 			}
 			return false;
 		}

@@ -57,7 +57,7 @@ namespace com.zennedex.empire.ai.expand.group {
       // keys against islands_, so IGRPS must be written before SINGS.
       foreach (KeyValuePair<String, List<IslandGroup>> entry in singleIslands_) {
         output.openObject(SINGLE_TAG);
-        output.addAttr(SMID_ATTR, Convert.ToString(entry.Key));
+        output.addAttr(SMID_ATTR, entry.Key);
         foreach (IslandGroup grp in entry.Value) {
           output.openObject("IGRP");
           output.addAttr("LID", grp.lockey_);

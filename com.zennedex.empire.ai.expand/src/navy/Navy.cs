@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using com.zennedex.empire.ai.expand.island;
 using com.zennedex.empire.ai.expand.player;
 using com.zennedex.empire.common.game.unit;
 using com.zennedex.empire.common.util.xml;
@@ -78,23 +79,23 @@ public class Navy {
                 // get close city to smid_
                 player_.elogger_.info("TR "+Convert.ToString(tri.tr_)+" with load looking for target");
                 List<uint> tol = player_.cheat_.getCitiesBySeaMass(player_.position_,smid_);
-                CProducerUnit maxC = null;
-                int max = Int32.MaxValue;
+                CProducerUnit closest = null;
+                int closestRange = Int32.MaxValue;
                 foreach (uint sgid in tol) {
                     CProducerUnit pl = player_.cheat_.getCity(player_.position_,sgid);
                     if (pl == null || pl.owner_ == player_.position_) continue;
                     int drng = player_.mapUtil_.getLocRange(unit.getLoc(),pl.getLoc());
                     // Strict < keeps the first city found at equal range.
-                    if (drng < max) {
-                        max = drng;
-                        maxC = pl;
+                    if (drng < closestRange) {
+                        closestRange = drng;
+                        closest = pl;
                     }
                 }
-                if (maxC == null) {
+                if (closest == null) {
                     player_.elogger_.info("TR "+Convert.ToString(tri.tr_)+" cannot find target");
                     continue;
                 }
-                tri.tcid_ = maxC.gid_;
+                tri.tcid_ = closest.gid_;
                 player_.elogger_.info("TR "+Convert.ToString(tri.tr_)+" has target "+Convert.ToString(tri.tcid_));
             }
             player_.elogger_.info("TR "+Convert.ToString(tri.tr_)+" moving to attcpu : "+Convert.ToString(tri.tcid_));
@@ -171,7 +172,7 @@ public class Navy {
                     // move range.
                     if (bscore != 0 || frTypeInRange(dd,"TR",dd.entry_.mvs())) {
                         player_.setAndExecuteUnitOrder(gid,new COrder("MI2",pt.getLoc()));
-                        player_.elogger_.info("Destroyer "+Convert.ToString(dd)+" to engage "+Convert.ToString(pt));
+                        player_.elogger_.info("Destroyer "+dd+" to engage "+pt);
                         continue;
                     }
                 }
@@ -198,11 +199,11 @@ public class Navy {
                     transports_[toe.gid_].escort_ = gid;
                     di.toEscort_ = toe.gid_;
                     player_.setAndExecuteUnitOrder(gid,new COrder("ES",toe.gid_));
-                    player_.elogger_.info("Destroyer "+Convert.ToString(dd)+" to escort "+Convert.ToString(toe));
+                    player_.elogger_.info("Destroyer "+dd+" to escort "+toe);
                 } else {
                     // With no transport to escort, the destroyer explores.
                     player_.setAndExecuteUnitOrder(gid,new COrder("EX"));
-                    player_.elogger_.info("Destroyer "+Convert.ToString(dd)+" to explore");
+                    player_.elogger_.info("Destroyer "+dd+" to explore");
                 }
             }
         }
@@ -256,11 +257,11 @@ public class Navy {
     /// qualify.
     /// </summary>
     private CProducerUnit getClosestStageCity(CUnit tr) {
-        List<expand.island.IslandGroup> groups = player_.groups_.getGroupsStagingForSeaMass(smid_);
+        List<IslandGroup> groups = player_.groups_.getGroupsStagingForSeaMass(smid_);
         if (groups == null) return null;
         CProducerUnit tocity = null;
-        int shoudist = Int32.MaxValue;
-        foreach (expand.island.IslandGroup grp in groups) {
+        int closestDist = Int32.MaxValue;
+        foreach (IslandGroup grp in groups) {
             List<uint> interstage = grp.getStagedCities(smid_);
             if (interstage == null || !grp.isConquered()) continue;
             foreach (uint cityg in interstage) {
@@ -273,8 +274,8 @@ public class Navy {
                     // 4, so it beats an empty city 5 away. Scores can go below zero.
                     if (ipu.utype_ == "IN") dist -= 3; // infantry is more important.
                 }
-                if (dist < shoudist) {
-                    shoudist = dist;
+                if (dist < closestDist) {
+                    closestDist = dist;
                     tocity = pu;
                 }
             }
@@ -326,13 +327,13 @@ public class Navy {
         output.openObject(TAG);
         output.addAttr(SMID_ATTR, Convert.ToString(smid_));
         output.openObject(TR_TAG);
-        foreach (TransportInfo cpui in transports_.Values) {
-            cpui.encode(output);
+        foreach (TransportInfo tri in transports_.Values) {
+            tri.encode(output);
         }
         output.objectEnd();
         output.openObject(DD_TAG);
-        foreach (DestroyerInfo cpui in destroyers_.Values) {
-            cpui.encode(output);
+        foreach (DestroyerInfo di in destroyers_.Values) {
+            di.encode(output);
         }
         output.objectEnd();
         output.objectEnd();
@@ -350,8 +351,8 @@ public class Navy {
         if (bin.hasChildren()) {
             bin.firstChild();
             while (!bin.reachedEndTag(TR_TAG)) {
-                TransportInfo ipu = new TransportInfo(bin);
-                transports_.Add(ipu.tr_,ipu);
+                TransportInfo tri = new TransportInfo(bin);
+                transports_.Add(tri.tr_,tri);
             }
         }
         bin.endTag(TR_TAG);
@@ -359,8 +360,8 @@ public class Navy {
         if (bin.hasChildren()) {
             bin.firstChild();
             while (!bin.reachedEndTag(DD_TAG)) {
-                DestroyerInfo ipu = new DestroyerInfo(bin);
-                destroyers_.Add(ipu.dd_,ipu);
+                DestroyerInfo di = new DestroyerInfo(bin);
+                destroyers_.Add(di.dd_,di);
             }
         }
         bin.endTag(DD_TAG);
