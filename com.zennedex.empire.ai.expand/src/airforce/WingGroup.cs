@@ -130,24 +130,24 @@ namespace com.zennedex.empire.ai.expand.airforce {
         executeWingOrders(wing, player);
       } else {
         player.elogger_.info("Checking Wing Base");
-        CProducerUnit btop = player.getCity(base_);
-        if (btop == null)
+        CProducerUnit baseCity = player.getCity(base_);
+        if (baseCity == null)
           return;
-        player.elogger_.info("Checking Wing Base : " + btop);
-        int wbrng2wing = player.mapUtil_.getLocRange(btop.getLoc(), wing.getLoc());
+        player.elogger_.info("Checking Wing Base : " + baseCity);
+        int rangeToBase = player.mapUtil_.getLocRange(baseCity.getLoc(), wing.getLoc());
         // Reach used for the base check. For example, values 2 and 6 give 12 squares.
-        int wrange2init = wing.entry_.mvr() * wing.entry_.mvs();
-        player.elogger_.info("Rng: " + Convert.ToString(wbrng2wing) + "  Wd: " + Convert.ToString(wrange2init));
+        int reach = wing.entry_.mvr() * wing.entry_.mvs();
+        player.elogger_.info("Rng: " + Convert.ToString(rangeToBase) + "  Wd: " + Convert.ToString(reach));
         // Already at the base.
-        if (wbrng2wing == 0)
+        if (rangeToBase == 0)
           return;
         CLoc loc = null;
         // Within reach, go straight to the base. Otherwise ask for an intermediate stop, and give
         // no order when none is returned.
-        if (wbrng2wing <= wrange2init)
-          loc = btop.getLoc();
+        if (rangeToBase <= reach)
+          loc = baseCity.getLoc();
         else {
-          loc = findNextLocToBase(btop.getLoc(), wing.getLoc(), wrange2init);
+          loc = findNextLocToBase(baseCity.getLoc(), wing.getLoc(), reach);
         }
         if (loc != null) {
           player.elogger_.info("Setting orders " + wing + " to move to " + loc);

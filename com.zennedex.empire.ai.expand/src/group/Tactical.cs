@@ -44,11 +44,11 @@ namespace com.zennedex.empire.ai.expand.group {
             continue;
           CLoc sLoc = spot.getLoc();
           CUnit attacker = getTacticalAttacker(sLoc, spot.utype_);
-          int sattrvs = 0;
+          int attackerMoves = 0;
 
           if (attacker != null) {
             player_.loopCheck_.reset(Convert.ToString(attacker.gid_), attacker.rmvs_);
-            sattrvs = attacker.rmvs_;
+            attackerMoves = attacker.rmvs_;
           }
           // Keep attacking the same spot until it is gone, no attacker is left, or the loop check
           // trips.
@@ -61,11 +61,11 @@ namespace com.zennedex.empire.ai.expand.group {
             if (attacker != null) {
               // An unchanged move count after an order means the attack made no progress. Stop
               // here so the loop does not spin.
-              if (sattrvs == attacker.rmvs_) {
+              if (attackerMoves == attacker.rmvs_) {
                 player_.elogger_.info("Tactical Failed on " + (String.IsNullOrEmpty(res) ? "null" : res));
                 break;
               }
-              sattrvs = attacker.rmvs_;
+              attackerMoves = attacker.rmvs_;
             }
           }
         }

@@ -75,16 +75,16 @@ namespace com.zennedex.empire.ai.expand.island
 			}
 			else
 			{
-				List<IslandCityInfo> val = null;
+				List<IslandCityInfo> stageList = null;
 				if(stageables_.ContainsKey(smid))
-					val = stageables_[smid];
+					stageList = stageables_[smid];
 				else
 				{
-					val = new List<IslandCityInfo>();
-					stageables_.Add(smid, val);
+					stageList = new List<IslandCityInfo>();
+					stageables_.Add(smid, stageList);
 				}
 					
-				val.Add(ici);
+				stageList.Add(ici);
 			}
 		}
 
@@ -110,12 +110,12 @@ namespace com.zennedex.empire.ai.expand.island
 			player_.elogger_.info("IslandGroup "+lockey_+" working on conquest");
 			// Gids are collected first because removing from cowned_ while enumerating its Values
 			// would throw.
-			List<uint> blast = new List<uint>();
+			List<uint> lostGids = new List<uint>();
 			foreach(IslandCityInfo c in cowned_.Values)
 			{
 				CProducerUnit capt = player_.getCity(c.gid_);
 				if(capt is null)
-					blast.Add(c.gid_);
+					lostGids.Add(c.gid_);
 				else
 				{
 					player_.elogger_.info("Check Production for "+capt.gid_);
@@ -126,9 +126,9 @@ namespace com.zennedex.empire.ai.expand.island
 					}
 				}
 			}
-			if(blast.Count > 0)
+			if(lostGids.Count > 0)
 			{
-				foreach(uint bgid in blast)
+				foreach(uint bgid in lostGids)
 				{
 					player_.elogger_.info("Bug Hunt Caught "+bgid+" IS IN CNEED: "+Convert.ToString(cneed_.ContainsKey(bgid)));
 					if(! cneed_.ContainsKey(bgid))
@@ -360,14 +360,14 @@ namespace com.zennedex.empire.ai.expand.island
 					singleAssigned_ = false;
 					CLoc loc = getSingleLoc();
 					int smid = player_.cheat_.getSeaMassId(player_.position_, loc);
-					List<IslandGroup> val = scb.fromSingles(smid);
-					if(val != null)
+					List<IslandGroup> singles = scb.fromSingles(smid);
+					if(singles != null)
 					{
-						for(int i = 0; i < val.Count; ++i)
+						for(int i = 0; i < singles.Count; ++i)
 						{
-							if(val[i].lockey_ == lockey_)
+							if(singles[i].lockey_ == lockey_)
 							{
-								val.RemoveAt(i);
+								singles.RemoveAt(i);
 								break;
 							}
 						}
@@ -441,12 +441,12 @@ namespace com.zennedex.empire.ai.expand.island
 				runSingle(scb);
 			else
 			{
-				foreach(List<IslandCityInfo> val in stageables_.Values)
+				foreach(List<IslandCityInfo> stageList in stageables_.Values)
 				{
 					int count = 0;
-					for(int i = 0; i < val.Count; ++i)
+					for(int i = 0; i < stageList.Count; ++i)
 					{
-						IslandCityInfo ici = val[i];
+						IslandCityInfo ici = stageList[i];
 						string t = "TR";
 						ici.stage_ = false;
 						switch(count)
@@ -521,14 +521,14 @@ namespace com.zennedex.empire.ai.expand.island
 			int smid = player_.cheat_.getSeaMassId(player_.position_, capt.getLoc());
 			if(cneed_.Count > 0)
 			{
-				List<IslandGroup> val = scb.fromSingles(smid);
-				if(val != null)
+				List<IslandGroup> singles = scb.fromSingles(smid);
+				if(singles != null)
 				{
-					for(int i = 0; i < val.Count; ++i)
+					for(int i = 0; i < singles.Count; ++i)
 					{
-						if(val[i].lockey_ == lockey_)
+						if(singles[i].lockey_ == lockey_)
 						{
-							val.RemoveAt(i);
+							singles.RemoveAt(i);
 							break;
 						}
 					}
@@ -536,15 +536,15 @@ namespace com.zennedex.empire.ai.expand.island
 			}
 			else
 			{
-				List<IslandGroup> val = scb.fromSingles(smid);
-				if(val == null)
+				List<IslandGroup> singles = scb.fromSingles(smid);
+				if(singles == null)
 				{
-					val = new List<IslandGroup>();
-					scb.Add(capt.getLoc().getKey(), val);
+					singles = new List<IslandGroup>();
+					scb.Add(capt.getLoc().getKey(), singles);
 				}
 
 				bool f = false;
-				foreach(IslandGroup itg in val)
+				foreach(IslandGroup itg in singles)
 				{
 					if(itg == this)
 					{
@@ -555,7 +555,7 @@ namespace com.zennedex.empire.ai.expand.island
 				if(! f)
 				{
 					singleAssigned_ = false;
-					val.Add(this);
+					singles.Add(this);
 				}
 				// Production is "TR" unless the sea mass has an active transport. It becomes "IN"
 				// when this is the only single, or when no single produces "IN". On the first pass
@@ -565,13 +565,13 @@ namespace com.zennedex.empire.ai.expand.island
 				string type = "TR";
 				if(player_.admiral_.hasActiveTransport(smid))
 				{
-					if(val.Count == 1)
+					if(singles.Count == 1)
 						type = "IN";
 					else
 					{
 						int infP = 0;
 						int transP = 0;
-						foreach(IslandGroup itg in val)
+						foreach(IslandGroup itg in singles)
 						{
 							if(itg.cowned_.Count == 0)
 								continue;
@@ -729,18 +729,18 @@ namespace com.zennedex.empire.ai.expand.island
 					bin.nextTag(LIST_TAG);
 					Dictionary<string, string> atts = bin.getAttributes();
 					int k = EncodeUtil.parseInt(atts[KEY_ATTR]);
-					List<IslandCityInfo> val = new List<IslandCityInfo>();
+					List<IslandCityInfo> list = new List<IslandCityInfo>();
 					if(bin.hasChildren())
 					{
 						bin.firstChild();
 						while(!bin.reachedEndTag(LIST_TAG))
 						{
 							IslandCityInfo n = new IslandCityInfo(bin);
-							val.Add(decoded(n));
+							list.Add(decoded(n));
 						}
 					}
 					bin.endTag(LIST_TAG);
-					dic.Add(k, val);
+					dic.Add(k, list);
 				}
 			}
 			bin.endTag(tag);
