@@ -44,23 +44,23 @@ public class StandardAI : AIPlayerFactory
 		}
 		
 		String file = hints.getValue(AIPlayerData.GENERAL_FILE_NAME);
-		String avnger = AIPlayerData.getRandomNameFromFile(file);
+		String generalName = AIPlayerData.getRandomNameFromFile(file);
 		
 		// The literal "NULL" counts as no name, the same as null. The names file is tried first,
 		// then the general name from the hints.
-		if(avnger==null || avnger.Equals("NULL"))
-			avnger = hints.getValue(AIPlayerData.GENERAL_NAME);
+		if(generalName==null || generalName.Equals("NULL"))
+			generalName = hints.getValue(AIPlayerData.GENERAL_NAME);
 
 		// Last resort: draw a commander and remove it, so no name repeats until the pool is used
 		// up and refilled.
-		if(avnger == null || avnger.Equals("NULL"))
+		if(generalName == null || generalName.Equals("NULL"))
 		{
 			int index = random_.nextInt(aiGroup_.Count);
-			avnger = aiGroup_[index];
+			generalName = aiGroup_[index];
 			aiGroup_.RemoveAt(index);
 		}
 		
-		return new StandardAIPlayer(position, avnger, logpath, logname, hints, aiEvent, command, query, cheat, logLevel);
+		return new StandardAIPlayer(position, generalName, logpath, logname, hints, aiEvent, command, query, cheat, logLevel);
 	}
 	
 	public override AIPlayer reloadAIPlayer(int position, 

@@ -122,8 +122,7 @@ namespace com.zennedex.empire.ai.standard.common {
         public CaptureMission(StandardAIPlayer p, CEncodedObjectInputBufferI bin) {
             bin.nextTag(TAG);
             Dictionary<String, String> attr = bin.getAttributes();
-            UInt32 obj_id = EncodeUtil.parseUInt(attr[OBJ]);
-            objective = p.SAIGetAnySightingById(obj_id);
+            objective = p.SAIGetAnySightingById(EncodeUtil.parseUInt(attr[OBJ]));
             org_lm_id = EncodeUtil.parseInt(attr[ORG_LM]);
             objective_uid = EncodeUtil.parseUInt(attr[OBJ_UID]);
             objective_owner = EncodeUtil.parseInt(attr[OBJ_OWNER]);
@@ -171,8 +170,7 @@ namespace com.zennedex.empire.ai.standard.common {
             foreach (String s in ids) {
                 // Whatever the lookup returns is added unchecked, which keeps list order and
                 // length as saved.
-                SAIUnit u = p.SAIGetAnyUnitById(EncodeUtil.parseUInt(s));
-                list.Add(u);
+                list.Add(p.SAIGetAnyUnitById(EncodeUtil.parseUInt(s)));
             }
         }
 
@@ -206,9 +204,9 @@ namespace com.zennedex.empire.ai.standard.common {
             org_lm_id = lmid;
             this.objective = obj;
             if (objective != null) {
-                objective_loc = (obj).spot_.getLoc();
-                objective_uid = (obj).spot_.gid_;
-                objective_owner = (obj).spot_.owner_;
+                objective_loc = obj.spot_.getLoc();
+                objective_uid = obj.spot_.gid_;
+                objective_owner = obj.spot_.owner_;
             } else {
                 objective_loc = null; 
                 objective_uid = 0; 

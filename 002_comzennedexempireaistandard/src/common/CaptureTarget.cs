@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using com.zennedex.empire.common.util.xml;
+using com.zennedex.empire.ai.standard.defs;
 
 namespace com.zennedex.empire.ai.standard.common {
     /// <summary>
@@ -21,9 +22,9 @@ namespace com.zennedex.empire.ai.standard.common {
         public uint fr_ct_id = 0;
         public uint sref = 0;
         /// <summary>
-        /// Defaults to 0xffff (65535), unlike the other fields, which start at 0.
+        /// Defaults to NO_LM (65535), unlike the other fields, which start at 0.
         /// </summary>
-        public int sref_lm_id = 0xffff;
+        public int sref_lm_id = SAIConstants.NO_LM;
 
         public CaptureTarget() { }
 

@@ -44,8 +44,7 @@ namespace com.zennedex.empire.ai.standard.common {
             priority = EncodeUtil.parseInt(attr[PRI]);
             // The target is resolved through the player by its saved gid_.
             if (attr.ContainsKey(TGT)) {
-                uint uid = EncodeUtil.parseUInt(attr[TGT]);
-                tgt_ref = p.SAIGetAnySightingById(uid);
+                tgt_ref = p.SAIGetAnySightingById(EncodeUtil.parseUInt(attr[TGT]));
             }
             bin.endTag(TAG);
         }

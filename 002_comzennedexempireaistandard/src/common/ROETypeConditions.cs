@@ -18,7 +18,7 @@ namespace com.zennedex.empire.ai.standard.common
         {
         }
 
-        public ROEAction GetResult(SAIUnit us, SAISighting them, StandardAIPlayer gpi)
+        public ROEAction GetResult(SAIUnit us, SAISighting them, StandardAIPlayer player)
         {
             // Work on a copy so this call does not change def_result.
             ROEAction ra = def_result.copy();
@@ -29,7 +29,7 @@ namespace com.zennedex.empire.ai.standard.common
             for (int i = 0; i < conditions.Count; i++)
             {
                 RoeConditionCheck rcc = conditions[i];
-                if (rcc.check(us, them, gpi))
+                if (rcc.check(us, them, player))
                 {
                     ra.action = rcc.result;
                     break;
@@ -65,8 +65,7 @@ namespace com.zennedex.empire.ai.standard.common
             if (bin.hasChildren()) {
                 bin.firstChild();
                 while (!bin.reachedEndTag("RCCS")) {
-                    RoeConditionCheck res = new RoeConditionCheck(bin);
-                    conditions.Add(res);
+                    conditions.Add(new RoeConditionCheck(bin));
                 }
             }
             bin.endTag("RCCS");

@@ -36,10 +36,8 @@ namespace com.zennedex.empire.ai.standard.common {
 
         public RoadData(CEncodedObjectInputBufferI bin) {
             bin.nextTag(TAG);
-            String a = bin.getObjectText(LOC_A);
-            A = CLoc.fromKey(a);
-            String b = bin.getObjectText(LOC_B);
-            B = CLoc.fromKey(b);
+            A = CLoc.fromKey(bin.getObjectText(LOC_A));
+            B = CLoc.fromKey(bin.getObjectText(LOC_B));
             List<string> path = new List<string>();
             // Keys come back in saved order, so the path order is kept.
             EncodeUtil.decodeStringList(THE_PATH, path, bin);

@@ -14,11 +14,11 @@ namespace com.zennedex.empire.ai.standard.common {
             condition = c;
             result = res;
         }
-        public bool check(SAIUnit us, SAISighting them, StandardAIPlayer gpi) {
+        public bool check(SAIUnit us, SAISighting them, StandardAIPlayer player) {
             // A check with no condition always passes.
             if (condition == null)
                 return true;
-            return condition.eval(us, them, gpi);
+            return condition.eval(us, them, player);
         }
 
         /// <summary>

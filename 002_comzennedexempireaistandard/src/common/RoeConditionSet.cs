@@ -50,8 +50,7 @@ namespace com.zennedex.empire.ai.standard.common
                 bin.firstChild();
                 while (!bin.reachedEndTag("ROECS"))
                 {
-                    ROE_Condition rc = new ROE_Condition(bin);
-                    conditions.Add(rc);
+                    conditions.Add(new ROE_Condition(bin));
                 }
             }
             bin.endTag("ROECS");
@@ -67,7 +66,7 @@ namespace com.zennedex.empire.ai.standard.common
         /// An empty set always passes. In AND mode the first false condition returns false; in OR
         /// mode the first true one returns true. Unknown check types count as false.
         /// </summary>
-        public bool eval(SAIUnit us, SAISighting them, StandardAIPlayer gpi)
+        public bool eval(SAIUnit us, SAISighting them, StandardAIPlayer player)
         {
             // Result once the loop finishes: AND mode saw no failure, so true; OR mode saw no
             // match, so false.
@@ -118,7 +117,7 @@ namespace com.zennedex.empire.ai.standard.common
                         // Map distance from our unit to the target, compared with the range named
                         // by the value; e.g. distance 4 with OT_LE against rfRange 6 passes.
                         // Unknown range names give false.
-                        int range_A = gpi.mapUtil_.getLocRange(us.unit_.getLoc(), them.spot_.getLoc());
+                        int range_A = player.mapUtil_.getLocRange(us.unit_.getLoc(), them.spot_.getLoc());
                         switch (ce.value)
                         {
                             case ROE_Condition.CTR_FRANGE:
@@ -134,8 +133,7 @@ namespace com.zennedex.empire.ai.standard.common
                             e = false;
                         break;
                     case ROE_Condition.CT_DIST:
-                        int D2 = gpi.mapUtil_.getLocRange(us.unit_.getLoc(), them.spot_.getLoc());
-                        e = Check(D2, EncodeUtil.parseInt(ce.value), ce.operator_type);
+                        e = Check(player.mapUtil_.getLocRange(us.unit_.getLoc(), them.spot_.getLoc()), EncodeUtil.parseInt(ce.value), ce.operator_type);
                         break;
                     case ROE_Condition.CT_TYPE:
                         // Unit type supports only equality tests; ordering operators give false.
@@ -159,10 +157,10 @@ namespace com.zennedex.empire.ai.standard.common
                                     e = them.spot_.owner_ == -1;
                                     break;
                                 case ROE_Condition.PLY_COMPUTER:
-                                    e = them.spot_.owner_ != -1 ? !gpi.players_[them.spot_.owner_].isEvilHuman() : false;
+                                    e = them.spot_.owner_ != -1 ? !player.players_[them.spot_.owner_].isEvilHuman() : false;
                                     break;
                                 case ROE_Condition.PLY_HUMAN_LOCAL:
-                                    e = them.spot_.owner_ != -1 ? gpi.players_[them.spot_.owner_].isEvilHuman() : false;
+                                    e = them.spot_.owner_ != -1 ? player.players_[them.spot_.owner_].isEvilHuman() : false;
                                     break;
                             }
                             // OT_NE inverts the equality result.
@@ -219,22 +217,22 @@ namespace com.zennedex.empire.ai.standard.common
             bool ret;
             switch (OT)
             {
-                case 1:
+                case ROE_Condition.OT_EQ:
                     ret = A == B;
                     break;
-                case 2:
+                case ROE_Condition.OT_NE:
                     ret = A != B;
                     break;
-                case 3:
+                case ROE_Condition.OT_LE:
                     ret = A <= B;
                     break;
-                case 4:
+                case ROE_Condition.OT_LT:
                     ret = A < B;
                     break;
-                case 5:
+                case ROE_Condition.OT_GE:
                     ret = A >= B;
                     break;
-                case 6:
+                case ROE_Condition.OT_GT:
                     ret = A > B;
                     break;
                 default:

@@ -15,10 +15,7 @@ namespace com.zennedex.empire.ai.standard.defs {
 		public const ushort NO_LM = 0xffff;
 		public const ushort REF_LM = 0xfffe;
 
-		/// <summary>
-		/// Equal to int.MaxValue.
-		/// </summary>
-		public const int UNLIMITED = 2147483647;
+		public const int UNLIMITED = int.MaxValue;
 
 		/// <summary>
 		/// NOTHING, SAI_REQ_ON_REQ_LM and SAI_REQ_OFF_REQ_LM all fall through to "Other".

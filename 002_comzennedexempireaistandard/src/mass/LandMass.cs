@@ -65,15 +65,15 @@ namespace com.zennedex.empire.ai.standard.mass {
 			output.objectEnd();
 
 			//-- encode the land and land_exp lists
-			List<string> tmp = new(m_land.Keys);
+			List<string> keys = new(m_land.Keys);
 			// Only the keys are written. All values are true, so nothing else needs saving.
-			EncodeUtil.encodeStringList(M_LAND, tmp, output);
+			EncodeUtil.encodeStringList(M_LAND, keys, output);
 
-			tmp = new (m_land_exp.Keys);
-			EncodeUtil.encodeStringList(M_LAND_EXP, tmp, output);
+			keys = new (m_land_exp.Keys);
+			EncodeUtil.encodeStringList(M_LAND_EXP, keys, output);
 
-			tmp = new (m_cities.Keys);
-			EncodeUtil.encodeStringList(M_CITIES, tmp, output);
+			keys = new (m_cities.Keys);
+			EncodeUtil.encodeStringList(M_CITIES, keys, output);
 
 			//-- last tag
 			output.objectEnd();
@@ -120,20 +120,20 @@ namespace com.zennedex.empire.ai.standard.mass {
 			bin.endTag(IDS);
 
 			//-- get and decode the m_land list
-			List<string> tmp = new();
-			EncodeUtil.decodeStringList(M_LAND, tmp, bin);
+			List<string> keys = new();
+			EncodeUtil.decodeStringList(M_LAND, keys, bin);
 			// A key that appears twice in the saved list makes Add throw.
-			foreach (string s in tmp) this.m_land.Add(s, true);
+			foreach (string s in keys) this.m_land.Add(s, true);
 
 			//-- get and decode the m_land_exp list
-			tmp.Clear();
-			EncodeUtil.decodeStringList(M_LAND_EXP, tmp, bin);
-			foreach (string s in tmp) this.m_land_exp.Add(s, true);
+			keys.Clear();
+			EncodeUtil.decodeStringList(M_LAND_EXP, keys, bin);
+			foreach (string s in keys) this.m_land_exp.Add(s, true);
 
 			//-- get and decode m_cities
-			tmp.Clear();
-			EncodeUtil.decodeStringList(M_CITIES, tmp, bin);
-			foreach (string s in tmp) this.m_cities.Add(s, true);
+			keys.Clear();
+			EncodeUtil.decodeStringList(M_CITIES, keys, bin);
+			foreach (string s in keys) this.m_cities.Add(s, true);
 
 
 			//-- reset bin end

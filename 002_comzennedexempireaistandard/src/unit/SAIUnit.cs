@@ -98,21 +98,21 @@ namespace com.zennedex.empire.ai.standard.unit {
 
 		public SAIUnit(CUnit unit) {
 
-			unit_=(unit);
+			unit_ = unit;
 
-			gid_=(unit_.gid_);
+			gid_ = unit_.gid_;
 
-			m_lm_id=(-1);
+			m_lm_id = -1;
 
-			m_sm_id=(-1);
+			m_sm_id = -1;
 
-			m_mission_type=(SAIMTypes.SAI_NONE);
+			m_mission_type = SAIMTypes.SAI_NONE;
 
-			t_loc=(null);
+			t_loc = null;
 
-			r_loc=(null);
+			r_loc = null;
 
-			ref_count=(0);
+			ref_count = 0;
 
 		}
 		
@@ -166,12 +166,12 @@ namespace com.zennedex.empire.ai.standard.unit {
 
 			if (construct_ != null) output.addTextObject(CONSTRUCT, construct_);
 
-			List<string> tmp = new();
+			List<string> keys = new();
 
 			foreach(CLoc loc in lv)
-				tmp.Add(loc.getKey());
+				keys.Add(loc.getKey());
 
-			EncodeUtil.encodeStringList(LV, tmp, output);
+			EncodeUtil.encodeStringList(LV, keys, output);
 
 			// Each ROE child carries the target gid as an attribute, with the ROEAction's own
 			// encoding nested inside it.
@@ -207,9 +207,9 @@ namespace com.zennedex.empire.ai.standard.unit {
 			if (bin.thisTag() == T_LOC) t_loc = CLoc.fromKey(bin.getObjectText(T_LOC)); else t_loc = null;
 			if (bin.thisTag() == R_LOC) r_loc = CLoc.fromKey(bin.getObjectText(R_LOC)); else r_loc = null;
 			if (bin.thisTag() == CONSTRUCT) construct_ = bin.getObjectText(CONSTRUCT); else construct_ = null;
-			var tmp = new List<string>();
-			EncodeUtil.decodeStringList(LV, tmp, bin);
-			foreach (string key in tmp)
+			var keys = new List<string>();
+			EncodeUtil.decodeStringList(LV, keys, bin);
+			foreach (string key in keys)
 				lv.Add(CLoc.fromKey(key));
 			bin.nextTag(ROES);
 			// A ROES element without children leaves reactions empty.
