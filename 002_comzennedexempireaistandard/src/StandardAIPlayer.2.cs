@@ -38,18 +38,18 @@ namespace com.zennedex.empire.ai.standard
             while (attack_count < NumAttackers && 3 > BadMatches.Count)
             {
                 int i = 0;
-                int tr = 1;
+                int req_res = 1;
                 SAIUnit sai = null;
                 while (i < types.Count)
                 {
                     UM_Result res = UM_RequestUnit("OnShoreAssign #1 : " + mission_type.desc_, types[i], true, cm.objective.m_lm_id, true, 
-                            cm.objective_loc, tr,BadMatches, basicRange);
+                            cm.objective_loc, req_res,BadMatches, basicRange);
                     sai = res.saiu_;
-                    tr = res.res_;
+                    req_res = res.res_;
 
                     // The result code of one request is passed into the next one; a unit, or a
                     // code of 1, ends the scan over types.
-                    if (sai != null || tr == 1)
+                    if (sai != null || req_res == SAIConstants.SAI_REQ_MAKE_NO_MORE)
                     {
                         break;
                     }
@@ -103,13 +103,13 @@ namespace com.zennedex.empire.ai.standard
                         // Result 1 ends production requests, 3 counts one more attacker and asks
                         // again for the same type, and any other result drops that type from this
                         // call's list.
-                        int cfs =
+                        int prod_res =
                             PM_ReqProduction("OnShoreAssign #2 : " + mission_type.desc_, types[0], true, cm.objective.m_lm_id, true, mission_type);
-                        if (cfs == 1)
+                        if (prod_res == SAIConstants.SAI_REQ_MAKE_NO_MORE)
                         {
                             break;
                         }
-                        if (cfs == 3)
+                        if (prod_res == SAIConstants.SAI_REQ_SURE_THING)
                         {
                             ++attack_count;
                         }
@@ -160,16 +160,16 @@ namespace com.zennedex.empire.ai.standard
             while (attack_count < NumAttackers && 3 > BadMatches.Count)
             {
                 int i = 0;
-                int tr = 1;
+                int req_res = 1;
                 SAIUnit sai = null;
                 while (i < types.Count)
                 {
                     UM_Result res = UM_RequestUnit("OnShoreAdditionalAtt", types[i], true, cm.objective.m_lm_id, true, 
-                            cm.objective_loc, tr,BadMatches, basicRange);
+                            cm.objective_loc, req_res,BadMatches, basicRange);
                     sai = res.saiu_;
-                    tr = res.res_;
+                    req_res = res.res_;
 
-                    if (sai != null || tr == 1)
+                    if (sai != null || req_res == SAIConstants.SAI_REQ_MAKE_NO_MORE)
                     {
                         break;
                     }
@@ -227,9 +227,9 @@ namespace com.zennedex.empire.ai.standard
                     // filter.
                     if (!ui.canTransportDrop() || IsACityLoc(cm.m_staging_loc_tr))
                     {
-                        if ( !ui.canTransportDrop() || !((cm.m_landing_type & 2) > 0))
+                        if ( !ui.canTransportDrop() || !((cm.m_landing_type & CaptureMission.NCM_LT_SEA_ONLY) > 0))
                         {
-                            int tr = 1;
+                            int req_res = 1;
                             // Unless mvr is 0, half of mvr*mvs in integer arithmetic must reach
                             // the staging-to-landing range. Example: mvr 4 and mvs 5 give 10, so a
                             // landing zone 11 away rules the type out.
@@ -239,22 +239,22 @@ namespace com.zennedex.empire.ai.standard
                                 // staging point; if that point has none, the type yields nothing.
                                 if (ui.isSea())
                                 {
-                                    LandMass lm2 = LocBelongsToSM(cm.m_staging_loc_tr);
-                                    if (lm2 != null)
+                                    LandMass sm = LocBelongsToSM(cm.m_staging_loc_tr);
+                                    if (sm != null)
                                     {
-                                        UM_Result res = UM_RequestUnit("OffShoreAssignments1",type, false, lm2.GetId(), true, null, 
-                                            tr,BadMatches, basicRange);
+                                        UM_Result res = UM_RequestUnit("OffShoreAssignments1",type, false, sm.GetId(), true, null, 
+                                            req_res,BadMatches, basicRange);
                                         sai = res.saiu_;
-                                        tr = res.res_;
+                                        req_res = res.res_;
                                     }
 
                                 }
                                 else
                                 {
-                                    UM_Result res = UM_RequestUnit("OffShoreAssignments2",type, true, 65535, false, null, 
-                                        tr,BadMatches, basicRange);
+                                    UM_Result res = UM_RequestUnit("OffShoreAssignments2",type, true, SAIConstants.NO_LM, false, null, 
+                                        req_res,BadMatches, basicRange);
                                     sai = res.saiu_;
-                                    tr = res.res_;
+                                    req_res = res.res_;
                                 }
 
                                 if (sai != null)
@@ -313,20 +313,20 @@ namespace com.zennedex.empire.ai.standard
                         UnitQueryI ut = query_.unitQuery(tr_types[0]);
                         // trf starts at 2 so a type that fails the drop filter is removed instead
                         // of requested.
-                        int trf = 2;
+                        int prod_res = SAIConstants.SAI_REQ_NONE_AVAIL;
                         if ((!ut.canTransportDrop() || IsACityLoc(cm.m_staging_loc_tr)))
                         {
                             if ((!ut.canTransportDrop() || 
-                                !((cm.m_landing_type & 2) > 0)))
+                                !((cm.m_landing_type & CaptureMission.NCM_LT_SEA_ONLY) > 0)))
                             {
-                                trf = PM_ReqProduction("offshore looking for TR", ut.utype(), true, lm.GetId(), true, tr_mission);
-                                if (trf == 1)
+                                prod_res = PM_ReqProduction("offshore looking for TR", ut.utype(), true, lm.GetId(), true, tr_mission);
+                                if (prod_res == SAIConstants.SAI_REQ_MAKE_NO_MORE)
                                 {
                                     break;
                                 }
                             }
                         }
-                        if (trf == 3)
+                        if (prod_res == SAIConstants.SAI_REQ_SURE_THING)
                         {
                             m_first_tr_done = true;
                             ++transport_count;
@@ -346,7 +346,7 @@ namespace com.zennedex.empire.ai.standard
                 // for 6.
                 while (attack_count < NumAttackers * cm.NumTransports())
                 {
-                    int tr = 1;
+                    int req_res = 1;
                     SAIUnit sai = null;
                     bool have_one = false;
                     // A matching unit already aboard one of the mission's transports is taken
@@ -357,9 +357,9 @@ namespace com.zennedex.empire.ai.standard
                     while (sai == null && i < att_types.Count)
                     {
                         UM_Result res = UM_RequestUnit("Looking for offshore attacker", att_types[i], true, lm.GetId(), true,
-                            cm.m_staging_loc_tr, tr,BadMatches2,basicRange);
+                            cm.m_staging_loc_tr, req_res,BadMatches2,basicRange);
                         sai = res.saiu_;
-                        tr = res.res_;
+                        req_res = res.res_;
 
                         // A unit that can move and is not yet at m_staging_loc_tr must have a path
                         // there, or it is rejected and the same type is asked for again.
@@ -372,7 +372,7 @@ namespace com.zennedex.empire.ai.standard
                                 continue;
                             }
                         } 
-                        if (sai != null || tr == 1)
+                        if (sai != null || req_res == SAIConstants.SAI_REQ_MAKE_NO_MORE)
                         {
                             break;
                         }
@@ -403,10 +403,10 @@ namespace com.zennedex.empire.ai.standard
                             cm.att_for_tr.Add(sai);
                             // The unit's host transport moves from stg_transports to
                             // att_transports and its orders are cleared.
-                            SAIUnit si = SAIGetAnyUnitById(sai.unit_.host_);
-                            RemoveFromUnitVector(si, cm.stg_transports);
-                            AddToVectorIfNeeded(si, cm.att_transports);
-                            ClearOrders(si.unit_);
+                            SAIUnit host_tr = SAIGetAnyUnitById(sai.unit_.host_);
+                            RemoveFromUnitVector(host_tr, cm.stg_transports);
+                            AddToVectorIfNeeded(host_tr, cm.att_transports);
+                            ClearOrders(host_tr.unit_);
                         }
                     }
                     else
@@ -437,15 +437,15 @@ namespace com.zennedex.empire.ai.standard
                         }
                         while (attack_count < NumAttackers * cm.NumTransports() && att_types.Count > 0)
                         {
-                            int cfs =
+                            int prod_res =
                                 PM_ReqProduction("OffShoreAssignments", att_types[0], true, lm.GetId(), true, att_mission);
-                            if (cfs == 1)
+                            if (prod_res == SAIConstants.SAI_REQ_MAKE_NO_MORE)
                             {
                                 break;
                             }
                             // Unlike the on-shore case, a granted request (3) ends the loop; it
                             // still counts, so the transports wait for the queued attacker.
-                            if (cfs == 3)
+                            if (prod_res == SAIConstants.SAI_REQ_SURE_THING)
                             {
                                 ++attack_count;
                                 break;
@@ -483,28 +483,28 @@ namespace com.zennedex.empire.ai.standard
                     if (!ui.canTransportDrop() || IsACityLoc(cm.m_staging_loc_tr))
                     {
                         if (!ui.canTransportDrop() || 
-                            !((cm.m_landing_type & 2) > 0))
+                            !((cm.m_landing_type & CaptureMission.NCM_LT_SEA_ONLY) > 0))
                         {
-                            int tr = 1;
+                            int req_res = 1;
                             if (ui.mvr() == 0 || !(ui.mvr()*ui.mvs()/2 < mapUtil_.getLocRange(cm.m_staging_loc, cm.m_landing_zone)))
                             {
                                 if (ui.isSea())
                                 {
-                                    LandMass lm2 = LocBelongsToSM(cm.m_staging_loc_tr);
-                                    if (lm2 != null)
+                                    LandMass sm = LocBelongsToSM(cm.m_staging_loc_tr);
+                                    if (sm != null)
                                     {
-                                        UM_Result res = UM_RequestUnit("OffShoreAdditionalTr1",type, false, lm2.GetId(), true, null, tr,
+                                        UM_Result res = UM_RequestUnit("OffShoreAdditionalTr1",type, false, sm.GetId(), true, null, req_res,
                                             BadMatches,basicRange);
                                         sai = res.saiu_;
-                                        tr = res.res_;
+                                        req_res = res.res_;
                                     }
                                 }
                                 else
                                 {
-                                    UM_Result res = UM_RequestUnit("OffShoreAdditionalTr2",type, true, 65535, false, 
-                                        null, tr,BadMatches,basicRange);
+                                    UM_Result res = UM_RequestUnit("OffShoreAdditionalTr2",type, true, SAIConstants.NO_LM, false, 
+                                        null, req_res,BadMatches,basicRange);
                                     sai = res.saiu_;
-                                    tr = res.res_;
+                                    req_res = res.res_;
                                 }
 
                                 if (sai != null)
@@ -513,7 +513,7 @@ namespace com.zennedex.empire.ai.standard
                                 }
                                 // Unlike OffShoreAssignments, a result of 1 here also ends the
                                 // scan over types.
-                                if (tr == 1)
+                                if (req_res == SAIConstants.SAI_REQ_MAKE_NO_MORE)
                                 {
                                     break;
                                 }
@@ -556,7 +556,7 @@ namespace com.zennedex.empire.ai.standard
             // With no transports yet the quota falls back to NumAttackers instead of zero.
             while (attack_count < NumAttackers * (cm.NumTransports() > 0 ? cm.NumTransports():1))
             {
-                int tr = 1;
+                int req_res = 1;
                 SAIUnit sai = null;
                 bool have_one = false;
                 if (types.Count > 0) sai = UM_FindUnusedUnitOnTR(cm, types);
@@ -564,10 +564,10 @@ namespace com.zennedex.empire.ai.standard
                 int i = 0;
                 while (sai == null && i < types.Count && 3 > BadMatches.Count)
                 {
-                    UM_Result res = UM_RequestUnit("OffShoreAdditionalAtt1", types[i], true, lm.GetId(), true, cm.m_staging_loc_tr, tr,BadMatches,
+                    UM_Result res = UM_RequestUnit("OffShoreAdditionalAtt1", types[i], true, lm.GetId(), true, cm.m_staging_loc_tr, req_res,BadMatches,
                         basicRange);
                     sai = res.saiu_;
-                    tr = res.res_;
+                    req_res = res.res_;
 
                     if (sai != null && sai.unit_.entry_.mvr() > 0 && !cm.m_staging_loc_tr.areEqual(sai.unit_.getLoc()))
                     {
@@ -578,7 +578,7 @@ namespace com.zennedex.empire.ai.standard
                             continue;
                         }
                     } 
-                    if (sai != null || tr == 1)
+                    if (sai != null || req_res == SAIConstants.SAI_REQ_MAKE_NO_MORE)
                     {
                         break;
                     }
@@ -607,10 +607,10 @@ namespace com.zennedex.empire.ai.standard
                         sai.m_mission_type = mission_type;
                         sai.m_mission_ref_id = cm.objective_uid;
                         cm.att_for_tr.Add(sai);
-                        SAIUnit si = SAIGetAnyUnitById(sai.unit_.host_);
-                        RemoveFromUnitVector(si, cm.stg_transports);
-                        AddToVectorIfNeeded(si, cm.att_transports);
-                        ClearOrders(si.unit_);
+                        SAIUnit host_tr = SAIGetAnyUnitById(sai.unit_.host_);
+                        RemoveFromUnitVector(host_tr, cm.stg_transports);
+                        AddToVectorIfNeeded(host_tr, cm.att_transports);
+                        ClearOrders(host_tr.unit_);
                     }
                 }
                 else return;
@@ -628,7 +628,7 @@ namespace com.zennedex.empire.ai.standard
             Dictionary<UInt32, SAIUnit> BadMatches = new Dictionary<UInt32, SAIUnit>();
             while (sup_count < NumSupport )
             {
-                int tr = 1;
+                int req_res = 1;
                 SAIUnit sai = null;
                 bool have_one = false;
                 if (types.Count > 0) sai = UM_FindUnusedUnitOnTR(cm, types);
@@ -636,10 +636,10 @@ namespace com.zennedex.empire.ai.standard
                 int i = 0;
                 while (sai == null && i < types.Count && 3 > BadMatches.Count)
                 {
-                    UM_Result res = UM_RequestUnit("OffShoreLandSupport1", types[i], true, lm.GetId(), true, cm.m_staging_loc_tr, tr,BadMatches,
+                    UM_Result res = UM_RequestUnit("OffShoreLandSupport1", types[i], true, lm.GetId(), true, cm.m_staging_loc_tr, req_res,BadMatches,
                         basicRange);
                     sai = res.saiu_;
-                    tr = res.res_;
+                    req_res = res.res_;
 
                     if (sai != null && sai.unit_.entry_.mvr() > 0 && !cm.m_staging_loc_tr.areEqual(sai.unit_.getLoc()))
                     {
@@ -650,7 +650,7 @@ namespace com.zennedex.empire.ai.standard
                             continue;
                         }
                     } 
-                    if (sai != null || tr == 1)
+                    if (sai != null || req_res == SAIConstants.SAI_REQ_MAKE_NO_MORE)
                     {
                         break;
                     }
@@ -700,15 +700,15 @@ namespace com.zennedex.empire.ai.standard
 
             while (sup_count < NumSupport )
             {
-                int tr = 1;
+                int req_res = 1;
                 SAIUnit sai = null;
                 int i = 0;
                 while (i < types.Count && 3 > BadMatches.Count)
                 {
-                    UM_Result res = UM_RequestUnit("OffShoreNavalSupport", types[i], false, lm.GetId(), true, cm.m_landing_zone_tr, tr,
+                    UM_Result res = UM_RequestUnit("OffShoreNavalSupport", types[i], false, lm.GetId(), true, cm.m_landing_zone_tr, req_res,
                         BadMatches,basicRange);
                     sai = res.saiu_;
-                    tr = res.res_;
+                    req_res = res.res_;
 
                     if (sai != null && sai.unit_.entry_.mvr() > 0 && !cm.m_landing_zone_tr.areEqual(sai.unit_.getLoc()))
                     {
@@ -719,7 +719,7 @@ namespace com.zennedex.empire.ai.standard
                             continue;
                         }
                     } 
-                    if (sai != null || tr == 1)
+                    if (sai != null || req_res == SAIConstants.SAI_REQ_MAKE_NO_MORE)
                     {
                         break;
                     }
@@ -792,19 +792,19 @@ namespace com.zennedex.empire.ai.standard
         /// </summary>
         private bool ClearMissionOnLandMass(LandMass lm)
         {
-            int tank_count = 1;
+            int mission_cap = 1;
             int loss_thresh = 3;
-            while (tank_count < 4)
+            while (mission_cap < 4)
             {
                 if (lm.loss_count < loss_thresh)
                 {
-                    if (lm.mission_count < tank_count) return true;
+                    if (lm.mission_count < mission_cap) return true;
                     else return false;
                 }
-                ++tank_count;
+                ++mission_cap;
                 loss_thresh += 2;
             }
-            if (lm.mission_count < tank_count) return true;
+            if (lm.mission_count < mission_cap) return true;
             else return false;
         }
 

@@ -25,7 +25,7 @@ namespace com.zennedex.empire.ai.standard
 
             for (int i = 0; i < ecm.att_transports.Count; i++)
             {
-                SAIUnit transport = (SAIUnit)ecm.att_transports[i];
+                SAIUnit transport = ecm.att_transports[i];
                 // Sea transports wait at m_staging_loc_tr, all others at m_staging_loc.
                 CLoc embark_loc = ecm.m_staging_loc;
                 if (transport.unit_.entry_.isSea())
@@ -36,25 +36,24 @@ namespace com.zennedex.empire.ai.standard
                     // support from land_supp_for_stg to land_supp_for_tr.
                     for (int u = 0; u < 2; u++)
                     {
-                        List<SAIUnit> sus = null;
-                        List<SAIUnit> sts = null;
+                        List<SAIUnit> stg_list = null;
+                        List<SAIUnit> tr_list = null;
                         switch (u)
                         {
                             case 0:
-                                sus = ecm.att_for_stg;
-                                sts = ecm.att_for_tr;
+                                stg_list = ecm.att_for_stg;
+                                tr_list = ecm.att_for_tr;
                                 break;
                             case 1:
-                                sus = ecm.land_supp_for_stg;
-                                sts = ecm.land_supp_for_tr;
+                                stg_list = ecm.land_supp_for_stg;
+                                tr_list = ecm.land_supp_for_tr;
                                 break;
                             default:
                                 // shouldn't be here
                                 return true;
                         }
-                        foreach (SAIUnit u2 in sus)
+                        foreach (SAIUnit su2 in stg_list)
                         {
-                            SAIUnit su2 = u2;
                             if (su2.unit_.host_ != transport.unit_.gid_ && su2.unit_.getLoc().areEqual(transport.unit_.getLoc()))
                                 OrderDo(su2.unit_.gid_, new COrder("LSO", transport.unit_.gid_), true, "ExecuteLoadTransports - 1");
                             else if (!su2.unit_.getLoc().areEqual(transport.unit_.getLoc()) && su2.unit_.rmvs_ > 0)
@@ -110,8 +109,8 @@ namespace com.zennedex.empire.ai.standard
                                 // Removing from sus breaks the foreach enumerator over it, so the
                                 // pass has to end here with false instead of going on to the next
                                 // unit.
-                                sts.Add(su2);
-                                sus.Remove(su2);
+                                tr_list.Add(su2);
+                                stg_list.Remove(su2);
                                 return false;
                             }
                         }
@@ -171,8 +170,7 @@ namespace com.zennedex.empire.ai.standard
                                 msus.Add(transport);
                                 for (int u = 0; u < transport.unit_.cunits_.Count; u++)
                                 {
-                                    SAIUnit ts = SAIGetAnyUnitById(transport.unit_.cunits_[u]);
-                                    msus.Add(ts);
+                                    msus.Add(SAIGetAnyUnitById(transport.unit_.cunits_[u]));
                                 }
                                 RemoveUnitsFromMission(msus, ecm);
                                 return false;
@@ -182,8 +180,7 @@ namespace com.zennedex.empire.ai.standard
                                 osus.Add(transport);
                                 for (int u = 0; u < transport.unit_.cunits_.Count; u++)
                                 {
-                                    SAIUnit ts = SAIGetAnyUnitById(transport.unit_.cunits_[u]);
-                                    osus.Add(ts);
+                                    osus.Add(SAIGetAnyUnitById(transport.unit_.cunits_[u]));
                                 }
                                 ScrubCaptureMission(ecm);
                                 return false;
@@ -309,7 +306,7 @@ namespace com.zennedex.empire.ai.standard
                 int distance = int.MaxValue;
                 for (int a = 0; a < ecm.attackers.Count; a++)
                 {
-                    SAIUnit au = (SAIUnit)ecm.attackers[a];
+                    SAIUnit au = ecm.attackers[a];
                     int locrange = mapUtil_.getLocRange(ecm.objective_loc, au.unit_.getLoc());
                     if (locrange < distance)
                     {
@@ -462,7 +459,7 @@ namespace com.zennedex.empire.ai.standard
                 int att_portage = 0;
                 for (int i = 0; i < tr.unit_.cunits_.Count; i++)
                 {
-                    uint uid = (uint)tr.unit_.cunits_[i];
+                    uint uid = tr.unit_.cunits_[i];
                     SAIUnit su = SAIGetAnyUnitById(uid);
                     att_portage += su.unit_.entry_.portage();
                 }
@@ -595,11 +592,11 @@ namespace com.zennedex.empire.ai.standard
                 int currentSize = 0;
                 for (int p = 0; p < planes.Count; p++)
                 {
-                    SAIUnit plane = (SAIUnit)planes[p];
+                    SAIUnit plane = planes[p];
                     currentSize += plane.unit_.entry_.portage();
                 }
                 Dictionary<uint, SAIUnit> dnu = new Dictionary<uint, SAIUnit>();
-                int rss = 0;
+                int req_res = 0;
                 // Requests continue until loaded portage reaches m_carrier_portage, so the last
                 // plane can overshoot. With a limit of 4 and planes of portage 3, the group ends
                 // at 6. The loop stops early when no type is listed or a request returns no unit.
@@ -611,9 +608,9 @@ namespace com.zennedex.empire.ai.standard
                     {
                         // rss and dnu carry state from one request to the next for this carrier,
                         // and both start fresh for each carrier.
-                        UM_Result umr = UM_RequestUnit("ProcessCarriers", plane_types[0], true, ushort.MaxValue, false, ecc.unit_.getLoc(),rss,dnu, basicRange);
+                        UM_Result umr = UM_RequestUnit("ProcessCarriers", plane_types[0], true, SAIConstants.NO_LM, false, ecc.unit_.getLoc(),req_res,dnu, basicRange);
                         SAIUnit newPlane = umr.saiu_;
-                        rss = umr.res_;
+                        req_res = umr.res_;
                         if (newPlane != null)
                         {
                             currentSize += newPlane.unit_.entry_.portage();
@@ -632,9 +629,8 @@ namespace com.zennedex.empire.ai.standard
                 // only after the foreach, since removing them inside it would break the
                 // enumerator.
                 List<SAIUnit> msus = new List<SAIUnit>();
-                foreach (SAIUnit ms1 in planes)
+                foreach (SAIUnit ms in planes)
                 {
-                    SAIUnit ms = ms1;
                     // Only planes with a host and moves left are handled here. A plane at the
                     // carrier's square is sent away from it, and one elsewhere is brought back to
                     // it.
@@ -796,9 +792,8 @@ namespace com.zennedex.empire.ai.standard
 
                 // Final pass: planes still away from the carrier with moves left head back to its
                 // square.
-                foreach (SAIUnit rp1 in planes)
+                foreach (SAIUnit rp in planes)
                 {
-                    SAIUnit rp = rp1;
                     if (rp.unit_.rmvs_ > 0 && !rp.unit_.getLoc().areEqual(ecc.unit_.getLoc()))
                     {
                         string code = GiveMoveToOrders(rp, ecc.unit_.getLoc(), true, "ProcessCarriers - 4");

@@ -17,9 +17,9 @@ namespace com.zennedex.empire.ai.standard
             //build the lists of all targets and rally points
             BuildCaptureTargets();
             //create our sort table
-            Dictionary<LandMass, List<CaptureMission>> scores = new Dictionary<LandMass, List<CaptureMission>>();
+            Dictionary<LandMass, List<CaptureMission>> land_missions = new Dictionary<LandMass, List<CaptureMission>>();
             //create our offshore missions dictionary
-            Dictionary<uint, List<CaptureMission>> rally_lists = new Dictionary<uint, List<CaptureMission>>();
+            Dictionary<uint, List<CaptureMission>> offshore_missions = new Dictionary<uint, List<CaptureMission>>();
 
             //initial scoring and sorting phase
             //neutral target setup
@@ -32,7 +32,7 @@ namespace com.zennedex.empire.ai.standard
                     // harmless at this stage. Doing the reset later would wipe counts already
                     // added.
                     cm.m_processed = false;
-                    SortLandOrOffshore(cm, scores, rally_lists);
+                    SortLandOrOffshore(cm, land_missions, offshore_missions);
                     //preassign loss counts
                     LandMass lm = GetLandMass(cm.objective.m_lm_id);
                     lm.loss_count = 0;
@@ -45,7 +45,7 @@ namespace com.zennedex.empire.ai.standard
                 foreach (CaptureMission cm in cm_list)
                 {
                     cm.m_processed = false;
-                    SortLandOrOffshore(cm, scores, rally_lists);
+                    SortLandOrOffshore(cm, land_missions, offshore_missions);
                     //preassign loss counts
                     LandMass lm = GetLandMass(cm.objective.m_lm_id);
                     lm.loss_count = 0;
@@ -54,15 +54,15 @@ namespace com.zennedex.empire.ai.standard
             }
 
             //landmass processing.
-            Dictionary<int, int> sentry_lm_counts;
-            Dictionary<int, int> sentry_res_lm_counts;
-            Dictionary<int, int> sentry_cap_no_defs;
-            sentry_lm_counts = new Dictionary<int, int>();
-            sentry_res_lm_counts = new Dictionary<int, int>();
-            sentry_cap_no_defs = new Dictionary<int, int>();
+            Dictionary<int, int> onshore_att_prod_counts;
+            Dictionary<int, int> tr_prod_counts;
+            Dictionary<int, int> offshore_att_prod_counts;
+            onshore_att_prod_counts = new Dictionary<int, int>();
+            tr_prod_counts = new Dictionary<int, int>();
+            offshore_att_prod_counts = new Dictionary<int, int>();
 
             //offshore targets will be obtained from the land_scores dictionary
-            foreach (List<CaptureMission> cm_list in scores.Values)
+            foreach (List<CaptureMission> cm_list in land_missions.Values)
             {
                 //sort by origin proximity
                 List<CaptureMission> o_sorted_cm_list = new List<CaptureMission>(cm_list);
@@ -78,11 +78,11 @@ namespace com.zennedex.empire.ai.standard
                     //all of the land targets need at least one unit; enemy targets need a sentry; neutral targets need the defined scout
                     if (cm.objective_owner != -1)
                     {
-                        OnShoreAssign(cm, sentry_lm_counts, GetNumEnemyAttackers(false), SAIMTypes.SAI_ENEMY_CAP_ATT, SAIAType.SAI_UT_ENEMY_CAP_ATT);
+                        OnShoreAssign(cm, onshore_att_prod_counts, GetNumEnemyAttackers(false), SAIMTypes.SAI_ENEMY_CAP_ATT, SAIAType.SAI_UT_ENEMY_CAP_ATT);
                     }
                     else
                     {
-                        OnShoreAssign(cm, sentry_lm_counts, GetNumNeutralAttackers(false), SAIMTypes.SAI_NEUTRAL_CAP_ATT, SAIAType.SAI_UT_NEUT_CAP_ATT);
+                        OnShoreAssign(cm, onshore_att_prod_counts, GetNumNeutralAttackers(false), SAIMTypes.SAI_NEUTRAL_CAP_ATT, SAIAType.SAI_UT_NEUT_CAP_ATT);
                     }
                     LandMass lm = GetLandMass(cm.objective.m_lm_id);
                     // Counts accumulate per objective landmass across onshore, offshore and rally
@@ -172,9 +172,9 @@ namespace com.zennedex.empire.ai.standard
             List<CaptureMission> sorted_remote_targets = new List<CaptureMission>();
             Dictionary<uint, List<CaptureMission>> remote_rally = new Dictionary<uint, List<CaptureMission>>();
 
-            foreach (KeyValuePair<uint, List<CaptureMission>> cap_msn_list in rally_lists)
+            foreach (KeyValuePair<uint, List<CaptureMission>> kvp in offshore_missions)
             {
-                List<CaptureMission> cap_msn_list_val = cap_msn_list.Value;
+                List<CaptureMission> cap_msn_list_val = kvp.Value;
                 for (int i = 0; i < cap_msn_list_val.Count; i++)
                 {
                     CaptureMission cm = cap_msn_list_val[i];
@@ -187,11 +187,11 @@ namespace com.zennedex.empire.ai.standard
                     else
                     {
                         List<CaptureMission> rally_lm_msn_list = null;
-                        if (remote_rally.ContainsKey(cap_msn_list.Key)) rally_lm_msn_list = remote_rally[cap_msn_list.Key];
+                        if (remote_rally.ContainsKey(kvp.Key)) rally_lm_msn_list = remote_rally[kvp.Key];
                         else
                         {
                             rally_lm_msn_list = new List<CaptureMission>();
-                            remote_rally.Add(cap_msn_list.Key, rally_lm_msn_list);
+                            remote_rally.Add(kvp.Key, rally_lm_msn_list);
                         }
                         rally_lm_msn_list.Add(cm);
                     }
@@ -213,7 +213,7 @@ namespace com.zennedex.empire.ai.standard
                     // Enemy offshore missions get transports, attackers, land support and naval
                     // support. Neutral ones get only transports and attackers, using the
                     // m_neut_transports_reg transport count.
-                    OffShoreAssignments(cm, sentry_cap_no_defs, sentry_res_lm_counts, GetNumEnemyTransports(false), GetNumEnemyAttackers(false),
+                    OffShoreAssignments(cm, offshore_att_prod_counts, tr_prod_counts, GetNumEnemyTransports(false), GetNumEnemyAttackers(false),
                                          SAIMTypes.SAI_ENEMY_CAP_TR, SAIAType.SAI_UT_ENEMY_CAP_TR, SAIMTypes.SAI_ENEMY_CAP_ATT4TR,
                                          SAIAType.SAI_UT_ENEMY_CAP_ATT4TR);
                     OffShoreLandSupport(cm, NumOffshoreSupport(false), SAIMTypes.SAI_ENEMY_CAP_LAND_SUPPORT_4TR, SAIAType.SAI_UT_ENEMY_CAP_LAND_SUPPORT);
@@ -221,7 +221,7 @@ namespace com.zennedex.empire.ai.standard
                 }
                 else
                 {
-                    OffShoreAssignments(cm, sentry_cap_no_defs, sentry_res_lm_counts, m_neut_transports_reg, GetNumNeutralAttackers(false),
+                    OffShoreAssignments(cm, offshore_att_prod_counts, tr_prod_counts, m_neut_transports_reg, GetNumNeutralAttackers(false),
                                          SAIMTypes.SAI_NEUTRAL_CAP_TR, SAIAType.SAI_UT_NEUT_CAP_TR, SAIMTypes.SAI_NEUTRAL_CAP_ATT4TR, 
                                          SAIAType.SAI_UT_NEUT_CAP_ATT4TR);
                 }
@@ -242,12 +242,11 @@ namespace com.zennedex.empire.ai.standard
             {
                 rp_pass = false;
                 List<CaptureMission> allocated_cms = new List<CaptureMission>();
-                foreach (KeyValuePair<uint, List<CaptureMission>> cms_list in remote_rally)
+                foreach (KeyValuePair<uint, List<CaptureMission>> kvp in remote_rally)
                 {
-                    uint saiu_ref = cms_list.Key;
-                    SAISighting saiu = SAIGetAnySightingById(saiu_ref);
+                    SAISighting saiu = SAIGetAnySightingById(kvp.Key);
                     LandMass rp_lm = GetLandMass(saiu.m_lm_id);
-                    List<CaptureMission> cap_msn_list = cms_list.Value;
+                    List<CaptureMission> cap_msn_list = kvp.Value;
                     if (cap_msn_list.Count > 0)
                     {
 
@@ -281,7 +280,7 @@ namespace com.zennedex.empire.ai.standard
                         lm.mission_count++;
                         if (cm.objective_owner != -1)
                         {
-                            OffShoreAssignments(cm, sentry_cap_no_defs, sentry_res_lm_counts, GetNumEnemyTransports(false), GetNumEnemyAttackers(false),
+                            OffShoreAssignments(cm, offshore_att_prod_counts, tr_prod_counts, GetNumEnemyTransports(false), GetNumEnemyAttackers(false),
                                                  SAIMTypes.SAI_ENEMY_CAP_TR, SAIAType.SAI_UT_ENEMY_CAP_TR, SAIMTypes.SAI_ENEMY_CAP_ATT4TR,
                                                  SAIAType.SAI_UT_ENEMY_CAP_ATT4TR);
                             // Rally-released enemy missions ask for a fixed 2 land and 1 naval
@@ -292,7 +291,7 @@ namespace com.zennedex.empire.ai.standard
                         }
                         else
                         {
-                            OffShoreAssignments(cm, sentry_cap_no_defs, sentry_res_lm_counts, m_neut_transports_reg, GetNumNeutralAttackers(false),
+                            OffShoreAssignments(cm, offshore_att_prod_counts, tr_prod_counts, m_neut_transports_reg, GetNumNeutralAttackers(false),
                                                  SAIMTypes.SAI_NEUTRAL_CAP_TR, SAIAType.SAI_UT_NEUT_CAP_TR, SAIMTypes.SAI_NEUTRAL_CAP_ATT4TR,
                                                  SAIAType.SAI_UT_NEUT_CAP_ATT4TR);
                         }
@@ -308,8 +307,7 @@ namespace com.zennedex.empire.ai.standard
                             // Missions that still have no units go back into remote_rally under
                             // their rally key, which is their objective_uid (SortLandOrOffshore
                             // files them so).
-                            List<CaptureMission> rp_list = remote_rally[cm.objective_uid];
-                            rp_list.Add(cm);
+                            remote_rally[cm.objective_uid].Add(cm);
                         }
                         //treat like the remote targets
                     }
@@ -319,7 +317,7 @@ namespace com.zennedex.empire.ai.standard
             //second attack and transport pass
             //onshore addition att
             //sort by origin proximity
-            foreach (List<CaptureMission> cm_list in scores.Values)
+            foreach (List<CaptureMission> cm_list in land_missions.Values)
             {
                 List<CaptureMission> o_sorted_cm_list = new List<CaptureMission>(cm_list);
                 o_sorted_cm_list.Sort(new OriginMissionSorter(m_capital_loc, mapUtil_));
@@ -439,7 +437,7 @@ namespace com.zennedex.empire.ai.standard
 
             //set capturing if there are still missions 
             bool do_caps = sorted_remote_targets.Count > 0 ||
-                scores.Count > 0;
+                land_missions.Count > 0;
             if (!do_caps)
             {
                 //scrub out missions that have not been committed
@@ -511,9 +509,9 @@ namespace com.zennedex.empire.ai.standard
         /// </summary>
         private void EarlyExploreCheck()
         {
-            elogger_.info("earlyExploreCheck m_early_start: " + Convert.ToString(m_early_start) + " post_early_start: " +
-                Convert.ToString(post_early_start) + " CityCount: " + Convert.ToString(m_cities.Count) + " EXCount: " + Convert.ToString(m_explorers.Count) + " m_primary_exp_done: " +
-                Convert.ToString(m_primary_exp_done));
+            elogger_.info("earlyExploreCheck m_early_start: " + m_early_start + " post_early_start: " +
+                post_early_start + " CityCount: " + m_cities.Count + " EXCount: " + m_explorers.Count + " m_primary_exp_done: " +
+                m_primary_exp_done);
 
             //an early check - does the player have a single city and can make explorers
             //if he does, don't send an early transport
@@ -543,7 +541,7 @@ namespace com.zennedex.empire.ai.standard
                     }
                 }
 
-                elogger_.info(" single_city: " + Convert.ToString(single_city));
+                elogger_.info(" single_city: " + single_city);
 
                 // This never fires on the first turn. The bitwise | gives the same result as ||
                 // here because both operands are plain bools.
@@ -560,11 +558,11 @@ namespace com.zennedex.empire.ai.standard
                         elogger_.info("Attempting: " + trans_str[0]);
                         // Production is checked and requested at red priority.
                         int pcount = PM_GetProductionCount(trans_str[0], false, -1, SAIMTypes.SAI_RED_PRIORITY);
-                        elogger_.info("Production Count for " + trans_str[0] + " is " + Convert.ToString(pcount));
+                        elogger_.info("Production Count for " + trans_str[0] + " is " + pcount);
                         if (pcount == 0)
                         {
                             int result = PM_ReqProduction("Assigning Early Transport", trans_str[0], false, -1, false, SAIMTypes.SAI_RED_PRIORITY);
-                            if (result == 2 || result == 1) trans_str.RemoveAt(0);
+                            if (result == SAIConstants.SAI_REQ_NONE_AVAIL || result == SAIConstants.SAI_REQ_MAKE_NO_MORE) trans_str.RemoveAt(0);
                         }
                         else
                         {
@@ -606,11 +604,11 @@ namespace com.zennedex.empire.ai.standard
                         {
                             // Yellow priority is used for explorer requests.
                             int pcount = PM_GetProductionCount(exps[0], false, -1, SAIMTypes.SAI_YELLOW_PRIORITY);
-                            elogger_.info("Production Count for " + exps[0] + " is " + Convert.ToString(pcount));
+                            elogger_.info("Production Count for " + exps[0] + " is " + pcount);
                             if (pcount == 0)
                             {
                                 int result = PM_ReqProduction("Need Explorer Unit", exps[0], false, -1, false, SAIMTypes.SAI_YELLOW_PRIORITY);
-                                if (result == 2 || result == 1) exps.RemoveAt(0);
+                                if (result == SAIConstants.SAI_REQ_NONE_AVAIL || result == SAIConstants.SAI_REQ_MAKE_NO_MORE) exps.RemoveAt(0);
                             }
                             else
                             {
@@ -627,11 +625,11 @@ namespace com.zennedex.empire.ai.standard
                         while (cqs.Count > 0)
                         {
                             int pcount = PM_GetProductionCount(cqs[0], false, -1, SAIMTypes.SAI_YELLOW_PRIORITY);
-                            elogger_.info("Production Count for " + cqs[0] + " is " + Convert.ToString(pcount));
+                            elogger_.info("Production Count for " + cqs[0] + " is " + pcount);
                             if (pcount == 0)
                             {
                                 int result = PM_ReqProduction("Need Early Conquerer", cqs[0], false, -1, false, SAIMTypes.SAI_YELLOW_PRIORITY);
-                                if (result == 2 || result == 1) cqs.RemoveAt(0);
+                                if (result == SAIConstants.SAI_REQ_NONE_AVAIL || result == SAIConstants.SAI_REQ_MAKE_NO_MORE) cqs.RemoveAt(0);
                             }
                             else
                             {
@@ -702,11 +700,11 @@ namespace com.zennedex.empire.ai.standard
                 while (cqs.Count > 0)
                 {
                     int pcount = PM_GetProductionCount(cqs[0], false, -1, SAIMTypes.SAI_YELLOW_PRIORITY);
-                    elogger_.info("Producton Count For " + cqs[0] + " is " + Convert.ToString(pcount));
+                    elogger_.info("Producton Count For " + cqs[0] + " is " + pcount);
                     if (pcount == 0)
                     {
                         int result = PM_ReqProduction("Requesting Early Conquest Type", cqs[0], false, -1, false, SAIMTypes.SAI_YELLOW_PRIORITY);
-                        if (result == 2 || result == 1)
+                        if (result == SAIConstants.SAI_REQ_NONE_AVAIL || result == SAIConstants.SAI_REQ_MAKE_NO_MORE)
                             cqs.RemoveAt(0);
                         break;
 

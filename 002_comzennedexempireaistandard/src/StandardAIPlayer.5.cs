@@ -20,27 +20,26 @@ namespace com.zennedex.empire.ai.standard {
             if (!m_early_start || !m_primary_exp_done) {
                 // The first city's land mass is treated as home. Exploration ends as soon as it is
                 // fully explored.
-                SAIUnit sdc = m_cities[0];
-                LandMass lm = GetLandMass(sdc.m_lm_id);
+                LandMass lm = GetLandMass(m_cities[0].m_lm_id);
                 if (lm.IsExplored()) return true;
                 // is there an explore unit?
-                List<string> utypes = GetUnitTypes(SAIAType.SAI_UT_EARLY_EX);
-                List<string> utypes2 = GetUnitTypes(SAIAType.SAI_UT_EARLY_CQ);
+                List<string> explorer_types = GetUnitTypes(SAIAType.SAI_UT_EARLY_EX);
+                List<string> conqueror_types = GetUnitTypes(SAIAType.SAI_UT_EARLY_CQ);
                 bool done;
                 do {
                     done = true;
                     foreach (CUnit unit in units_) {
-                        if (!TypeIsIn(unit.entry_.utype(), utypes) && !TypeIsIn(unit.entry_.utype(), utypes2)) continue;
+                        if (!TypeIsIn(unit.entry_.utype(), explorer_types) && !TypeIsIn(unit.entry_.utype(), conqueror_types)) continue;
                         SAIUnit mu = SAIGetAnyUnitById(unit.gid_);
                         // Units with no moves left are skipped. Explore units keep heading for the
                         // closest unexplored tile until their moves run out, the mass is fully
                         // explored, or a result code stops them.
                         if (mu.unit_.rmvs_ == 0) continue;
-                        elogger_.info("Explore Unit Test for " + mu.unit_ + " : " + Convert.ToString(mu.unit_.rmvs_));
+                        elogger_.info("Explore Unit Test for " + mu.unit_ + " : " + mu.unit_.rmvs_);
                         // Conquest types attack only when the home land mass has more than one
                         // city. They go for the nearest city whose land host is not ours, and the
                         // continue keeps that unit from exploring.
-                        if (TypeIsIn(unit.entry_.utype(), utypes2) && lm.m_cities.Count > 1) {
+                        if (TypeIsIn(unit.entry_.utype(), conqueror_types) && lm.m_cities.Count > 1) {
                             int range = int.MaxValue;
                             CLoc attackLoc = null;
                             foreach (string city in lm.m_cities.Keys) {
@@ -65,7 +64,7 @@ namespace com.zennedex.empire.ai.standard {
                             CLoc dest = GetClosestUnexploredLoc(lm, mu.unit_.getLoc());
                             if (dest == null) break;
                             string r = GiveMoveToOrders(mu, dest, true, "ProcessEarlyExplore");
-                            elogger_.info("Early Explore: " + mu.unit_ + " explored " + dest + " result: " + r + " mv " + Convert.ToString(mu.unit_.rmvs_));
+                            elogger_.info("Early Explore: " + mu.unit_ + " explored " + dest + " result: " + r + " mv " + mu.unit_.rmvs_);
                             if (r == "UD" || r == "UDA") {
                                 done = false;
                                 break;
@@ -116,8 +115,8 @@ namespace com.zennedex.empire.ai.standard {
             return true;
         }
         private void CM_Constructed(UnitIdFamily uif) {
-            SAIUnit child = SAIGetAnyUnitById(uif.parent);
-            if (child.m_mission_type == SAIMTypes.SAI_ENGINEER) { }
+            SAIUnit parent = SAIGetAnyUnitById(uif.parent);
+            if (parent.m_mission_type == SAIMTypes.SAI_ENGINEER) { }
         }
         private bool ProcessEngineering() {
             m_process_flip = false;
@@ -147,8 +146,7 @@ namespace com.zennedex.empire.ai.standard {
                                 int xx = random_.nextInt(plist.Count);
                                 CLoc cl = CLoc.fromKey(plist[xx]);
                                 plist.RemoveAt(xx);
-                                LandMass t_lm = LocBelongsToSM(cl);
-                                if (t_lm != null) 
+                                if (LocBelongsToSM(cl) != null) 
                                     dest = cl;
                             }
                             if (dest != null) {
@@ -221,11 +219,11 @@ namespace com.zennedex.empire.ai.standard {
                     }
                     // does anyone else own a mine nearby?  remove it (if we don't have the technology we can't remove it).
                     if (no_exec && lm != null) {
-                        List<string> rm_mines = new List<string>();
-                        foreach (string lm_key in mines_to_remove.Keys) {
-                            CLoc L = CLoc.fromKey(lm_key);
+                        List<string> gone_mine_keys = new List<string>();
+                        foreach (string mine_key in mines_to_remove.Keys) {
+                            CLoc L = CLoc.fromKey(mine_key);
                             if(!LocHasMine(L)) {
-                                rm_mines.Add(lm_key);
+                                gone_mine_keys.Add(mine_key);
                                 continue;
                             }
                             if (lm.HasLand(L) && !EngAssignedLoc(L) && GetUnitPath(eng, L)) {
@@ -295,8 +293,8 @@ namespace com.zennedex.empire.ai.standard {
         }
 
         bool ResFacInPlace(CLoc L) {
-            foreach (SAIUnit Ro in m_oil_facilities.Values) {
-                if (Ro.unit_.getLoc().areEqual(L)) return true;
+            foreach (SAIUnit fac in m_oil_facilities.Values) {
+                if (fac.unit_.getLoc().areEqual(L)) return true;
             }
             return false;
         }
@@ -305,8 +303,8 @@ namespace com.zennedex.empire.ai.standard {
         /// claimed.
         /// </summary>
         bool EngAssignedLoc(CLoc L) {
-            foreach (SAIUnit Co in m_engineers.Values) {
-                if (Co.t_loc != null && Co.t_loc.areEqual(L)) return true;
+            foreach (SAIUnit eng in m_engineers.Values) {
+                if (eng.t_loc != null && eng.t_loc.areEqual(L)) return true;
             }
             return false;
         }
@@ -335,8 +333,8 @@ namespace com.zennedex.empire.ai.standard {
                     // Returns the first tile on the path with neither a road nor a claiming
                     // engineer. A fully built path falls through to the next pair.
                     for (int xx = 0; xx < rd.the_path.Count; xx++) {
-                        CLoc same = rd.the_path[xx];
-                        if (!RoadHere(same) && !EngAssignedLoc(same)) return same;
+                        CLoc tile = rd.the_path[xx];
+                        if (!RoadHere(tile) && !EngAssignedLoc(tile)) return tile;
 
                     }
                 }
@@ -416,14 +414,14 @@ namespace com.zennedex.empire.ai.standard {
                     base.processEvent(ge, elogger_);     // new cities will be created here
                     if (aiRestoreLock_) break;
                     // One entry per tile: a 100 by 60 map gives 6000 entries per array. Every
-                    // entry starts at ushort.MaxValue instead of the default 0 before the mass
+                    // entry starts at NO_LM instead of the default 0 before the mass
                     // setup runs.
                     int area = gs.w_ * gs.h_;
                     m_lm_opt = new ushort[area];
                     m_sm_opt = new ushort[area];
                     for (int x = 0; x < area; x++) {
-                        m_lm_opt[x] = ushort.MaxValue;
-                        m_sm_opt[x] = ushort.MaxValue;
+                        m_lm_opt[x] = SAIConstants.NO_LM;
+                        m_sm_opt[x] = SAIConstants.NO_LM;
                     }
                     LandAndSeaMassSetupFromMap();
                     SetLandMassIdsForUnits();
@@ -528,13 +526,13 @@ namespace com.zennedex.empire.ai.standard {
                     m_regicide_units.Add(rdu.unit_.gid_, rdu);
                 } else if (TypeIsIn(rdu.unit_.utype_, space_utypes)) {
                     int explcount = 0, watchcount = 0;
-                    foreach(SAIUnit watchers in m_satellites.Values) {
+                    foreach(SAIUnit sat in m_satellites.Values) {
                         // A new satellite explores when watchers are at least as many as
                         // explorers, and watches otherwise. The first one explores (0 >= 0), and
                         // with one explorer and no watchers the next one watches. When
                         // m_blank_count is 0, every existing satellite counts as a watcher, so new
                         // ones always explore.
-                        if (watchers.m_mission_type == SAIMTypes.SAI_SATELLITE_WATCH || m_blank_count == 0) watchcount++;
+                        if (sat.m_mission_type == SAIMTypes.SAI_SATELLITE_WATCH || m_blank_count == 0) watchcount++;
                         else explcount++;
                     }
                     m_satellites.Add(rdu.unit_.gid_, rdu);

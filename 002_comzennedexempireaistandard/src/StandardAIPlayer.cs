@@ -62,12 +62,12 @@ namespace com.zennedex.empire.ai.standard
             return a_unit.unit_.getLoc();
         }
 
-        private void FindClosestLandBetweenSea(LandMass sm, LandMass obj_lm, CLoc obj_loc, out CLoc A, CLoc stg_loc)
+        private void FindClosestLandBetweenSea(LandMass sm, LandMass obj_lm, CLoc obj_loc, out CLoc land_loc, CLoc stg_loc)
         {
             List<CLoc> obj_edges = new List<CLoc>();
             FindLandMassEdge(obj_lm, sm, obj_edges);
-            A = null;
-            int l = 0;
+            land_loc = null;
+            int rank = 0;
             // perc is -50..49. When it is negative (about half the time), edges are ranked by
             // range to staging plus range to the objective and the best is taken. Otherwise the
             // objective is ignored and one of the five best by staging range is taken. Example:
@@ -77,7 +77,7 @@ namespace com.zennedex.empire.ai.standard
             if (perc >= 0)
             {
                 obj = false;
-                l = perc / 10;
+                rank = perc / 10;
             }
             List<LocationValuePair> lplist = new List<LocationValuePair>();
             for (int i = 0; i < obj_edges.Count; i++)
@@ -89,8 +89,7 @@ namespace com.zennedex.empire.ai.standard
                 {
                     oa = mapUtil_.getLocRange(a, obj_loc);
                 }
-                LocationValuePair lp = new LocationValuePair(a, null, ra + oa);
-                lplist.Add(lp);
+                lplist.Add(new LocationValuePair(a, null, ra + oa));
             }
 
             lplist.Sort(new LocValuePairSorter());
@@ -99,15 +98,15 @@ namespace com.zennedex.empire.ai.standard
                 LocationValuePair chosen = null;
                 // An l past the end falls back to the last, worst-scoring entry. With no edges A
                 // stays null.
-                if (l >= lplist.Count)
+                if (rank >= lplist.Count)
                     chosen = lplist[lplist.Count - 1];
                 else
-                    chosen = lplist[l];
-                A = chosen.loc_a;
+                    chosen = lplist[rank];
+                land_loc = chosen.loc_a;
             }
         }
 
-        private void FindClosestLandBetweenSea(LandMass sm, LandMass obj_lm, CLoc obj_loc, out CLoc A, LandMass stg_lm, out CLoc stg_loc)
+        private void FindClosestLandBetweenSea(LandMass sm, LandMass obj_lm, CLoc obj_loc, out CLoc land_loc, LandMass stg_lm, out CLoc stg_loc)
         {
             List<CLoc> obj_edges = new List<CLoc>();
             List<CLoc> stg_edges = new List<CLoc>();
@@ -115,10 +114,10 @@ namespace com.zennedex.empire.ai.standard
             FindLandMassEdge(obj_lm, sm, obj_edges);
             FindLandMassEdge(stg_lm, sm, stg_edges);
 
-            A = null;
+            land_loc = null;
             stg_loc = null;
 
-            int l = 0;
+            int rank = 0;
             // When m_dir_assault_per is in 0..100, the chance of weighing the objective is
             // m_dir_assault_per out of 100. Otherwise l = perc % 10 picks among the ten best
             // pairs; for example nextInt 57 with m_dir_assault_per 30 gives perc 27 and l 7.
@@ -127,7 +126,7 @@ namespace com.zennedex.empire.ai.standard
             if (perc >= 0)
             {
                 obj = false;
-                l = perc % 10;
+                rank = perc % 10;
             }
             List<LocationValuePair> lplist = new List<LocationValuePair>();
 
@@ -154,8 +153,7 @@ namespace com.zennedex.empire.ai.standard
                         os = mapUtil_.getLocRange(s, obj_loc);
                     }
 
-                    LocationValuePair lp = new LocationValuePair(a, s, rs + oa + os);
-                    lplist.Add(lp);
+                    lplist.Add(new LocationValuePair(a, s, rs + oa + os));
                 }
             }
 
@@ -164,12 +162,12 @@ namespace com.zennedex.empire.ai.standard
             if (lplist.Count > 0)
             {
                 LocationValuePair chosen = null;
-                if (l >= lplist.Count)
+                if (rank >= lplist.Count)
                     chosen = lplist[lplist.Count - 1];
                 else
-                    chosen = lplist[l];
+                    chosen = lplist[rank];
 
-                A = chosen.loc_a;
+                land_loc = chosen.loc_a;
                 stg_loc = chosen.loc_b;
             }
         }
@@ -181,7 +179,7 @@ namespace com.zennedex.empire.ai.standard
         /// </summary>
         private void FindLandMassEdge(LandMass for_lm, LandMass with_lm, List<CLoc> edge)
         {
-            List<CLoc> hmr = new List<CLoc>();
+            List<CLoc> mined_edge = new List<CLoc>();
             foreach (String s in for_lm.m_land.Keys)
             {
                 CLoc a = CLoc.fromKey(s);
@@ -191,15 +189,15 @@ namespace com.zennedex.empire.ai.standard
                     if (!LocHasMine(a))
                         edge.Add(a);
                     else
-                        hmr.Add(a);
+                        mined_edge.Add(a);
                 }
             }
-            if (edge.Count == 0 && hmr.Count > 0)
+            if (edge.Count == 0 && mined_edge.Count > 0)
             {
-                for (int r = 0; r < hmr.Count; r++)
+                for (int r = 0; r < mined_edge.Count; r++)
                 {
-                    if (!mines_to_remove.ContainsKey(hmr[r].getKey()))
-                        mines_to_remove.Add(hmr[r].getKey(), true);
+                    if (!mines_to_remove.ContainsKey(mined_edge[r].getKey()))
+                        mines_to_remove.Add(mined_edge[r].getKey(), true);
                 }
             }
         }
@@ -222,7 +220,7 @@ namespace com.zennedex.empire.ai.standard
                 SAIUnit sai = uv[i];
                 if (sai.m_mission_ref_id != cm.objective_uid)
                 {
-                    elogger_.info("Unit Refered Mission " + Convert.ToString(sai.unit_.gid_) + " r:" + Convert.ToString(sai.m_mission_ref_id) + " does not contain obj " + Convert.ToString(cm.objective_uid));
+                    elogger_.info("Unit Refered Mission " + sai.unit_.gid_ + " r:" + sai.m_mission_ref_id + " does not contain obj " + cm.objective_uid);
                 }
                 RemoveFromUnitVector(sai, cm.attackers);
                 RemoveFromUnitVector(sai, cm.att_for_tr);
@@ -466,29 +464,27 @@ namespace com.zennedex.empire.ai.standard
         /// </summary>
         private void SortLandOrOffshore(CaptureMission cm, Dictionary<LandMass, List<CaptureMission>> land_missions, Dictionary<uint, List<CaptureMission>> offshore_missions)
         {
-            LandMass to_init = null;
+            LandMass org_lm = null;
             if (cm.ct.fr_ct_id != 0)
             {
-                SAIUnit civ = SAIGetAnyUnitById(cm.ct.fr_ct_id);
-                to_init = GetLandMass(civ.m_lm_id);
+                org_lm = GetLandMass(SAIGetAnyUnitById(cm.ct.fr_ct_id).m_lm_id);
             }
             else
             {
-                SAIUnit oc = SAIGetAnyUnitById(cm.ct.fr_id);
-                to_init = GetLandMass(oc.m_lm_id);
+                org_lm = GetLandMass(SAIGetAnyUnitById(cm.ct.fr_id).m_lm_id);
             }
 
-            if (cm.ct.fr_ct_id != 0 || to_init.HasLand(cm.objective_loc))
+            if (cm.ct.fr_ct_id != 0 || org_lm.HasLand(cm.objective_loc))
             {
                 if (cm.ct.fr_ct_id == 0)
                     cm.ct.fr_ct_id = cm.ct.fr_id;
                 List<CaptureMission> lcm = null;
-                if (land_missions.ContainsKey(to_init))
-                    lcm = land_missions[to_init];
+                if (land_missions.ContainsKey(org_lm))
+                    lcm = land_missions[org_lm];
                 else
                 {
                     lcm = new List<CaptureMission>();
-                    land_missions.Add(to_init, lcm);
+                    land_missions.Add(org_lm, lcm);
                 }
                 lcm.Add(cm);
             }
@@ -574,8 +570,7 @@ namespace com.zennedex.empire.ai.standard
                 {
                     CMPair cmp = lcm[0];
                     lcm.RemoveAt(0);
-                    CaptureMission cm = cmp.cm_;
-                    ClearUnitsFromMission(cm);
+                    ClearUnitsFromMission(cmp.cm_);
                 }
                 return true;
             }
@@ -611,21 +606,21 @@ namespace com.zennedex.empire.ai.standard
             eval_count = m_eval_start;
             eval_missions = false;
 
-            List<SAISighting> sss = new List<SAISighting>();
+            List<SAISighting> city_sightings = new List<SAISighting>();
             foreach (CUnit cu in spots_)
             {
                 SAISighting sai = SAIGetAnySightingById(cu.gid_);
                 if (sai.spot_.entry_.isCity() && sai.spot_.owner_ != position_)
                 {
-                    sss.Add(sai);
+                    city_sightings.Add(sai);
                 }
             }
-            sss.Sort(new OriginSightingSorter(mapUtil_, m_capital_loc));
+            city_sightings.Sort(new OriginSightingSorter(mapUtil_, m_capital_loc));
             // Sightings at the end of the sorted list are dropped. Example: m_fudge_factor 2 with
             // 5 cities keeps at most 14.
-            while (sss.Count > m_fudge_factor * m_cities.Count + 4)
+            while (city_sightings.Count > m_fudge_factor * m_cities.Count + 4)
             {
-                sss.RemoveAt(sss.Count - 1);
+                city_sightings.RemoveAt(city_sightings.Count - 1);
             }
             Dictionary<LandMass, ControlledLm> LM_Handling = new Dictionary<LandMass, ControlledLm>();
             for (int i = 0; i < m_cities.Count; i++)
@@ -648,9 +643,9 @@ namespace com.zennedex.empire.ai.standard
             // missions this round.
             bool cull_enemy = CullCaptureMission(m_enemy_caps, ref mx_enemy_dist, getEnemyMissionSizeLimit());
             bool cull_neutral = CullCaptureMission(m_neutral_caps, ref mx_neutral_dist, getNeutralMissionSizeLimit());
-            for (int i = 0; i < sss.Count; i++)
+            for (int i = 0; i < city_sightings.Count; i++)
             {
-                SAISighting sai = sss[i];
+                SAISighting sai = city_sightings[i];
 
                 // Owner -1 marks a neutral city; any other owner is an enemy.
                 if (sai.spot_.owner_ != -1)
@@ -767,16 +762,16 @@ namespace com.zennedex.empire.ai.standard
         private bool SetCaptureAreas(CaptureMission cm)
         {
             LandMass objlm = LocBelongsToLM(cm.objective_loc);
-            SAIUnit frms = SAIGetAnyUnitById(cm.ct.fr_id);
-            LandMass frlm = LocBelongsToLM(frms.unit_.getLoc());
+            SAIUnit fr_city = SAIGetAnyUnitById(cm.ct.fr_id);
+            LandMass frlm = LocBelongsToLM(fr_city.unit_.getLoc());
             LandMass sea = JoiningSeaMass(objlm, frlm);
             if (sea == null)
                 return false;
             bool found_land;
             // The launching city touches the sea, so units stage right there.
-            if (sea.HasLand(frms.unit_.getLoc()) && frlm.HasLand(frms.unit_.getLoc()))
+            if (sea.HasLand(fr_city.unit_.getLoc()) && frlm.HasLand(fr_city.unit_.getLoc()))
             {
-                cm.m_staging_loc = frms.unit_.getLoc().copy();
+                cm.m_staging_loc = fr_city.unit_.getLoc().copy();
                 FindClosestLandBetweenSea(sea, objlm, cm.objective_loc, out cm.m_landing_zone, cm.m_staging_loc);
             }
             else
@@ -794,7 +789,7 @@ namespace com.zennedex.empire.ai.standard
                     // best pair.
                     if (!OwnedPortLikeCityOnSeaMass(sea))
                     {
-                        cm.m_staging_loc = frms.unit_.getLoc().copy();
+                        cm.m_staging_loc = fr_city.unit_.getLoc().copy();
                         FindClosestLandBetweenSea(sea, objlm, cm.objective_loc, out cm.m_landing_zone, cm.m_staging_loc);
                     }
                     else
@@ -860,11 +855,11 @@ namespace com.zennedex.empire.ai.standard
             // port, otherwise 1.
             cm.m_landing_type = 0;
             if (cm.objective_loc.areEqual(cm.m_landing_zone))
-                cm.m_landing_type |= 2;
+                cm.m_landing_type |= CaptureMission.NCM_LT_SEA_ONLY;
             else if (PortAtLocation(cm.m_staging_loc_tr))
-                cm.m_landing_type |= 2;
+                cm.m_landing_type |= CaptureMission.NCM_LT_SEA_ONLY;
             else
-                cm.m_landing_type |= 1;
+                cm.m_landing_type |= CaptureMission.NCM_LT_ANY;
             return true;
         }
     }
