@@ -145,10 +145,10 @@ namespace com.zennedex.empire.ai.standard.mass {
 		} /* decode */
 
 		//---------------
-		private static void restoreNextId(List<int> mId) {
+		private static void restoreNextId(List<int> ids) {
 			// This only ever raises next_id. For example, loaded ids 3 and 7 with next_id at 5
 			// leave next_id at 8.
-			foreach (int id in mId)
+			foreach (int id in ids)
 				if (id >= LandMass.next_id) LandMass.next_id = id+1;
 
 		}
@@ -156,22 +156,22 @@ namespace com.zennedex.empire.ai.standard.mass {
 		/// <summary>
 		/// Consumes a fresh id from the static counter, which all masses share.
 		/// </summary>
-		public LandMass(bool lt) {
+		public LandMass(bool land_type) {
 			m_explored = false;
 			m_id.Add(LandMass.next_id++);
-			m_land_type = lt;
+			m_land_type = land_type;
 			loss_count = 0;
 			mission_count = 0;
 		}
 
 		//----------
-		public LandMass(List<int> iv, bool lt) {
+		public LandMass(List<int> ids, bool land_type) {
 			// Unlike the bool constructor, this one never advances next_id. The ids are copied
 			// exactly as given.
-			this.m_land_type = lt;
+			this.m_land_type = land_type;
 			m_explored = false;
 			//-- copy each id in the list
-			for (int i=0;i<iv.Count;i++) m_id.Add(iv[i]);
+			for (int i=0;i<ids.Count;i++) m_id.Add(ids[i]);
 			this.loss_count = 0;
 			this.mission_count = 0;
 
@@ -224,9 +224,9 @@ namespace com.zennedex.empire.ai.standard.mass {
 			foreach(string s in from.m_cities.Keys) m_cities.Add(s, true);
 		}
 
-		public void MarkAsExplored(List<CLoc> lv) {
+		public void MarkAsExplored(List<CLoc> locs) {
 			//-- step through the given location vector...
-			foreach(CLoc L in lv) {
+			foreach(CLoc L in locs) {
 				// Throws if a location was already marked explored.
 				m_land_exp.Add(L.getKey(), true);
 			}
