@@ -16,30 +16,30 @@ namespace com.zennedex.empire.ai.standard
             if (m_subs.Count == 0)
                 return true;
 
-            List<string> andersens = GetUnitTypes(SAIAType.SAI_UT_SUB_SURFACE);
-            List<string> collins = GetUnitTypes(SAIAType.SAI_UT_SUB_SUBMERGED);
-            List<string> virginias = GetUnitTypes(SAIAType.SAI_UT_SUB_DEEP);
+            List<string> surfaceTypes = GetUnitTypes(SAIAType.SAI_UT_SUB_SURFACE);
+            List<string> submergedTypes = GetUnitTypes(SAIAType.SAI_UT_SUB_SUBMERGED);
+            List<string> deepTypes = GetUnitTypes(SAIAType.SAI_UT_SUB_DEEP);
 
-            List<SAIUnit> andersenList = new List<SAIUnit>();
-            List<SAIUnit> collinsList = new List<SAIUnit>();
-            List<SAIUnit> virginiasList = new List<SAIUnit>();
+            List<SAIUnit> surfaceSubs = new List<SAIUnit>();
+            List<SAIUnit> submergedSubs = new List<SAIUnit>();
+            List<SAIUnit> deepSubs = new List<SAIUnit>();
 
             foreach (var sub in m_subs.Values) {
-                if (TypeIsIn(sub.unit_.utype_, andersens))
-                    andersenList.Add(sub);
-                else if (TypeIsIn(sub.unit_.utype_, collins))
-                    collinsList.Add(sub);
-                else if (TypeIsIn(sub.unit_.utype_, virginias))
-                    virginiasList.Add(sub);
+                if (TypeIsIn(sub.unit_.utype_, surfaceTypes))
+                    surfaceSubs.Add(sub);
+                else if (TypeIsIn(sub.unit_.utype_, submergedTypes))
+                    submergedSubs.Add(sub);
+                else if (TypeIsIn(sub.unit_.utype_, deepTypes))
+                    deepSubs.Add(sub);
                 else
                 {
                 }
             }
 
-            while (andersenList.Count > 0)
+            while (surfaceSubs.Count > 0)
             {
-                SAIUnit sub = andersenList[0];
-                andersenList.RemoveAt(0);
+                SAIUnit sub = surfaceSubs[0];
+                surfaceSubs.RemoveAt(0);
                 
                 if (IsRepairing(sub))
                     continue;
@@ -114,10 +114,10 @@ namespace com.zennedex.empire.ai.standard
 					return false;
 				}
             }
-            while (collinsList.Count > 0)
+            while (submergedSubs.Count > 0)
             {
-                SAIUnit sub = collinsList[0];
-                collinsList.RemoveAt(0);
+                SAIUnit sub = submergedSubs[0];
+                submergedSubs.RemoveAt(0);
 
                 if (IsRepairing(sub))
                     continue;
@@ -181,10 +181,10 @@ namespace com.zennedex.empire.ai.standard
 			}
             // Deep subs get no repair or arrival-target logic here. They only follow t_loc, wait
             // out ref_count on arrival, then morph.
-            while (virginiasList.Count > 0)
+            while (deepSubs.Count > 0)
             {
-                SAIUnit sub = virginiasList[0];
-                virginiasList.RemoveAt(0);
+                SAIUnit sub = deepSubs[0];
+                deepSubs.RemoveAt(0);
                 if (sub.ref_count < 0) {
                     SetSubEvade(sub);
                 }
@@ -210,8 +210,8 @@ namespace com.zennedex.empire.ai.standard
             List<string> subtargets = GetUnitTypes(SAIAType.SAI_UT_SUB_TARGETS);
             // Subs at level "U" keep their current t_loc. Nothing is recomputed for them.
             if (a_sub.unit_.level_ != "U") {
-                int distEnemy = int.MaxValue, dist_t = int.MaxValue, distEC = int.MaxValue;
-                CLoc enemyLoc = null, t_loc = null, ecLoc = null;
+                int distNeutral = int.MaxValue, dist_t = int.MaxValue, distEC = int.MaxValue;
+                CLoc neutralLoc = null, t_loc = null, ecLoc = null;
                 foreach (var u in spots_) {
                     CLoc t = u.getLoc();
                     if (lm.HasLand(t)) {
@@ -222,11 +222,11 @@ namespace com.zennedex.empire.ai.standard
                                 if (a_sub.r_loc == null || (a_sub.r_loc.areEqual(t) && PortCheck(t))) {
                                     int dist = mapUtil_.getLocRange(a_sub.unit_.getLoc(), t);
                                     // Owner -1 is neutral. The nearest neutral city goes into
-                                    // enemyLoc, and owned cities go into ecLoc.
+                                    // neutralLoc, and owned cities go into ecLoc.
                                     if (u.owner_ == -1) { //Neutrals
-                                        if (dist < distEnemy) {
-                                            enemyLoc = t;
-                                            distEnemy = dist;
+                                        if (dist < distNeutral) {
+                                            neutralLoc = t;
+                                            distNeutral = dist;
                                         }
                                     } else {
                                         if (dist < distEC) {
@@ -272,10 +272,10 @@ namespace com.zennedex.empire.ai.standard
                     a_sub.ref_count = m_sub_stalk_count;
                     a_sub.r_loc = ecLoc;
                     a_sub.t_loc = CalcSubStalkingLoc(ecLoc);
-                } else if (distEnemy < int.MaxValue) {
+                } else if (distNeutral < int.MaxValue) {
                     a_sub.ref_count = m_sub_stalk_count;
-                    a_sub.r_loc = enemyLoc;
-                    a_sub.t_loc = CalcSubStalkingLoc(enemyLoc);
+                    a_sub.r_loc = neutralLoc;
+                    a_sub.t_loc = CalcSubStalkingLoc(neutralLoc);
                 }
             } else { //Deep subs don't pay attention to nearby targets.
                 //Deep subs go where they are told until assigned otherwise.
@@ -288,12 +288,10 @@ namespace com.zennedex.empire.ai.standard
             if ((lm = LocBelongsToSM(loc)) == null)
                 return loc;
 
-            int rg = m_sub_lurk_range;
-
             // Search square rings from the widest radius inward, so the farthest valid spot is
             // preferred. Ring i holds (2i+1)^2 - (2i-1)^2 cells. For example, i = 2 gives 25 - 9 =
             // 16.
-            for (int i = rg; i > 0; i--)
+            for (int i = m_sub_lurk_range; i > 0; i--)
             {
                 List<CLoc> possibles = new List<CLoc>();
 
@@ -426,9 +424,9 @@ namespace com.zennedex.empire.ai.standard
 
         private void UnassignUnit(SAIUnit u)
         {
-            List<SAIUnit> tmp = new List<SAIUnit>();
-            tmp.Add(u);
-            UnassignUnits(tmp);
+            List<SAIUnit> unitList = new List<SAIUnit>();
+            unitList.Add(u);
+            UnassignUnits(unitList);
         }
 
         private void EvaluateUnassignedUnits()
@@ -607,23 +605,23 @@ namespace com.zennedex.empire.ai.standard
             SAIUnit closest = null;
             int dist = max_range;
             if (must_follow) dist = int.MaxValue;
-            // aunit is set before the dont_want check, so a free unit that is merely unwanted
+            // anyFreeUnit is set before the dont_want check, so a free unit that is merely unwanted
             // still counts as available.
-            bool aunit = false;
+            bool anyFreeUnit = false;
             foreach (var u in units_)
             {
                 SAIUnit us = SAIGetAnyUnitById(u.gid_);
                 //if its unassigned.
                 if (us.m_mission_type != SAIMTypes.SAI_NONE) continue;
                 if (NeedsRepair(us) || IsRepairing(us)) continue;
-                aunit = true;
+                anyFreeUnit = true;
                 //if it is unwanted, but from a different mission type.
                 if (dont_want.ContainsKey(us.unit_.gid_)) continue; //skip this one.
                 if (us.unit_.utype_ == type) {
                     bool probable = true;
                     //is there no restriction on where it comes from?...
-                    if (LMId != 65535) {
-                        LandMass lm = is_land ? GetLandMass((int)LMId) : GetSeaMass((int)LMId);
+                    if (LMId != SAIConstants.NO_LM) {
+                        LandMass lm = is_land ? GetLandMass(LMId) : GetSeaMass(LMId);
                         if (lm.HasLand(us.unit_.getLoc())) {
                             if (L != null) {
                                 probable = false;
@@ -637,11 +635,11 @@ namespace com.zennedex.empire.ai.standard
                                 } else {
                                 }
                                 if (dist == 0) { //if it's on target.
-                                    res = 3;
+                                    res = SAIConstants.SAI_REQ_SURE_THING;
 									return new UM_Result(us, res); 
                                 }
                             } else { //no target location, than any unit within the requested LM is OK.
-                                res = 3;
+                                res = SAIConstants.SAI_REQ_SURE_THING;
 									return new UM_Result(us, res);
                             }
                         }
@@ -651,17 +649,17 @@ namespace com.zennedex.empire.ai.standard
                     //no restrictions on where the unit is or continuing to evaluate for a more exact match or
                     //continuing to evaluate to prefer a unit from the requested mass.
                     if (probable) {
-                        res = 3;
+                        res = SAIConstants.SAI_REQ_SURE_THING;
 						return new UM_Result(us, res);
                     }
                 } // end if type.
             }
             // res is 1 when no healthy unassigned unit exists at all. It is 3 when a closest match
             // was kept, and 2 when free units exist but none matched, with a null unit.
-            if (!aunit) res = 1;
+            if (!anyFreeUnit) res = SAIConstants.SAI_REQ_MAKE_NO_MORE;
             else if (closest != null) {
-                 res = 3;
-            } else res = 2;
+                 res = SAIConstants.SAI_REQ_SURE_THING;
+            } else res = SAIConstants.SAI_REQ_NONE_AVAIL;
 
 			return new UM_Result(closest, res);
         }
@@ -697,8 +695,7 @@ namespace com.zennedex.empire.ai.standard
                     {
                         for (int k = 0; k < t.unit_.cunits_.Count; k++)
                         {
-                            uint id = t.unit_.cunits_[k];
-                            SAIUnit contained = SAIGetAnyUnitById(id);
+                            SAIUnit contained = SAIGetAnyUnitById(t.unit_.cunits_[k]);
                             if (contained.m_mission_type == SAIMTypes.SAI_NONE && TypeIsIn(contained.unit_.utype_, types))
                                 return contained;
                         }
@@ -732,30 +729,30 @@ namespace com.zennedex.empire.ai.standard
             return false;
         }
 		
-		private bool PlotSafeCourse(SAIUnit unit, CLoc m_loc)
+		private bool PlotSafeCourse(SAIUnit unit, CLoc dest)
 		{
-			string a = null;
+			string code = null;
 			// Units with mvr() of 0 need a real path check first. Either way, success means the
 			// move returned "SS".
 			if (unit.unit_.entry_.mvr() == 0) {
-				if (!GetUnitPath(unit, m_loc))
+				if (!GetUnitPath(unit, dest))
 					return false;
-                a = GiveMoveToOrders(unit, m_loc, false, "PlotSafeCourse - 1");
+                code = GiveMoveToOrders(unit, dest, false, "PlotSafeCourse - 1");
 			} else {
-				if (!BuildSafePath(unit, m_loc))
+				if (!BuildSafePath(unit, dest))
 					return false;
-                a = GiveMoveToOrders(unit, m_loc, false, "PlotSafeCourse - 2");
+                code = GiveMoveToOrders(unit, dest, false, "PlotSafeCourse - 2");
 			}
-			if (a == "SS")
+			if (code == "SS")
 				return true;
 			return false;
 		}
 
-		private bool BuildSafePath(SAIUnit unit, CLoc m_loc)
+		private bool BuildSafePath(SAIUnit unit, CLoc dest)
 		{
 			// Stores only the destination and always reports success.
 			unit.lv.Clear();
-			unit.lv.Add(m_loc);
+			unit.lv.Add(dest);
 			return true;
 		}
 
@@ -777,8 +774,7 @@ namespace com.zennedex.empire.ai.standard
         {
             if (m_condition_map.ContainsKey(us.unit_.utype_))
             {
-                ROETypeConditions tc = m_condition_map[us.unit_.utype_];
-                return tc.GetResult(us, them, this);
+                return m_condition_map[us.unit_.utype_].GetResult(us, them, this);
             }
                         
             // Types without conditions get a default ROEAction.

@@ -565,7 +565,7 @@ namespace com.zennedex.empire.ai.standard
 			// no field 3 never reaches m_condition_map.
 			if (!GetBracketedString(3, tempUse, ls)) return;
 
-			StringData j = new StringData();
+			StringData group = new StringData();
 			bool use_and = false;
 			ROETypeConditions rtc;
 
@@ -583,9 +583,9 @@ namespace com.zennedex.empire.ai.standard
 			// use_and, and anything else leaves it false. Conditions follow as triplets from group
 			// 2 on. For example, "(A)(LVL)(EQ)(SB)(DIS)(LE)(3)" gives two conditions:
 			// CT_LEVEL/1/LEVEL_SUB and CT_DIST/3/"3".
-			if (GetCurvedBracketedString(1, j, tempUse.s))
+			if (GetCurvedBracketedString(1, group, tempUse.s))
 			{
-				if (j.s.StartsWith('A')) use_and = true;
+				if (group.s.StartsWith('A')) use_and = true;
 			}
 
 			RoeConditionSet rcs = new RoeConditionSet(use_and);
@@ -596,21 +596,21 @@ namespace com.zennedex.empire.ai.standard
 			while (true)
 			{
 				string cond_type = null;
-				int cond_val = 0;
+				int cond_op = 0;
 				string valuation = null;
 				bool bad_flag = false;
 
-				if (GetCurvedBracketedString(k, j, tempUse.s))
+				if (GetCurvedBracketedString(k, group, tempUse.s))
 				{
-					if (_tcscmp(j, "LVL")) cond_type = "CT_LEVEL";
-					else if (_tcscmp(j, "DIS")) cond_type = "CT_DIST";
-					else if (_tcscmp(j, "PLY")) cond_type = "CT_PLAYER";
-					else if (_tcscmp(j, "TYPE")) cond_type = "CT_TYPE";
-					else if (_tcscmp(j, "RNG")) cond_type = "CT_RANGE";
-					else if (_tcscmp(j, "DMG")) cond_type = "CT_HITS";
-					else if (_tcscmp(j, "HOST")) cond_type = "CT_HOSTED";
-					else if (_tcscmp(j, "UNIT")) cond_type = "CT_UNITS";
-					else if (_tcscmp(j, "PEFF")) cond_type = "CT_PEFF"; else bad_flag = true;
+					if (_tcscmp(group, "LVL")) cond_type = "CT_LEVEL";
+					else if (_tcscmp(group, "DIS")) cond_type = "CT_DIST";
+					else if (_tcscmp(group, "PLY")) cond_type = "CT_PLAYER";
+					else if (_tcscmp(group, "TYPE")) cond_type = "CT_TYPE";
+					else if (_tcscmp(group, "RNG")) cond_type = "CT_RANGE";
+					else if (_tcscmp(group, "DMG")) cond_type = "CT_HITS";
+					else if (_tcscmp(group, "HOST")) cond_type = "CT_HOSTED";
+					else if (_tcscmp(group, "UNIT")) cond_type = "CT_UNITS";
+					else if (_tcscmp(group, "PEFF")) cond_type = "CT_PEFF"; else bad_flag = true;
 				}
 				else
 				{
@@ -618,16 +618,16 @@ namespace com.zennedex.empire.ai.standard
 				}
 				k++;
 
-				if (GetCurvedBracketedString(k, j, tempUse.s))
+				if (GetCurvedBracketedString(k, group, tempUse.s))
 				{
 					// Operator codes map to NE 2, EQ 1, LE 3, LT 4, GE 5, GT 6. These numbers are
 					// what ROE_Condition receives.
-					if (_tcscmp(j, "NE")) cond_val = 2;
-					else if (_tcscmp(j, "EQ")) cond_val = 1;
-					else if (_tcscmp(j, "LE")) cond_val = 3;
-					else if (_tcscmp(j, "LT")) cond_val = 4;
-					else if (_tcscmp(j, "GT")) cond_val = 6;
-					else if (_tcscmp(j, "GE")) cond_val = 5; else bad_flag = true;
+					if (_tcscmp(group, "NE")) cond_op = ROE_Condition.OT_NE;
+					else if (_tcscmp(group, "EQ")) cond_op = ROE_Condition.OT_EQ;
+					else if (_tcscmp(group, "LE")) cond_op = ROE_Condition.OT_LE;
+					else if (_tcscmp(group, "LT")) cond_op = ROE_Condition.OT_LT;
+					else if (_tcscmp(group, "GT")) cond_op = ROE_Condition.OT_GT;
+					else if (_tcscmp(group, "GE")) cond_op = ROE_Condition.OT_GE; else bad_flag = true;
 				}
 				else
 				{
@@ -635,29 +635,29 @@ namespace com.zennedex.empire.ai.standard
 				}
 				k++;
 
-				if (GetCurvedBracketedString(k, j, tempUse.s))
+				if (GetCurvedBracketedString(k, group, tempUse.s))
 				{
 					// semantic/grammar check
 					switch (cond_type)
 					{
 						case "CT_LEVEL":
-							if (_tcscmp(j, "SB"))
+							if (_tcscmp(group, "SB"))
 							{
 								valuation = "LEVEL_SUB";
 							}
-							else if (_tcscmp(j, "GR"))
+							else if (_tcscmp(group, "GR"))
 							{
 								valuation = "LEVEL_GROUND";
 							}
-							else if (_tcscmp(j, "OF"))
+							else if (_tcscmp(group, "OF"))
 							{
 								valuation = "LEVEL_OVERFLIGHT";
 							}
-							else if (_tcscmp(j, "OB"))
+							else if (_tcscmp(group, "OB"))
 							{
 								valuation = "LEVEL_ORBITAL";
 							}
-							else if (_tcscmp(j, "RE"))
+							else if (_tcscmp(group, "RE"))
 							{
 								valuation = "LEVEL_ORBITAL_REENTRY";
 							}
@@ -670,14 +670,14 @@ namespace com.zennedex.empire.ai.standard
 						case "CT_PEFF":
 							// DMG, PEFF, DIS and TYPE values are passed through as written, with
 							// no check here.
-							valuation = j.s;
+							valuation = group.s;
 							break;
 						case "CT_DIST":
-							valuation = j.s;
+							valuation = group.s;
 							break;
 						case "CT_RANGE":
 							{
-								if (_tcscmp(j, "FRNG"))
+								if (_tcscmp(group, "FRNG"))
 								{
 									valuation = "CTR_FRANGE";
 								}
@@ -688,18 +688,18 @@ namespace com.zennedex.empire.ai.standard
 							}
 							break;
 						case "CT_PLAYER":
-							if (_tcscmp(j, "NEUT")) valuation = "NEUTRAL_PLAYER_ID";
-							else if (_tcscmp(j, "COMP")) valuation = "PLY_COMPUTER";
-							else if (_tcscmp(j, "OF")) valuation = "PLY_HUMAN_LOCAL";
+							if (_tcscmp(group, "NEUT")) valuation = "NEUTRAL_PLAYER_ID";
+							else if (_tcscmp(group, "COMP")) valuation = "PLY_COMPUTER";
+							else if (_tcscmp(group, "OF")) valuation = "PLY_HUMAN_LOCAL";
 							else bad_flag = true;
 							break;
 						case "CT_TYPE":
-							valuation = j.s;
+							valuation = group.s;
 							break;
 						case "CT_HOSTED":
 							// Only the first character counts: any value starting with 'T' is
 							// TRUE, and every other value is FALSE.
-							if (j.s.StartsWith('T'))
+							if (group.s.StartsWith('T'))
 							{
 								valuation = "TRUE";
 							}
@@ -709,7 +709,7 @@ namespace com.zennedex.empire.ai.standard
 							}
 							break;
 						case "CT_UNITS":
-							if (j.s.StartsWith('T'))
+							if (group.s.StartsWith('T'))
 							{
 								valuation = "TRUE";
 							}
@@ -740,15 +740,12 @@ namespace com.zennedex.empire.ai.standard
 				}
 				k++;
 				// Done semantic check
-				ROE_Condition rc = new ROE_Condition(cond_type, cond_val, valuation);
-
-				rcs.AddCondition(rc);
+				rcs.AddCondition(new ROE_Condition(cond_type, cond_op, valuation));
 			}
 
 			// Rules for a BID accumulate in file order. A second SAI_ROE line for the same BID
 			// adds another check rather than replacing the first.
-			RoeConditionCheck roeCond = new RoeConditionCheck(rcs, action);
-			rtc.conditions.Add(roeCond);
+			rtc.conditions.Add(new RoeConditionCheck(rcs, action));
 		}
 
 		private void ProcessROEPriority(string ls)
@@ -768,7 +765,7 @@ namespace com.zennedex.empire.ai.standard
 			// the last priority read.
 			if (build_id != null && response_bid != null && GetBracketedString(4, tempUse, ls))
 			{
-				int wintold = EncodeUtil.parseInt(tempUse.s);
+				int priority = EncodeUtil.parseInt(tempUse.s);
 
 				ROETypeConditions rtc;
 				if (m_condition_map.ContainsKey(build_id))
@@ -783,11 +780,11 @@ namespace com.zennedex.empire.ai.standard
 
 				if (rtc.priorities.ContainsKey(response_bid))
 				{
-					rtc.priorities[response_bid] = wintold;
+					rtc.priorities[response_bid] = priority;
 				}
 				else
 				{
-					rtc.priorities.Add(response_bid, wintold);
+					rtc.priorities.Add(response_bid, priority);
 				}
 			}
 		}
@@ -969,14 +966,14 @@ namespace com.zennedex.empire.ai.standard
 			if (curplace < get_char.Length && (depth == begin) && (depth < len))
 			{
 				StringBuilder newString = new StringBuilder("");
-				int tmp = curplace;
+				int pos = curplace;
 				// The field ends at the first closing character. A field left unclosed runs to the
 				// end of the string, so "[x" yields "x".
-				while (tmp < get_char.Length && get_char[tmp] != end)
+				while (pos < get_char.Length && get_char[pos] != end)
 				{
 					if (depth >= len) return null;
-					newString.Append(get_char[tmp]);
-					tmp++;
+					newString.Append(get_char[pos]);
+					pos++;
 					depth++;
 				}
 				return newString.ToString();

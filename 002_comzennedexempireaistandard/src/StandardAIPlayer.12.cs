@@ -81,7 +81,7 @@ namespace com.zennedex.empire.ai.standard
 
             //  unit type string lists
 
-            EncodeUtil.encodeStringList(M_UT_AIRPEXPLORE, this.m_ut_air_explore, output);
+            EncodeUtil.encodeStringList(M_UT_AIR_EXPLORE, this.m_ut_air_explore, output);
             EncodeUtil.encodeStringList(M_UT_UNIT_DISBAND, this.m_ut_unit_disband, output);
             EncodeUtil.encodeStringList(M_UT_SUPPLY, this.m_ut_supply, output);
             EncodeUtil.encodeStringList(M_UT_BASE, this.m_ut_base, output);
@@ -211,11 +211,11 @@ namespace com.zennedex.empire.ai.standard
 
             // Each entry is wrapped in its own "I" object with the unit type as a text child. The
             // key is kept next to its conditions, which encode no key of their own.
-            foreach (KeyValuePair<string, ROETypeConditions> i in m_condition_map)
+            foreach (KeyValuePair<string, ROETypeConditions> entry in m_condition_map)
             {
                 output.openObject("I");
-                output.addTextObject(UTYPE, i.Key);
-                i.Value.encode(output);
+                output.addTextObject(UTYPE, entry.Key);
+                entry.Value.encode(output);
                 output.objectEnd();
             }
             output.objectEnd();

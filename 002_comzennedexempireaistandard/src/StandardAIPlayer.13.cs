@@ -338,8 +338,7 @@ namespace com.zennedex.empire.ai.standard
                     // comes before the first interrupt check, so an interrupted first turn still
                     // has the script loaded.
                     elogger_.info("Loading File");
-                    var fn = hints_.getValue(SCRIPT_FILE_NAME);
-                    LoadPropertiesScript(fn);
+                    LoadPropertiesScript(hints_.getValue(SCRIPT_FILE_NAME));
                     // The flag is set only after LoadPropertiesScript returns. If loading throws,
                     // fileLoaded_ stays false and the next runTurn tries to load the script again.
                     fileLoaded_ = true;

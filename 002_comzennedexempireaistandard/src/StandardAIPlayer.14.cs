@@ -30,7 +30,7 @@ namespace com.zennedex.empire.ai.standard {
 
             elogger_ = new CSubLog("SAIPlayer:" + Convert.ToString(position), realLog_);
             elogger_.info("D Logger Log Open: " + logpath + " " + logname);
-            elogger_.info("Position " + Convert.ToSingle(position).ToString() + " waking up.");
+            elogger_.info("Position " + Convert.ToString(position) + " waking up.");
 
             // reloader_ is set because this constructor restores saved state. It later engages the
             // restore lock and adds "again" to the restore log line.
@@ -98,7 +98,7 @@ namespace com.zennedex.empire.ai.standard {
             // Hints are the first thing read from bin, ahead of the lists.
             hints_ = new CDLLHints(bin);
 
-            EncodeUtil.decodeStringList(M_UT_AIRPEXPLORE, m_ut_air_explore, bin);
+            EncodeUtil.decodeStringList(M_UT_AIR_EXPLORE, m_ut_air_explore, bin);
             EncodeUtil.decodeStringList(M_UT_UNIT_DISBAND, m_ut_unit_disband, bin);
             EncodeUtil.decodeStringList(M_UT_SUPPLY, m_ut_supply, bin);
             EncodeUtil.decodeStringList(M_UT_BASE, m_ut_base, bin);
@@ -172,16 +172,16 @@ namespace com.zennedex.empire.ai.standard {
             // entry. For example, L=2 reads L0, L1, S0 and S1. Both arrays get the same length,
             // and a missing key throws KeyNotFoundException.
             bin.nextTag(M_OPTS);
-            Dictionary<string, string> something = bin.getAttributes();
-            int numLand = EncodeUtil.parseInt(something["L"]);
+            Dictionary<string, string> attrs = bin.getAttributes();
+            int numLand = EncodeUtil.parseInt(attrs["L"]);
             m_lm_opt = new ushort[numLand];
             m_sm_opt = new ushort[numLand];
 
             for (int i = 0; i < m_lm_opt.Length; i++) {
                 // An unchecked cast to ushort keeps only the low 16 bits of the parsed value, so
                 // 65536 becomes 0.
-                m_lm_opt[i] = (ushort)EncodeUtil.parseUInt(something["L" + Convert.ToString(i)]);
-                m_sm_opt[i] = (ushort)EncodeUtil.parseUInt(something["S" + Convert.ToString(i)]);
+                m_lm_opt[i] = (ushort)EncodeUtil.parseUInt(attrs["L" + Convert.ToString(i)]);
+                m_sm_opt[i] = (ushort)EncodeUtil.parseUInt(attrs["S" + Convert.ToString(i)]);
             }
             bin.endTag(M_OPTS);
 
@@ -249,11 +249,10 @@ namespace com.zennedex.empire.ai.standard {
 
             // This runs after the units section so that ids can resolve to units. An id with no
             // matching unit adds null to m_cities.
-            List<string> iR = new List<string>();
-            EncodeUtil.decodeStringList(M_CITIES, iR, bin);
-            foreach (string s in iR) {
-                SAIUnit saiI = SAIGetAnyUnitById(EncodeUtil.parseUInt(s));
-                m_cities.Add(saiI);
+            List<string> cityGids = new List<string>();
+            EncodeUtil.decodeStringList(M_CITIES, cityGids, bin);
+            foreach (string s in cityGids) {
+                m_cities.Add(SAIGetAnyUnitById(EncodeUtil.parseUInt(s)));
             }
 
             // These lists also resolve ids against the restored units, so they must come after the
@@ -311,12 +310,12 @@ namespace com.zennedex.empire.ai.standard {
                     Dictionary<string, string> aMap = bin.getAttributes();
 
                     uint key = EncodeUtil.parseUInt(aMap[CAP_REF_ID]);
-                    List<CaptureMission> cant = new List<CaptureMission>();
-                    cms.Add(key, cant);
+                    List<CaptureMission> missions = new List<CaptureMission>();
+                    cms.Add(key, missions);
 
                     if (bin.hasChildren()) {
                         bin.firstChild();
-                        while (!bin.reachedEndTag(M_CAP)) cant.Add(new CaptureMission(this, bin));
+                        while (!bin.reachedEndTag(M_CAP)) missions.Add(new CaptureMission(this, bin));
                     }
                     bin.endTag(M_CAP);
                 }

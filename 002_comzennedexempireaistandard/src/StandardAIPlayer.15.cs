@@ -113,8 +113,8 @@ namespace com.zennedex.empire.ai.standard {
 		private bool IsACityLoc(CLoc L) {
 
 			for (int i=0;i<m_cities.Count;i++) {
-				SAIUnit atr = m_cities[i];
-				if (atr.unit_.getLoc().areEqual(L)) return true;
+				SAIUnit city = m_cities[i];
+				if (city.unit_.getLoc().areEqual(L)) return true;
 			}
 			return false;
 		} /*IsACityLoc*/
@@ -131,17 +131,17 @@ namespace com.zennedex.empire.ai.standard {
 				int cx = 0, cy = 0;
 
 				for (int i = 0; i < m_cities.Count; i++) {
-					SAIUnit atr = m_cities[i];
+					SAIUnit city = m_cities[i];
                // Every city unit must be a CProducerUnit, or this cast throws.
-               var dt = (CProducerUnit) atr.unit_;
-					if (dt.isImportant_) importantCities_ = true;
-					if (dt.isCapital_) {
-						this.m_capital_loc = dt.getLoc().copy();
+               var cityUnit = (CProducerUnit) city.unit_;
+					if (cityUnit.isImportant_) importantCities_ = true;
+					if (cityUnit.isCapital_) {
+						this.m_capital_loc = cityUnit.getLoc().copy();
 						this.capitalKill_ = true;
 						return;
 					}
-					cx += dt.getLoc().x;
-					cy += dt.getLoc().y;
+					cx += cityUnit.getLoc().x;
+					cy += cityUnit.getLoc().y;
 				}
 
 				// Integer division truncates, so cities at x 3 and 6 give x 4. Count is above zero
@@ -149,17 +149,17 @@ namespace com.zennedex.empire.ai.standard {
 				int x = cx / m_cities.Count;
 				int y = cy / m_cities.Count;
 
-				CLoc AL = new (x, y);
+				CLoc avgLoc = new (x, y);
 
-				int mr = int.MaxValue;
+				int minRange = int.MaxValue;
 
 				for (int i = 0; i < m_cities.Count; i++) {
-					SAIUnit atr = m_cities[i];
-					int r = this.mapUtil_.getLocRange(AL, atr.unit_.getLoc());
+					SAIUnit city = m_cities[i];
+					int r = this.mapUtil_.getLocRange(avgLoc, city.unit_.getLoc());
 					// The strict comparison keeps the earliest city when two are equally close.
-					if (mr > r) {
-						mr = r;
-						this.m_capital_loc = atr.unit_.getLoc().copy();
+					if (minRange > r) {
+						minRange = r;
+						this.m_capital_loc = city.unit_.getLoc().copy();
 					}
 				}
 
@@ -175,10 +175,10 @@ namespace com.zennedex.empire.ai.standard {
 			} else {
 
 				//we can just plop it down in a random location
-				int t = this.random_.nextInt(this.mapUtil_.width_);
-				int tt = this.random_.nextInt(this.mapUtil_.height_);
+				int randX = this.random_.nextInt(this.mapUtil_.width_);
+				int randY = this.random_.nextInt(this.mapUtil_.height_);
 
-				this.m_capital_loc = new CLoc(t, tt);
+				this.m_capital_loc = new CLoc(randX, randY);
 
 			}
 		} /*DetermineCapitalLoc*/
@@ -203,9 +203,8 @@ namespace com.zennedex.empire.ai.standard {
 			// True if any carried unit has the carrier's mission ref id. A carrier and cargo both
 			// left at the default 0 also match.
 			for (int i = 0; i < atr.unit_.cunits_.Count; i++) {
-				uint gid = atr.unit_.cunits_[i];
-				SAIUnit auxR = this.SAIGetAnyUnitById(gid);
-				if (auxR.m_mission_ref_id == atr.m_mission_ref_id) return true;
+				SAIUnit cargo = this.SAIGetAnyUnitById(atr.unit_.cunits_[i]);
+				if (cargo.m_mission_ref_id == atr.m_mission_ref_id) return true;
 			}
 			return false;
 		} /*IsTransportingMissionUnits*/

@@ -93,7 +93,7 @@ namespace com.zennedex.empire.ai.standard
         private const string FILE_LOADED = "S_FL";
 
         // Unit-type lists
-        private const string M_UT_AIRPEXPLORE = "S_UAX";
+        private const string M_UT_AIR_EXPLORE = "S_UAX";
         private const string M_UT_UNIT_DISBAND = "S_UUD";
         private const string M_UT_SUPPLY = "S_USP";
         private const string M_UT_BASE = "S_UBA";

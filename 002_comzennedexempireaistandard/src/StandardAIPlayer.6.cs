@@ -63,27 +63,27 @@ namespace com.zennedex.empire.ai.standard
             {
                 if (m_neutral_caps.ContainsKey(saiu.m_mission_ref_id))
                 {
-                    List<CaptureMission> temp1 = m_neutral_caps[saiu.m_mission_ref_id];
+                    List<CaptureMission> missions = m_neutral_caps[saiu.m_mission_ref_id];
 
-                    foreach (CaptureMission temp2 in temp1)
+                    foreach (CaptureMission mission in missions)
                     {
                         // The else-if chain clears the unit from at most one vector per mission.
-                        if (ClearUnitFromVector(temp2.att_transports, saiu))
-                            cm = temp2;
-                        else if (ClearUnitFromVector(temp2.stg_transports, saiu))
-                            cm = temp2;
+                        if (ClearUnitFromVector(mission.att_transports, saiu))
+                            cm = mission;
+                        else if (ClearUnitFromVector(mission.stg_transports, saiu))
+                            cm = mission;
                     }
                 }
                 if (cm == null && m_enemy_caps.ContainsKey(saiu.m_mission_ref_id))
                 {
-                    List<CaptureMission> temp1 = m_enemy_caps[saiu.m_mission_ref_id];
+                    List<CaptureMission> missions = m_enemy_caps[saiu.m_mission_ref_id];
 
-                    foreach (CaptureMission temp2 in temp1)
+                    foreach (CaptureMission mission in missions)
                     {
-                        if (ClearUnitFromVector(temp2.att_transports, saiu))
-                            cm = temp2;
-                        else if (ClearUnitFromVector(temp2.stg_transports, saiu))
-                            cm = temp2;
+                        if (ClearUnitFromVector(mission.att_transports, saiu))
+                            cm = mission;
+                        else if (ClearUnitFromVector(mission.stg_transports, saiu))
+                            cm = mission;
                     }
                 }
             }
@@ -92,30 +92,30 @@ namespace com.zennedex.empire.ai.standard
             {
                 if (m_neutral_caps.ContainsKey(saiu.m_mission_ref_id))
                 {
-                    List<CaptureMission> temp1 = m_neutral_caps[saiu.m_mission_ref_id];
+                    List<CaptureMission> missions = m_neutral_caps[saiu.m_mission_ref_id];
 
-                    foreach (CaptureMission temp2 in temp1)
+                    foreach (CaptureMission mission in missions)
                     {
-                        if (ClearUnitFromVector(temp2.attackers, saiu))
-                            cm = temp2;
-                        else if (ClearUnitFromVector(temp2.att_for_tr, saiu))
-                            cm = temp2;
-                        else if (ClearUnitFromVector(temp2.att_for_stg, saiu))
-                            cm = temp2;
+                        if (ClearUnitFromVector(mission.attackers, saiu))
+                            cm = mission;
+                        else if (ClearUnitFromVector(mission.att_for_tr, saiu))
+                            cm = mission;
+                        else if (ClearUnitFromVector(mission.att_for_stg, saiu))
+                            cm = mission;
                     }
                 }
                 if (cm == null && m_enemy_caps.ContainsKey(saiu.m_mission_ref_id))
                 {
-                    List<CaptureMission> temp1 = m_enemy_caps[saiu.m_mission_ref_id];
+                    List<CaptureMission> missions = m_enemy_caps[saiu.m_mission_ref_id];
 
-                    foreach (CaptureMission temp2 in temp1)
+                    foreach (CaptureMission mission in missions)
                     {
-                        if (ClearUnitFromVector(temp2.attackers, saiu))
-                            cm = temp2;
-                        else if (ClearUnitFromVector(temp2.att_for_tr, saiu))
-                            cm = temp2;
-                        else if (ClearUnitFromVector(temp2.att_for_stg, saiu))
-                            cm = temp2;
+                        if (ClearUnitFromVector(mission.attackers, saiu))
+                            cm = mission;
+                        else if (ClearUnitFromVector(mission.att_for_tr, saiu))
+                            cm = mission;
+                        else if (ClearUnitFromVector(mission.att_for_stg, saiu))
+                            cm = mission;
                     }
                 }
             }
@@ -123,11 +123,11 @@ namespace com.zennedex.empire.ai.standard
             {
                 if (m_enemy_caps.ContainsKey(saiu.m_mission_ref_id))
                 {
-                    List<CaptureMission> temp1 = m_enemy_caps[saiu.m_mission_ref_id];
-                    foreach (CaptureMission temp2 in temp1)
+                    List<CaptureMission> missions = m_enemy_caps[saiu.m_mission_ref_id];
+                    foreach (CaptureMission mission in missions)
                     {
-                        if (ClearUnitFromVector(temp2.air_supp, saiu))
-                            cm = temp2;
+                        if (ClearUnitFromVector(mission.air_supp, saiu))
+                            cm = mission;
                     }
                 }
             }
@@ -135,15 +135,15 @@ namespace com.zennedex.empire.ai.standard
             {
                 if (m_enemy_caps.ContainsKey(saiu.m_mission_ref_id))
                 {
-                    List<CaptureMission> temp1 = m_enemy_caps[saiu.m_mission_ref_id];
-                    foreach (CaptureMission temp2 in temp1)
+                    List<CaptureMission> missions = m_enemy_caps[saiu.m_mission_ref_id];
+                    foreach (CaptureMission mission in missions)
                     {
-                        if (ClearUnitFromVector(temp2.land_supp, saiu))
-                            cm = temp2;
-                        else if (ClearUnitFromVector(temp2.land_supp_for_stg, saiu))
-                            cm = temp2;
-                        else if (ClearUnitFromVector(temp2.land_supp_for_tr, saiu))
-                            cm = temp2;
+                        if (ClearUnitFromVector(mission.land_supp, saiu))
+                            cm = mission;
+                        else if (ClearUnitFromVector(mission.land_supp_for_stg, saiu))
+                            cm = mission;
+                        else if (ClearUnitFromVector(mission.land_supp_for_tr, saiu))
+                            cm = mission;
                     }
                 }
             }
@@ -151,11 +151,11 @@ namespace com.zennedex.empire.ai.standard
             {
                 if (m_enemy_caps.ContainsKey(saiu.m_mission_ref_id))
                 {
-                    List<CaptureMission> temp1 = m_enemy_caps[saiu.m_mission_ref_id];
-                    foreach (CaptureMission temp2 in temp1)
+                    List<CaptureMission> missions = m_enemy_caps[saiu.m_mission_ref_id];
+                    foreach (CaptureMission mission in missions)
                     {
-                        if (ClearUnitFromVector(temp2.sea_supp, saiu))
-                            cm = temp2;
+                        if (ClearUnitFromVector(mission.sea_supp, saiu))
+                            cm = mission;
                     }
                 }
             }
@@ -362,9 +362,7 @@ namespace com.zennedex.empire.ai.standard
                     u.reactions.Remove(du.gid_);
             }
 
-            SAISighting saisight = SAIGetAnySightingById(du.gid_);
-
-            if (saisight.spot_.entry_.isCity())
+            if (SAIGetAnySightingById(du.gid_).spot_.entry_.isCity())
                 eval_missions = true;
             saiSightings_.Remove(du.gid_);
 
@@ -427,33 +425,33 @@ namespace com.zennedex.empire.ai.standard
             if (cu.updates_.ContainsKey("OW"))
             {
                 CUnit spot = base.getSpot(cu.gid_);
-                int temp1 = EncodeUtil.parseInt(cu.updates_["OW"]);
+                int newOwner = EncodeUtil.parseInt(cu.updates_["OW"]);
 
                 // spot still holds the previous owner here. Only flips between neutral (-1) and an
                 // owner move missions; a city passing from one owner to another keeps its missions
                 // where they are.
-                if (spot.entry_.isCity() && spot.owner_ != temp1
-                    && (temp1 == -1 || spot.owner_ == -1))
+                if (spot.entry_.isCity() && spot.owner_ != newOwner
+                    && (newOwner == -1 || spot.owner_ == -1))
                 {
-                    Dictionary<uint, List<CaptureMission>> d1 = null;
-                    Dictionary<uint, List<CaptureMission>> d2 = null;
+                    Dictionary<uint, List<CaptureMission>> fromCaps = null;
+                    Dictionary<uint, List<CaptureMission>> toCaps = null;
 
                     // A city that was neutral moves its missions from the neutral list to the
                     // enemy list; a city that becomes neutral moves them the other way.
                     if (spot.owner_ == -1)
                     {
-                        d1 = m_neutral_caps;
-                        d2 = m_enemy_caps;
+                        fromCaps = m_neutral_caps;
+                        toCaps = m_enemy_caps;
                     }
                     else
                     {
-                        d2 = m_neutral_caps;
-                        d1 = m_enemy_caps;
+                        toCaps = m_neutral_caps;
+                        fromCaps = m_enemy_caps;
                     }
 
-                    if (d1.ContainsKey(cu.gid_))
+                    if (fromCaps.ContainsKey(cu.gid_))
                     {
-                        List<CaptureMission> l1 = d1[cu.gid_];
+                        List<CaptureMission> l1 = fromCaps[cu.gid_];
 
                         foreach (CaptureMission m in l1)
                         {
@@ -462,18 +460,18 @@ namespace com.zennedex.empire.ai.standard
                             // missions have been moved.
                             SwitchMissionType(m);
                             List<CaptureMission> l2 = null;
-                            if (d2.ContainsKey(cu.gid_))
-                                l2 = d2[cu.gid_];
+                            if (toCaps.ContainsKey(cu.gid_))
+                                l2 = toCaps[cu.gid_];
                             else
                             {
                                 l2 = new List<CaptureMission>();
-                                d2.Add(cu.gid_, l2);
+                                toCaps.Add(cu.gid_, l2);
                             }
 
                             l2.Add(m);
                         }
 
-                        d1.Remove(cu.gid_);
+                        fromCaps.Remove(cu.gid_);
                     }
                     // Set for every neutral/owned flip, even when the city had no missions.
                     m_process_flip = true;
@@ -513,8 +511,7 @@ namespace com.zennedex.empire.ai.standard
                     // Ports are first added to a sea mass, so LocBelongsToSM is expected to find
                     // one.
                     AddSMPort(loc);
-                    LandMass sm = LocBelongsToSM(loc);
-                    ss.m_sm_id = sm.GetId();
+                    ss.m_sm_id = LocBelongsToSM(loc).GetId();
                 }
 
                 lm = LocBelongsToLM(loc);
@@ -541,10 +538,10 @@ namespace com.zennedex.empire.ai.standard
             if (m_blank_count == 0)
             {
                 // better clear this stuff up, we have no blank locations
-                List<SAIUnit> temp = new List<SAIUnit>(m_explorers.Values);
+                List<SAIUnit> explorers = new List<SAIUnit>(m_explorers.Values);
                 m_explorers.Clear();
-                if (temp.Count > 0)
-                    UnassignUnits(temp);
+                if (explorers.Count > 0)
+                    UnassignUnits(explorers);
 
                 return; // nothing to explore
             }
@@ -603,11 +600,11 @@ namespace com.zennedex.empire.ai.standard
                         // res starts at 1 and each result is passed to the next request. The type
                         // search stops at the first unit or at a result of 1, and the outer loop
                         // stops when neither a unit nor a new type is left.
-                        UM_Result umr = UM_RequestUnit("Eval Exp air # 1", types[j], true, 0xFFFF, false, null, res, all, basicRange);
+                        UM_Result umr = UM_RequestUnit("Eval Exp air # 1", types[j], true, SAIConstants.NO_LM, false, null, res, all, basicRange);
                         u = umr.saiu_;
                         res = umr.res_;
 
-                        if (u != null || res == 1)
+                        if (u != null || res == SAIConstants.SAI_REQ_MAKE_NO_MORE)
                         {
                             break;
                         }
@@ -616,10 +613,8 @@ namespace com.zennedex.empire.ai.standard
 
                     if (u != null)
                     {
-                        string s = SetExplore(u.unit_.gid_, false);
-
                         // Only an "SS" reply counts the unit as an explorer.
-                        if (s == "SS")
+                        if (SetExplore(u.unit_.gid_, false) == "SS")
                         {
                             need--;
                             m_exp_air++;
@@ -627,7 +622,7 @@ namespace com.zennedex.empire.ai.standard
                             m_explorers.Add(u.unit_.gid_, u);
                         }
                     }
-                    else if (res == 1 || j == types.Count)
+                    else if (res == SAIConstants.SAI_REQ_MAKE_NO_MORE || j == types.Count)
                         break;
                 }
 
@@ -651,13 +646,13 @@ namespace com.zennedex.empire.ai.standard
                         while (need > 0 && types.Count > 0)
                         {
                             int rand = random_.nextInt(types.Count);
-                            int j = PM_ReqProduction("Eval Exp air # 2", types[rand], true, -1, false, SAIMTypes.SAI_EXPLORE_DEPRICATED);
+                            int prodResult = PM_ReqProduction("Eval Exp air # 2", types[rand], true, -1, false, SAIMTypes.SAI_EXPLORE_DEPRICATED);
 
                             // A production result of 1 stops queuing, 3 counts as one more unit,
                             // and any other result drops that type from this pass.
-                            if (j == 1)
+                            if (prodResult == SAIConstants.SAI_REQ_MAKE_NO_MORE)
                                 break;
-                            else if (j == 3)
+                            else if (prodResult == SAIConstants.SAI_REQ_SURE_THING)
                                 need--;
                             else
                             {
@@ -674,7 +669,7 @@ namespace com.zennedex.empire.ai.standard
 
             // Collects the unexplored land masses holding at least one of our cities; the value is
             // never read. Land explorers are sought only there.
-            Dictionary<int, int> mks = new Dictionary<int, int>(); // land mass's to check
+            Dictionary<int, int> massesToCheck = new Dictionary<int, int>(); // land mass's to check
             for (int m = 0; m < m_cities.Count; m++)
             {
                 SAIUnit sa = m_cities[m];
@@ -682,11 +677,11 @@ namespace com.zennedex.empire.ai.standard
                 if (lm.IsExplored())
                     continue; // no need, we already have everything there explored
 
-                if (!mks.ContainsKey(sa.m_lm_id)) // first city in the list for this land mass
-                    mks.Add(sa.m_lm_id, 1);
+                if (!massesToCheck.ContainsKey(sa.m_lm_id)) // first city in the list for this land mass
+                    massesToCheck.Add(sa.m_lm_id, 1);
             }
 
-            foreach (int id in mks.Keys)
+            foreach (int id in massesToCheck.Keys)
             {
                 List<string> types = GetUnitTypes(SAIAType.SAI_UT_LAND_EXPLORE);
 
@@ -715,7 +710,7 @@ namespace com.zennedex.empire.ai.standard
                             UM_Result umr = UM_RequestUnit("Eval Exp land # 1", types[j], true, lm.GetId(), true, null, res, all, basicRange);
                             u = umr.saiu_;
                             res = umr.res_;
-                            if (u != null || res == 1)
+                            if (u != null || res == SAIConstants.SAI_REQ_MAKE_NO_MORE)
                             {
                                 break;
                             }
@@ -724,9 +719,7 @@ namespace com.zennedex.empire.ai.standard
 
                         if (u != null)
                         {
-                            string s = SetExplore(u.unit_.gid_, false);
-
-                            if (s == "SS")
+                            if (SetExplore(u.unit_.gid_, false) == "SS")
                             {
                                 need--;
                                 m_exp_land++;
@@ -734,7 +727,7 @@ namespace com.zennedex.empire.ai.standard
                                 m_explorers.Add(u.unit_.gid_, u);
                             }
                         }
-                        else if (res == 1 || j == types.Count)
+                        else if (res == SAIConstants.SAI_REQ_MAKE_NO_MORE || j == types.Count)
                             break;
                     }
 
@@ -757,11 +750,11 @@ namespace com.zennedex.empire.ai.standard
                             while (need > 0 && types.Count > 0)
                             {
                                 int rand = random_.nextInt(types.Count);
-                                int j = PM_ReqProduction("Eval Exp land # 2", types[rand], true, lm.GetId(), true, SAIMTypes.SAI_EXPLORE_DEPRICATED);
+                                int prodResult = PM_ReqProduction("Eval Exp land # 2", types[rand], true, lm.GetId(), true, SAIMTypes.SAI_EXPLORE_DEPRICATED);
 
-                                if (j == 1)
+                                if (prodResult == SAIConstants.SAI_REQ_MAKE_NO_MORE)
                                     break;
-                                else if (j == 3)
+                                else if (prodResult == SAIConstants.SAI_REQ_SURE_THING)
                                     need--;
                                 else
                                 {
@@ -810,7 +803,7 @@ namespace com.zennedex.empire.ai.standard
                         UM_Result umr = UM_RequestUnit("Eval Exp Sea # 1", types[j], false, lm.GetId(), true, null, res, all, basicRange);
                         res = umr.res_;
                         u = umr.saiu_;
-                        if (u != null || res == 1)
+                        if (u != null || res == SAIConstants.SAI_REQ_MAKE_NO_MORE)
                         {
                             break;
                         }
@@ -819,9 +812,7 @@ namespace com.zennedex.empire.ai.standard
 
                     if (u != null)
                     {
-                        string s = SetExplore(u.unit_.gid_, false);
-
-                        if (s == "SS")
+                        if (SetExplore(u.unit_.gid_, false) == "SS")
                         {
                             need--;
                             m_exp_sea++;
@@ -829,7 +820,7 @@ namespace com.zennedex.empire.ai.standard
                             m_explorers.Add(u.unit_.gid_, u);
                         }
                     }
-                    else if (res == 1 || j == types.Count)
+                    else if (res == SAIConstants.SAI_REQ_MAKE_NO_MORE || j == types.Count)
                         break;
                 }
 
@@ -853,11 +844,11 @@ namespace com.zennedex.empire.ai.standard
                         while (need > 0 && types.Count > 0)
                         {
                             int rand = random_.nextInt(types.Count);
-                            int j = PM_ReqProduction("Eval Exp Sea # 2", types[rand], false, lm.GetId(), true, SAIMTypes.SAI_EXPLORE_DEPRICATED);
+                            int prodResult = PM_ReqProduction("Eval Exp Sea # 2", types[rand], false, lm.GetId(), true, SAIMTypes.SAI_EXPLORE_DEPRICATED);
 
-                            if (j == 1)
+                            if (prodResult == SAIConstants.SAI_REQ_MAKE_NO_MORE)
                                 break;
-                            else if (j == 3)
+                            else if (prodResult == SAIConstants.SAI_REQ_SURE_THING)
                                 need--;
                             else
                             {
@@ -903,7 +894,7 @@ namespace com.zennedex.empire.ai.standard
                         res = umr.res_;
                         u = umr.saiu_;
 
-                        if (u != null || res == 1)
+                        if (u != null || res == SAIConstants.SAI_REQ_MAKE_NO_MORE)
                         {
                             break;
                         }
@@ -912,9 +903,7 @@ namespace com.zennedex.empire.ai.standard
 
                     if (u != null)
                     {
-                        string s = SetExplore(u.unit_.gid_, false);
-
-                        if (s == "SS")
+                        if (SetExplore(u.unit_.gid_, false) == "SS")
                         {
                             need--;
                             m_exp_ground++;
@@ -922,7 +911,7 @@ namespace com.zennedex.empire.ai.standard
                             m_explorers.Add(u.unit_.gid_, u);
                         }
                     }
-                    else if (res == 1 || j == types.Count)
+                    else if (res == SAIConstants.SAI_REQ_MAKE_NO_MORE || j == types.Count)
                         break;
                 }
             }

@@ -118,10 +118,10 @@ namespace com.zennedex.empire.ai.standard
 					int lm_id = -1;
 					for (int i = 0; i < m_cities.Count; i++)
 					{
-						SAIUnit portal = m_cities[i];
+						SAIUnit city = m_cities[i];
 						if (lm_id == -1)
 						{
-							lm_id = portal.m_lm_id;
+							lm_id = city.m_lm_id;
 							LandMass lm = GetLandMass(lm_id);
 							if (!(!lm.m_explored && lm.m_cities.Count < m_pri_exp_city_criteria) || !(lm.Size() < m_pri_exp_land_criteria))
 							{
@@ -129,7 +129,7 @@ namespace com.zennedex.empire.ai.standard
 								break;
 							}
 						}
-						else if (lm_id != portal.m_lm_id)
+						else if (lm_id != city.m_lm_id)
 						{
 							m_primary_exp_done = true;
 							break;
@@ -171,8 +171,8 @@ namespace com.zennedex.empire.ai.standard
 				// does not fit. Only ids below 65534 are direct. 65534 falls through to the linear
 				// scan below.
 				int key = m_lm_opt[mapArrayValue(L)];
-				if (key == 65535) return null;
-				if (key < 65534){
+				if (key == SAIConstants.NO_LM) return null;
+				if (key < SAIConstants.REF_LM){
 					return GetLandMass(key);
 				}
 			}
@@ -198,8 +198,8 @@ namespace com.zennedex.empire.ai.standard
 			if (m_sm_opt != null)
 			{
 				int key = m_sm_opt[mapArrayValue(L)];
-				if (key == 65535) return null;
-				if(key < 65534) 
+				if (key == SAIConstants.NO_LM) return null;
+				if(key < SAIConstants.REF_LM) 
 					return GetSeaMass(key);
 			}
 			for (int i = 0; i < m_sea_masses.Count; i++)
@@ -267,8 +267,7 @@ namespace com.zennedex.empire.ai.standard
 				{
 					CLoc LL = mapUtil_.getLocationFromAdjustment(L2, CMapUtil.XDir(dir), CMapUtil.YDir(dir));
 					if (LL == null) continue;
-					string LLV = map_.getMapLocation(LL);
-					if (LLV == "B")
+					if (map_.getMapLocation(LL) == "B")
 					{
 						ok = false;
 						break;
@@ -324,11 +323,11 @@ namespace com.zennedex.empire.ai.standard
 				CLoc LL = mapUtil_.getLocationFromAdjustment(L, CMapUtil.XDir(dir), CMapUtil.YDir(dir));
 				if (LL == null) continue;
 				ushort key = opts[mapArrayValue(LL)];
-				if (key < 65534)
+				if (key < SAIConstants.REF_LM)
 				{
 					if (lm.IsId(key)) return true;
 				}
-				else if (key == 65534)
+				else if (key == SAIConstants.REF_LM)
 				{
 					if (lm.HasLand(LL))
 						return true;
@@ -429,7 +428,7 @@ namespace com.zennedex.empire.ai.standard
 			int id = lm.GetId();
 			// 65535 is reserved for "unassigned", so large ids are clamped to 65534. Lookups on
 			// 65534 then fall back to a HasLand scan.
-			if (id >= 65534) id = 65534;
+			if (id >= SAIConstants.REF_LM) id = SAIConstants.REF_LM;
 			m_lm_opt[mapArrayValue(L)] = (ushort)id;
 		}
 
@@ -438,7 +437,7 @@ namespace com.zennedex.empire.ai.standard
 			if (null == L) return;
 			sm.AddLand(L);
 			int id = sm.GetId();
-			if (id >= 65534) id = 65534;
+			if (id >= SAIConstants.REF_LM) id = SAIConstants.REF_LM;
 			m_sm_opt[mapArrayValue(L)] = (ushort)id;
 		}
 
@@ -473,8 +472,8 @@ namespace com.zennedex.empire.ai.standard
 			foreach (string kk in lm.m_cities.Keys)
 			{
 				CLoc LL = CLoc.fromKey(kk);
-				CUnit CCity = getHostAtLoc(LL, "L", 0);
-				if (CCity != null && CCity.owner_ == position_)
+				CUnit city = getHostAtLoc(LL, "L", 0);
+				if (city != null && city.owner_ == position_)
 					retVal++;
 			}
 			return retVal;
@@ -557,8 +556,7 @@ namespace com.zennedex.empire.ai.standard
 				valids[dir] = false;
 				CLoc nloc = mapUtil_.getLocationFromAdjustment(L, CMapUtil.XDir(dir), CMapUtil.YDir(dir));
 				if (null == nloc) continue;
-				string mapV = map_.getMapLocation(nloc);
-				if (mapV == "B") return true;
+				if (map_.getMapLocation(nloc) == "B") return true;
 				if (lm.HasLand(nloc) && !LocHasMine(nloc) && !LocHasWasteland(nloc) && !mines_i_own.ContainsKey(nloc.getKey()))
 				{
 					valids[dir] = true;
@@ -667,14 +665,14 @@ namespace com.zennedex.empire.ai.standard
 				System.Collections.Generic.List<CLoc> sea_shore = new System.Collections.Generic.List<CLoc>();
 				System.Collections.Generic.List<CLoc> possibles = new System.Collections.Generic.List<CLoc>();
 				FindLandMassEdge(lm, sea, sea_shore);
-				bool found = false;
+				bool hasPort = false;
 				for (int j = 0; j < sea_shore.Count; ++j)
 				{
 					CLoc shore_cell = sea_shore[j];
 					CUnit host = getHostAtLoc(shore_cell, "L", 0);
 					if (host != null && TypeIsIn(host.utype_, ptypes))
 					{
-						found = true;
+						hasPort = true;
 						break;
 					}
 					for (int k = 0; k < ptypes.Count; ++k)
@@ -689,9 +687,8 @@ namespace com.zennedex.empire.ai.standard
 						}
 					}
 				}
-				if (found || possibles.Count == 0) continue;
-				int res = random_.nextInt(possibles.Count);
-				return possibles[res];
+				if (hasPort || possibles.Count == 0) continue;
+				return possibles[random_.nextInt(possibles.Count)];
 			}
 			return null;
 		}
@@ -755,8 +752,7 @@ namespace com.zennedex.empire.ai.standard
 			}
 			if (possibles.Count > 0)
 			{
-				int res = random_.nextInt(possibles.Count);
-				return possibles[res];
+				return possibles[random_.nextInt(possibles.Count)];
 			}
 			return null;
 		}
@@ -814,7 +810,7 @@ namespace com.zennedex.empire.ai.standard
 					{
 
 						int key_array = mapArrayValue(checker);
-						if (typ == 1 && m_lm_opt[key_array] != 65535)
+						if (typ == 1 && m_lm_opt[key_array] != SAIConstants.NO_LM)
 						{
 							checker.x++;
 							continue;
@@ -823,7 +819,7 @@ namespace com.zennedex.empire.ai.standard
 						{
 							// The water pass skips cells already claimed by a land mass as well as
 							// by a sea mass.
-							if ((m_lm_opt[key_array] != 65535 || m_sm_opt[key_array] != 65535))
+							if ((m_lm_opt[key_array] != SAIConstants.NO_LM || m_sm_opt[key_array] != SAIConstants.NO_LM))
 							{
 								checker.x++;
 								continue;
@@ -871,7 +867,7 @@ namespace com.zennedex.empire.ai.standard
 								CLoc adjL = mapUtil_.getLocationFromAdjustment(top, CMapUtil.XDir(dir), CMapUtil.YDir(dir));
 								if (null == adjL) continue;
 								int adjK_opt = mapArrayValue(adjL);
-								if (typ == 1 && m_lm_opt[adjK_opt] == 65535 || typ == 2 && (m_sm_opt[adjK_opt] == 65535 && m_lm_opt[adjK_opt] == 65535))
+								if (typ == 1 && m_lm_opt[adjK_opt] == SAIConstants.NO_LM || typ == 2 && (m_sm_opt[adjK_opt] == SAIConstants.NO_LM && m_lm_opt[adjK_opt] == SAIConstants.NO_LM))
 								{
 
 									string adjMV = map_.getMapLocation(adjL);
@@ -1009,8 +1005,7 @@ namespace com.zennedex.empire.ai.standard
 				{
 					if (su.unit_.entry_.isLand())
 					{
-						LandMass l = LocBelongsToLM(su.unit_.getLoc());
-						if (lm == l)
+						if (lm == LocBelongsToLM(su.unit_.getLoc()))
 							remove_these.Add(su.unit_.gid_);
 					}
 				}
@@ -1032,8 +1027,7 @@ namespace com.zennedex.empire.ai.standard
 				{
 					if (su.unit_.entry_.isSea())
 					{
-						LandMass l = LocBelongsToSM(su.unit_.getLoc());
-						if (lm == l)
+						if (lm == LocBelongsToSM(su.unit_.getLoc()))
 							remove_these.Add(su.unit_.gid_);
 					}
 				}

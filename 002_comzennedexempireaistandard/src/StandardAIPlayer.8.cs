@@ -131,10 +131,10 @@ namespace com.zennedex.empire.ai.standard
             // No cities left: send the city retake units to the
             // nearest city that is not ours.
             //
-            List<string> g_units = this.GetUnitTypes(SAIAType.SAI_UT_CITY_RETAKE);
+            List<string> retakeTypes = this.GetUnitTypes(SAIAType.SAI_UT_CITY_RETAKE);
             foreach (CUnit u in units_) {
                 SAIUnit sai = this.SAIGetAnyUnitById(u.gid_);
-                if (TypeIsIn(sai.unit_.utype_, g_units)) {
+                if (TypeIsIn(sai.unit_.utype_, retakeTypes)) {
                     LandMass lm = LocBelongsToLM(sai.unit_.getLoc());
                     if (lm != null) {		// On Land Mass
                         if (lm.m_cities.Count == 0) {
@@ -153,12 +153,12 @@ namespace com.zennedex.empire.ai.standard
                                 // Own cities are skipped, so only cities that are not ours can
                                 // become a destination.
                                 if (city.owner_ == position_) continue;
-                                int value = mapUtil_.getLocRange(cLoc, sai.unit_.getLoc());
+                                int range = mapUtil_.getLocRange(cLoc, sai.unit_.getLoc());
                                 // An adjacent city (range 1) is taken without a path check. Any
                                 // other city must be closer than the best so far and reachable.
                                 // The path is only computed when the range test already passes.
-                                if (value == 1 || (value < dist && GetUnitPath(sai, cLoc))) {
-                                    dist = value;
+                                if (range == 1 || (range < dist && GetUnitPath(sai, cLoc))) {
+                                    dist = range;
                                     dloc = cLoc;
                                 }
                             }
@@ -174,20 +174,20 @@ namespace com.zennedex.empire.ai.standard
                             }
                         }
                     } else {
-                        LandMass lmm = LocBelongsToSM(sai.unit_.getLoc());
-                        if (lmm.m_cities.Count == 0) {
+                        LandMass sm = LocBelongsToSM(sai.unit_.getLoc());
+                        if (sm.m_cities.Count == 0) {
                             continue;
                         } else {
                             // Pick Closest City By Range
                             int dist = int.MaxValue;
                             CLoc dloc = null;
-                            foreach (string loc in lmm.m_cities.Keys) {
+                            foreach (string loc in sm.m_cities.Keys) {
                                 CLoc cLoc = CLoc.fromKey(loc);
                                 CUnit city = getHostAtLoc(cLoc, "L", 0);
                                 if (city == null) continue;
-                                int value = mapUtil_.getLocRange(cLoc, sai.unit_.getLoc());
-                                if (value < dist) {
-                                    dist = value;
+                                int range = mapUtil_.getLocRange(cLoc, sai.unit_.getLoc());
+                                if (range < dist) {
+                                    dist = range;
                                     dloc = cLoc;
                                 }
                             }
@@ -197,7 +197,7 @@ namespace com.zennedex.empire.ai.standard
                             // drives the ship.
                             if (sai.unit_.host_ != 0 && dist > 1) {
                                 sai = SAIGetAnyUnitById(sai.unit_.host_);
-                                bool aNull = false;
+                                bool offMap = false;
                                 // Launch from closest square the ship could travel to
                                 // then move to the city from there.  If to far away - don't launch
                                 int mdist = int.MaxValue;
@@ -207,20 +207,20 @@ namespace com.zennedex.empire.ai.standard
                                 for (int i = 0; i < 8; i++) {
                                     CLoc aLoc = mapUtil_.getLocationFromAdjustment(dloc, CMapUtil.XDir(i), CMapUtil.YDir(i));
                                     if (aLoc == null) {
-                                        aNull = true;
+                                        offMap = true;
                                         break;
                                     }
-                                    int value = mapUtil_.getLocRange(sai.unit_.getLoc(), aLoc);
+                                    int range = mapUtil_.getLocRange(sai.unit_.getLoc(), aLoc);
                                     if (GetUnitPath(sai, aLoc)) {
-                                        if (value < mdist) {
-                                            mdist = value;
+                                        if (range < mdist) {
+                                            mdist = range;
                                             hloc = aLoc;
                                         }
                                     }
                                 }
                                 // A neighbour off the map abandons the ship move for this unit
                                 // altogether, as does finding no reachable neighbour.
-                                if (aNull || hloc == null) continue;
+                                if (offMap || hloc == null) continue;
                                 GiveMoveToOrders(sai, hloc, false, "Process No cites - 2");
                             }
                             else {
@@ -253,9 +253,9 @@ namespace com.zennedex.empire.ai.standard
             m_process_flip = false;
             // The dictionary holds the target squares already claimed by watching satellites, so
             // that no two satellites are sent to watch the same spot.
-            Dictionary<string, bool>  dict = new Dictionary<string, bool>();
+            Dictionary<string, bool>  claimedTargets = new Dictionary<string, bool>();
             foreach (SAIUnit sunit in m_satellites.Values) {
-                if (sunit.m_mission_type == SAIMTypes.SAI_SATELLITE_WATCH && sunit.t_loc != null) dict.Add(sunit.t_loc.getKey(), true);
+                if (sunit.m_mission_type == SAIMTypes.SAI_SATELLITE_WATCH && sunit.t_loc != null) claimedTargets.Add(sunit.t_loc.getKey(), true);
             }
             // The count is used to notice satellites lost during the pass. The foreach must stop
             // before it goes on enumerating a Dictionary that has changed, because that throws.
@@ -313,7 +313,7 @@ namespace com.zennedex.empire.ai.standard
                             // On arrival the satellite releases its claim, which lets a new target
                             // be chosen and frees the old square for other satellites.
                             if (sat.t_loc != null && sat.unit_.getLoc().areEqual(sat.t_loc)) {
-                                if (dict.ContainsKey(sat.t_loc.getKey())) dict.Remove(sat.t_loc.getKey());
+                                if (claimedTargets.ContainsKey(sat.t_loc.getKey())) claimedTargets.Remove(sat.t_loc.getKey());
                                 sat.t_loc = null;
                             }
                             CLoc pick = null;
@@ -325,7 +325,7 @@ namespace com.zennedex.empire.ai.standard
                             foreach (CUnit citem in spots_) {
                                 // Orbital spots are excluded, as are spots already claimed by
                                 // another watcher.
-                                if (citem.level_ != "O" && !dict.ContainsKey(citem.getLoc().getKey())) {
+                                if (citem.level_ != "O" && !claimedTargets.ContainsKey(citem.getLoc().getKey())) {
                                     int value = mapUtil_.getLocRange(citem.getLoc(), sat.unit_.getLoc());
                                     // Each spot feeds one of three nearest-candidate slots:
                                     // unowned spots, cities, and everything else. The choice below
@@ -347,17 +347,17 @@ namespace com.zennedex.empire.ai.standard
                             }
                             if (pick != null) {
                                 sat.t_loc = pick;
-                                dict.Add(sat.t_loc.getKey(), true);
+                                claimedTargets.Add(sat.t_loc.getKey(), true);
                                 GiveMoveToOrders(sat, pick, false, "ProcessSatellites - 1");
                             }
                             else if (citypick != null) {
                                 sat.t_loc = citypick;
-                                dict.Add(sat.t_loc.getKey(), true);
+                                claimedTargets.Add(sat.t_loc.getKey(), true);
                                 GiveMoveToOrders(sat, citypick, false, "ProcessSatellites - 2");
                             }
                             else if (incasepick != null) {
                                 sat.t_loc = incasepick;
-                                dict.Add(sat.t_loc.getKey(), true);
+                                claimedTargets.Add(sat.t_loc.getKey(), true);
                                 GiveMoveToOrders(sat, incasepick, false, "ProcessSatellites - 3");
                             }
                             else {
@@ -468,8 +468,8 @@ namespace com.zennedex.empire.ai.standard
                 // A missile that reports LIF is requeued at the back. The requeue count is capped
                 // at twice the initial queue size to keep the loop bounded. Example: 3 ready
                 // missiles stop after 7 requeues.
-                int original = l_ready.Count * 2;
-                int track = 0;
+                int maxRequeues = l_ready.Count * 2;
+                int requeues = 0;
                 while (l_ready.Count > 0) {
                     SAIUnit m = l_ready[0];
                     l_ready.RemoveAt(0);
@@ -489,7 +489,7 @@ namespace com.zennedex.empire.ai.standard
                         }
                         switch (cc) {
                             case "LIF":
-                                ++track;
+                                ++requeues;
                                 l_ready.Add(m);
                                 break;
  
@@ -498,7 +498,7 @@ namespace com.zennedex.empire.ai.standard
                         }
                         break;
                     }
-                    if (track > original) {
+                    if (requeues > maxRequeues) {
                         break;
                     }
                 }
@@ -507,7 +507,7 @@ namespace com.zennedex.empire.ai.standard
                     foreach (string loc in d_orbital.Keys) {
                         CLoc l = CLoc.fromKey(loc);
                         SAIUnit pick = null;
-                        int value = int.MaxValue;
+                        int bestRange = int.MaxValue;
                         int v = 0;
                         while (v < l_airsource.Count) {
                             SAIUnit m = l_airsource[v];
@@ -517,9 +517,9 @@ namespace com.zennedex.empire.ai.standard
                                 // Air missiles use their full range, mvr times mvs, and a target
                                 // at exactly that range is accepted.
                                 int rad = (m.unit_.entry_.mvr() * m.unit_.entry_.mvs()); 
-                                int val = mapUtil_.getLocRange(l, m.unit_.getLoc());
-                                if (val <= rad && val < value) {
-                                    value = val;
+                                int range = mapUtil_.getLocRange(l, m.unit_.getLoc());
+                                if (range <= rad && range < bestRange) {
+                                    bestRange = range;
                                     pick = m;
                                 }
                             }
@@ -610,8 +610,8 @@ namespace com.zennedex.empire.ai.standard
                     if (pick != null) m.t_loc = pick;
                     l_ready.Add(m);
                 }
-                int original = l_ready.Count * 2;
-                int track = 0;
+                int maxRequeues = l_ready.Count * 2;
+                int requeues = 0;
                 while (l_ready.Count > 0) {
                     SAIUnit m = l_ready[0];
                     l_ready.RemoveAt(0);
@@ -638,7 +638,7 @@ namespace com.zennedex.empire.ai.standard
                         }
                         switch (cc) {
                             case "LIF":
-                                ++track;
+                                ++requeues;
                                 l_ready.Add(m);
                                 break;
 
@@ -647,7 +647,7 @@ namespace com.zennedex.empire.ai.standard
                         }
                         break;
                     }
-                    if (track > original) {
+                    if (requeues > maxRequeues) {
                         break;
                     }
                     cc = "SS";
@@ -666,15 +666,15 @@ namespace com.zennedex.empire.ai.standard
                     foreach (string loc in d_targets.Keys) {
                         CLoc l = CLoc.fromKey(loc);
                         SAIUnit pick = null;
-                        int value = int.MaxValue;
+                        int bestRange = int.MaxValue;
                         int v = 0;
                         while (v < l_airsource.Count) {
                             SAIUnit m = l_airsource[v];
                             if (!d_use.ContainsKey(m.unit_.getLoc().getKey())) {
                                 int rad = (m.unit_.entry_.mvr() * m.unit_.entry_.mvs()) + m.unit_.entry_.mvs();
-                                int val = mapUtil_.getLocRange(l, m.unit_.getLoc());
-                                if (val <= rad && val < value) {
-                                    value = val;
+                                int range = mapUtil_.getLocRange(l, m.unit_.getLoc());
+                                if (range <= rad && range < bestRange) {
+                                    bestRange = range;
                                     pick = m;
                                 }
                             }

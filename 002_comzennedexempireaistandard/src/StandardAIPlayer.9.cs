@@ -49,23 +49,22 @@ namespace com.zennedex.empire.ai.standard {
         /// producer that had no mission gets its orders cleared.
         /// </summary>
         private void PM_Produced(UnitIdFamily uif) {
-            var a = m_prod_map[uif.parent];
-            if (a.mission_ != SAIMTypes.SAI_NONE) {
-                if (!post_early_start || a.mission_ != SAIMTypes.SAI_YELLOW_PRIORITY) a.mission_ = SAIMTypes.SAI_NONE;
+            var pa = m_prod_map[uif.parent];
+            if (pa.mission_ != SAIMTypes.SAI_NONE) {
+                if (!post_early_start || pa.mission_ != SAIMTypes.SAI_YELLOW_PRIORITY) pa.mission_ = SAIMTypes.SAI_NONE;
             }
             else {
-                var u = getObjectById(a.puid_);
-                ClearOrders(u);
-                a.mission_ = SAIMTypes.SAI_NONE;
+                ClearOrders(getObjectById(pa.puid_));
+                pa.mission_ = SAIMTypes.SAI_NONE;
             }
-            m_prod_map[a.puid_] = a;
+            m_prod_map[pa.puid_] = pa;
         }
         /// <summary>
         /// Counts producers holding mission mt that are building type, limited to the given land or
         /// sea mass unless LMid is -1.
         /// </summary>
         private int PM_GetProductionCount(string type, bool is_land, int LMid, SAIMTypes mt) {
-            var r = 0;
+            var count = 0;
             var plist = new List<ProductionAssignment>(m_prod_map.Values);
             foreach (var pa in plist) {
                 if (mt == pa.mission_) {
@@ -77,12 +76,12 @@ namespace com.zennedex.empire.ai.standard {
                     if (LMid == -1 || (lm != null && lm.HasLand(sai.unit_.getLoc()))) {
                         if (sai.unit_.entry_.isCity() || sai.unit_.entry_.isProducer()) {
                             var pu = (CProducerUnit)sai.unit_;
-                            if (pu.producing_ == type) r++;
+                            if (pu.producing_ == type) count++;
                         }
                     }
                 }
             }
-            return r;
+            return count;
         }
         /// <summary>
         /// Asks one producer to build type for mission mt. Returns 1 when nothing can be asked
@@ -92,14 +91,14 @@ namespace com.zennedex.empire.ai.standard {
         /// </summary>
         private int PM_ReqProduction(string func, string type, bool is_land, int LMid, bool must_follow, SAIMTypes mt) {
             if (type == "CNUT") {
-                return 1;
+                return SAIConstants.SAI_REQ_MAKE_NO_MORE;
             }
             var found = false;
-            var BEST = false;
+            var bestBuildsType = false;
             CProducerUnit best = null;
             var q = query_.unitQuery(type);
             if (q == null) {
-                return 1;
+                return SAIConstants.SAI_REQ_MAKE_NO_MORE;
             }
             var plist = new List<ProductionAssignment>(m_prod_map.Values);
             foreach (var pa in plist) {
@@ -136,14 +135,14 @@ namespace com.zennedex.empire.ai.standard {
                 }
                 if (consider != null) {
                     // Producers already building type win over the rest, and among equals the
-                    // higher efficiency_ wins. BEST is fixed by the first candidate and only ever
+                    // higher efficiency_ wins. bestBuildsType is fixed by the first candidate and only ever
                     // turns from false to true.
                     if (best == null) {
                         best = cpu;
-                        if (cpu != null && cpu.producing_ == type) BEST = true;
+                        if (cpu != null && cpu.producing_ == type) bestBuildsType = true;
                     }
                     else {
-                        if (BEST && cpu != null && cpu.producing_ == type) {
+                        if (bestBuildsType && cpu != null && cpu.producing_ == type) {
                             if (cpu.specialty_ == type) {
                                 if (best.efficiency_ < cpu.efficiency_) best = cpu;
                             }
@@ -151,10 +150,10 @@ namespace com.zennedex.empire.ai.standard {
                                 if (cpu.specialty_ == type || best.efficiency_ < cpu.efficiency_) best = cpu;
                             }
                         }
-                        else if (!BEST && cpu != null) {
+                        else if (!bestBuildsType && cpu != null) {
                             if (cpu.producing_ == type) {
                                 best = cpu;
-                                BEST = true;
+                                bestBuildsType = true;
                             }
                             else {
                                 if (best.efficiency_ < cpu.efficiency_) best = cpu;
@@ -164,19 +163,19 @@ namespace com.zennedex.empire.ai.standard {
                 }
             }
             if (best != null) {
-                var temp = m_prod_map[best.gid_];
-                temp.mission_ = mt;
-                m_prod_map[temp.puid_] = temp;
+                var bestAssignment = m_prod_map[best.gid_];
+                bestAssignment.mission_ = mt;
+                m_prod_map[bestAssignment.puid_] = bestAssignment;
                 // A producer already building type is not sent a new setProduction order.
-                if (!BEST) {
+                if (!bestBuildsType) {
                     setProduction(best.gid_, type, 0);
                 }
-                return 3;
+                return SAIConstants.SAI_REQ_SURE_THING;
             }
             if (!found) {
-                return 1;
+                return SAIConstants.SAI_REQ_MAKE_NO_MORE;
             }
-            return 2;
+            return SAIConstants.SAI_REQ_NONE_AVAIL;
         }
         private void PM_RemoveCity(SAIUnit acity) {
             foreach (var sai in m_cities) {
@@ -201,8 +200,8 @@ namespace com.zennedex.empire.ai.standard {
             return X.value_ < Y.value_;
         }
         private bool ProcessProduction() {
-            var NCAL = GetUnitTypes(SAIAType.SAI_UT_PROD_HALT);
-            var UDCAL = GetUnitTypes(SAIAType.SAI_UT_UNIT_DISBAND);
+            var haltTypes = GetUnitTypes(SAIAType.SAI_UT_PROD_HALT);
+            var disbandTypes = GetUnitTypes(SAIAType.SAI_UT_UNIT_DISBAND);
             if (capitalKill_ || importantCities_) {
                 // PM_SetProduction writes m_prod_map inside this loop, so the loop walks a copy of
                 // its values.
@@ -223,8 +222,7 @@ namespace com.zennedex.empire.ai.standard {
             // Keeps requesting spare units while immune or above the extra tolerance, and stops
             // only when PM_ReqProduction returns 1.
             while (iAmImmune_ || unitsBeforeDrain_ > m_pm_extra_prod_tolerance) {
-                var check = PM_ReqProduction("Process Production", GetNextSpareType(true), true, -1, false, SAIMTypes.SAI_GREEN_PRIORITY);
-                if (check == 1) {
+                if (PM_ReqProduction("Process Production", GetNextSpareType(true), true, -1, false, SAIMTypes.SAI_GREEN_PRIORITY) == SAIConstants.SAI_REQ_MAKE_NO_MORE) {
                     break;
                 }
             }
@@ -241,7 +239,7 @@ namespace com.zennedex.empire.ai.standard {
                     var sai = SAIGetAnyUnitById(pa.puid_);
                     var cpu = (CProducerUnit)sai.unit_;
                     if (cpu.producing_ != "CNUT") {
-                        if (TypeIsIn(cpu.producing_, NCAL)) {
+                        if (TypeIsIn(cpu.producing_, haltTypes)) {
                             setProduction(cpu.gid_, "CNUT", 0);
                             pa.mission_ = SAIMTypes.SAI_NONE;
                         }
@@ -250,20 +248,20 @@ namespace com.zennedex.empire.ai.standard {
             }
             // Idle units are gathered first, so disbanding never happens while units_ is being
             // enumerated.
-            var sai_unit = new List<SAIUnit>();
+            var idleUnits = new List<SAIUnit>();
             foreach (var u in units_) {
                 var sai = SAIGetAnyUnitById(u.gid_);
-                if (sai.m_mission_type == SAIMTypes.SAI_NONE) sai_unit.Add(sai);
+                if (sai.m_mission_type == SAIMTypes.SAI_NONE) idleUnits.Add(sai);
             }
             // The tolerance is re-read each pass. Disbanding stops when the list empties or the
             // count reaches m_pm_idle_tolerance, and never runs while immune.
-            while (!iAmImmune_ && sai_unit.Count > 0 && unitsBeforeDrain_ < m_pm_idle_tolerance) {
-                var udu = sai_unit[0];
-                sai_unit.RemoveAt(0);
+            while (!iAmImmune_ && idleUnits.Count > 0 && unitsBeforeDrain_ < m_pm_idle_tolerance) {
+                var udu = idleUnits[0];
+                idleUnits.RemoveAt(0);
                 // Units that carry others are kept.
                 if (udu.m_mission_type == SAIMTypes.SAI_NONE && 
                     udu.unit_.cunits_.Count == 0 && 
-                    TypeIsIn(udu.unit_.utype_, UDCAL)) DisbandUnit(udu);
+                    TypeIsIn(udu.unit_.utype_, disbandTypes)) DisbandUnit(udu);
             }
             return true;
         }
@@ -289,8 +287,8 @@ namespace com.zennedex.empire.ai.standard {
         private void PM_AddCity(SAIUnit acity) {
             acity.m_mission_type = SAIMTypes.SAI_CITY;
             m_cities.Add(acity);
-            var pm = new ProductionAssignment(acity.unit_.gid_, SAIMTypes.SAI_NONE);
-            m_prod_map.Add(pm.puid_, pm);
+            var pa = new ProductionAssignment(acity.unit_.gid_, SAIMTypes.SAI_NONE);
+            m_prod_map.Add(pa.puid_, pa);
         }
         /// <summary>
         /// Gives each regicide unit without a target the nearest city on its own land mass that it
@@ -302,14 +300,14 @@ namespace com.zennedex.empire.ai.standard {
                 if (sai.t_loc == null) {
                     var lm = LocBelongsToLM(sai.unit_.getLoc());
                     if (lm != null) {
-                        var myFrigDist = Int32.MaxValue;
+                        var bestRange = Int32.MaxValue;
                         foreach (var key in lm.m_cities.Keys) {
                             var dloc = CLoc.fromKey(key);
                             if (IsACityLoc(dloc) && NoRegiAssigned(dloc)) {
                                 if (GetUnitPath(sai, dloc)) {
                                     var range = mapUtil_.getLocRange(dloc, sai.unit_.getLoc());
-                                    if (range < myFrigDist) {
-                                        myFrigDist = range;
+                                    if (range < bestRange) {
+                                        bestRange = range;
                                         sai.t_loc = dloc;
                                     }
                                 }
@@ -385,9 +383,9 @@ namespace com.zennedex.empire.ai.standard {
             // a square of side 2d+1 around the sighting; a distance of 2 checks 25 locations, and
             // null locations are skipped.
             if (sais.spot_.turn_ >= curturn_ - m_threat_age || sais.spot_.entry_.isCity()) {
-                for (var o1 = -m_threat_eval_distance; o1 <= m_threat_eval_distance; o1++) {
-                    for (var o2 = -m_threat_eval_distance; o2 <= m_threat_eval_distance; o2++) {
-                        var loc = mapUtil_.getLocationFromAdjustment(sais.spot_.getLoc(), o1, o2);
+                for (var dx = -m_threat_eval_distance; dx <= m_threat_eval_distance; dx++) {
+                    for (var dy = -m_threat_eval_distance; dy <= m_threat_eval_distance; dy++) {
+                        var loc = mapUtil_.getLocationFromAdjustment(sais.spot_.getLoc(), dx, dy);
                         if (loc == null) continue;
                         var hosts = getHostsAtLoc(loc);
                         if (hosts == null) continue;
@@ -462,7 +460,7 @@ namespace com.zennedex.empire.ai.standard {
         /// names the only unit allowed a SUICIDE reaction, and MAX_UINT_ID allows none.
         /// </summary>
         private bool EngageReactions(UInt32 uid) {
-            var UCAL = GetUnitTypes(SAIAType.SAI_UT_SUBS);
+            var subTypes = GetUnitTypes(SAIAType.SAI_UT_SUBS);
             foreach (var saiu in m_reactors.Values) {
                 var condition = true;
                 var badThings = false;
@@ -472,8 +470,8 @@ namespace com.zennedex.empire.ai.standard {
                 while ((saiu.unit_.rmvs_ > 0 || (saiu.unit_.entry_.rfAttackCode() != "N" && !saiu.unit_.fired_)) &&
                        saiu.reactions.Count > 0 && condition && !badThings) {
                     condition = false;
-                    var myGap = Int32.MaxValue;
-                    var myPrec = 0;
+                    var bestGap = Int32.MaxValue;
+                    var bestPriority = 0;
                     ROEAction action = null;
                     foreach (var ra in saiu.reactions.Values) {
                         switch (ra.action) {
@@ -482,20 +480,20 @@ namespace com.zennedex.empire.ai.standard {
                             case ROE.GOTO_STACK_ATTACK_NO_COVER:
                                 var gap = mapUtil_.getLocRange(saiu.unit_.getLoc(), ra.tgt_ref.spot_.getLoc());
                                 // Attack reactions go to the nearest target, and at equal distance
-                                // the higher priority wins. myPrec is shared with the SUICIDE
+                                // the higher priority wins. bestPriority is shared with the SUICIDE
                                 // case, so priority is compared across both kinds.
-                                if (gap < myGap || (gap == myGap && myPrec < ra.priority)) {
+                                if (gap < bestGap || (gap == bestGap && bestPriority < ra.priority)) {
                                     condition = true;
-                                    myGap = gap;
-                                    myPrec = ra.priority;
+                                    bestGap = gap;
+                                    bestPriority = ra.priority;
                                     action = ra;
                                 }
                                 break;
                             case ROE.SUICIDE:
                                 if (uid != MAX_UINT_ID && saiu.unit_.gid_ == uid) {
-                                    if (myPrec < ra.priority) {
+                                    if (bestPriority < ra.priority) {
                                         condition = true;
-                                        myPrec = ra.priority;
+                                        bestPriority = ra.priority;
                                         action = ra;
                                     }
                                 }
@@ -512,7 +510,7 @@ namespace com.zennedex.empire.ai.standard {
                         reactorsChanged_ = false;
                         // The current order is saved and put back after each reaction, so a
                         // reacting unit resumes what it was doing.
-                        COrder dev = saiu.unit_.ord_;
+                        COrder savedOrder = saiu.unit_.ord_;
                         ClearOrders(saiu.unit_);
                         UInt32 foeId = action.tgt_ref.spot_.gid_;
                         switch (action.action) {
@@ -520,7 +518,7 @@ namespace com.zennedex.empire.ai.standard {
                                 var dst = GetEvadeLoc(saiu, action.tgt_ref.spot_.getLoc());
                                 var result = GiveMoveToOrders(saiu, dst, true, "EngageReactions - 1");
                                 if (result == "UD" || result == "UDA") return false;
-                                SetOrders(dev, saiu.unit_.gid_, false);
+                                SetOrders(savedOrder, saiu.unit_.gid_, false);
                                 if (SightingCode(result) || reactorsChanged_) badThings = true;
                                 if (result == "MOR") {
                                     saiu.reactions.Clear();
@@ -534,16 +532,15 @@ namespace com.zennedex.empire.ai.standard {
                                 if (saiu.unit_.entry_.rfAttackCode() != "N" && !saiu.unit_.fired_) {
                                     var rng = mapUtil_.getLocRange(action.tgt_ref.spot_.getLoc(), saiu.unit_.getLoc());
                                     if (rng <= saiu.unit_.entry_.rfRange()) {
-                                        var test = SetRangeFire(saiu.unit_.gid_, action.tgt_ref.spot_.getLoc(), true);
                                         // Any result other than "SS" ends this unit's loop. On
                                         // "SS" it runs again while the unit still has moves or an
                                         // unfired ranged attack.
-                                        if (test != "SS") condition = false;
+                                        if (SetRangeFire(saiu.unit_.gid_, action.tgt_ref.spot_.getLoc(), true) != "SS") condition = false;
                                     }
                                     else condition = false;
                                 }
                                 else condition = false;
-                                SetOrders(dev, saiu.unit_.gid_, false);
+                                SetOrders(savedOrder, saiu.unit_.gid_, false);
                                 break;
                             case ROE.ATTACK_STACK_ATTACK_NO_COVER:
                             case ROE.GOTO_STACK_ATTACK_NO_COVER:
@@ -551,39 +548,39 @@ namespace com.zennedex.empire.ai.standard {
                                 var gtLoc = action.tgt_ref.spot_.getLoc();
                                 // Read before the move, so the check after it reflects where the
                                 // unit started.
-                                var inRF = saiu.unit_.host_ != 0;
-                                var ok = GiveMoveToOrders(saiu, gtLoc, true, "EngageReactions - 2");
+                                var wasCarried = saiu.unit_.host_ != 0;
+                                var moveResult = GiveMoveToOrders(saiu, gtLoc, true, "EngageReactions - 2");
                                 var movedOk = false;
                                 while (true) {
                                     // movedOk is set only after a "MOR" result on
                                     // ATTACK_STACK_ATTACK_NO_COVER, so that kind keeps executing
                                     // its move orders instead of being sent home.
-                                    if (movedOk) ok = ExecuteUnitOrders(saiu);
+                                    if (movedOk) moveResult = ExecuteUnitOrders(saiu);
                                     movedOk = false;
-                                    if (ok == "UD" || ok == "UDA") return false;
+                                    if (moveResult == "UD" || moveResult == "UDA") return false;
                                     // Units of the SAI_UT_SUBS types record where they stand and
                                     // reset ref_count to -1 after every step.
-                                    if (TypeIsIn(saiu.unit_.utype_, UCAL)) {
+                                    if (TypeIsIn(saiu.unit_.utype_, subTypes)) {
                                         saiu.r_loc = saiu.unit_.getLoc();
                                         saiu.ref_count = -1;
                                     }
-                                    if (SightingCode(ok) || reactorsChanged_) badThings = true;
-                                    if (ok == "MOR") {
+                                    if (SightingCode(moveResult) || reactorsChanged_) badThings = true;
+                                    if (moveResult == "MOR") {
                                         if (noCover) {
                                             movedOk = true;
                                             continue;
                                         }
                                         saiu.reactions.Clear();
-                                        ok = SendHome(saiu.unit_.gid_, true);
-                                        if (SightingCode(ok)) badThings = true;
-                                        if (ok == "UD" || ok == "UDA") return false;
+                                        moveResult = SendHome(saiu.unit_.gid_, true);
+                                        if (SightingCode(moveResult)) badThings = true;
+                                        if (moveResult == "UD" || moveResult == "UDA") return false;
                                     }
                                     break;
                                 }
-                                SetOrders(dev, saiu.unit_.gid_, false);
+                                SetOrders(savedOrder, saiu.unit_.gid_, false);
                                 // A unit that began the reaction carried by another (host_ != 0)
                                 // is taken out of its capture mission.
-                                if (inRF) EarlyMissionExit(saiu);
+                                if (wasCarried) EarlyMissionExit(saiu);
                                 if (badThings) return false;
                                 // The spent reaction stays under its foe id but becomes NONE, so
                                 // later passes skip it while reactions.Count stays unchanged.
@@ -605,8 +602,8 @@ namespace com.zennedex.empire.ai.standard {
             if (saiu.m_mission_type == SAIMTypes.SAI_NEUTRAL_CAP_ATT ||
                 saiu.m_mission_type == SAIMTypes.SAI_NEUTRAL_CAP_ATT4TR) {
                 if (m_neutral_caps.ContainsKey(saiu.m_mission_ref_id)) {
-                    var ar = new List<CaptureMission>(m_neutral_caps[saiu.m_mission_ref_id]);
-                    foreach (var cm in ar) {
+                    var missions = new List<CaptureMission>(m_neutral_caps[saiu.m_mission_ref_id]);
+                    foreach (var cm in missions) {
                         if (MissionHasUnit(cm, saiu)) {
                             RemoveUnitFromMission(saiu, cm);
                             return;
@@ -617,8 +614,8 @@ namespace com.zennedex.empire.ai.standard {
             else if (saiu.m_mission_type == SAIMTypes.SAI_ENEMY_CAP_ATT ||
                      saiu.m_mission_type == SAIMTypes.SAI_ENEMY_CAP_ATT4TR) {
                 if (m_enemy_caps.ContainsKey(saiu.m_mission_ref_id)) {
-                    var ar = new List<CaptureMission>(m_enemy_caps[saiu.m_mission_ref_id]);
-                    foreach (var cm in ar) {
+                    var missions = new List<CaptureMission>(m_enemy_caps[saiu.m_mission_ref_id]);
+                    foreach (var cm in missions) {
                         if (MissionHasUnit(cm, saiu)) {
                             RemoveUnitFromMission(saiu, cm);
                             return;
