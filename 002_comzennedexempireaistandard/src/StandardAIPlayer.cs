@@ -1,867 +1,670 @@
 using System;
 using System.Collections.Generic;
-using com.zennedex.empire.common.game.map;
-using com.zennedex.empire.common.game.unit;
 using com.zennedex.empire.ai.common.player;
-using com.zennedex.empire.ai.standard.unit;
-using com.zennedex.empire.ai.standard.mass;
+using com.zennedex.empire.ai.common.proc;
 using com.zennedex.empire.ai.standard.common;
+using com.zennedex.empire.ai.standard.mass;
+using com.zennedex.empire.ai.standard.unit;
+using com.zennedex.empire.common.game.hints;
+using com.zennedex.empire.common.game.map;
+using com.zennedex.empire.common.util.log;
+using com.zennedex.empire.common.util.xml;
 
 namespace com.zennedex.empire.ai.standard
 {
+    /// <summary>
+    /// The implementation of AIPlayer
+    /// <p>
+    /// Description: Stub Player Logic, mimics original AI minus research, diplomacy, etc.
+    /// </summary>
     public partial class StandardAIPlayer : AIPlayerData
     {
         /// <summary>
-        /// Returns the square that is within dist on each axis, reachable by the unit, on the
-        /// unit's own land or sea mass, and farthest from loc. Ties are broken at random, and the
-        /// unit's own square is a candidate too.
+        /// Readonly, so it is assigned once in the constructor and never replaced.
         /// </summary>
-        private CLoc GetEvadeLoc(SAIUnit a_unit, CLoc loc)
+        public readonly CSubLog elogger_ = null; // SAI Diagnostic Logger
+
+        private readonly Dictionary<uint, ProductionAssignment> m_prod_map = new Dictionary<uint, ProductionAssignment>();
+
+        private readonly Dictionary<uint, SAIUnit> saiUnits_ = new Dictionary<uint, SAIUnit>();
+
+        private readonly Dictionary<uint, SAISighting> saiSightings_ = new Dictionary<uint, SAISighting>();
+
+        private bool m_early_start = false; //							Are we starting out early...
+        private bool post_early_start = false; //                              We CAN'T IF WE STARTED OUT EARLY
+        private bool m_primary_exp_done = false; //                             All primary land explorers complete exploring
+        private bool m_first_tr_done = false; //                                Have we built our 1st transport yet?
+
+        private readonly Dictionary<uint, SAIUnit>
+            m_explorers = new Dictionary<uint, SAIUnit>(); //                   Our exploring units
+
+        private int m_blank_count = -1; //                                     How many blanks are there...
+        private int m_exp_air = 0; //                                       Number of air units exploring
+        private int m_exp_land = 0; //                                       Number of land units exploring
+        private int m_exp_ground = 0; //                                     Number of land units exploring grnd
+        private int m_exp_sea = 0; //                                        Number of sea units exploring
+        private int m_pri_exp_city_criteria = 1; //                             How many cities we want for primary expansion
+        private int m_pri_exp_land_criteria = 1; //                             How many land mass squares for primary exp
+
+        private readonly List<SAIUnit> m_cities = new List<SAIUnit>(); //                     Our current cities
+        private readonly List<LandMass> m_land_masses = new List<LandMass>(); //                    Our known land masses
+        private readonly List<LandMass> m_sea_masses = new List<LandMass>(); //                     Our known sea masses
+
+        private readonly
+            Dictionary<string, ROETypeConditions>
+            m_condition_map = new Dictionary<string, ROETypeConditions>(); //   Property for each exp class
+        private readonly Dictionary<string, int> m_evade_dist = new Dictionary<string, int>(); //           Property for each exp class
+        private readonly Dictionary<string, int> m_needs_repair = new Dictionary<string, int>(); //          Property for each exp class
+        private readonly Dictionary<string, int> m_preserve_prod = new Dictionary<string, int>(); //         Property for each exp class
+        private readonly Dictionary<uint, List<CaptureMission>> m_neutral_caps = new Dictionary<uint, List<CaptureMission>>();
+        private readonly Dictionary<uint, List<CaptureMission>> m_enemy_caps = new Dictionary<uint, List<CaptureMission>>();
+
+        // PROPERTIES
+        private int m_carrier_portage = 1; //										Amount transport can repair and resupply air units
+        private int m_dir_assault_per = 1; //                                  +/-x% above which we will attack a unit we can't kill
+        private int m_drain_limit = 1; //                                      Drain limit for units
+        private int m_enemy_transports_max = 1; //                              Max # of transport op groups to each cap mission
+        private int m_enemy_transports_reg = 1; //                              Regulat # of transport op groups to each cap mission
+        private int m_neut_transports_reg = 1; //                               Regulat # of transport op groups to each cap mission
+        private int m_num_enemy_cap_attackers = 1; //                           Min attackers for a seriously enemy capital.
+        private int m_num_naval_supp_max = 1; //                                Maximum naval support groups for assaults
+        private int m_num_naval_supp_reg = 1; //                                Regular naval supp groups for assaults
+        private int m_num_neutral_attackers = 2; //                             Min attackers for a neutral city.
+        private int m_num_offshore_supp_max = 1; //                             Maximum naval support groups for assaults
+        private int m_num_offshore_supp_reg = 1; //                             Regular naval supp groups for assaults
+        private int m_sub_evade_count = 1; //                                  Total how many times a sub will skip its turn
+        private int m_sub_lurk_range = 1; //                                   How far from things that submarines can lurk
+        private int m_sub_stalk_count = 1; //                                  Number of turns a submarine will skip for stalking
+        private int m_sub_surface_range = 1; //            				     Range at which a submerged sub will surface
+        private int m_submerge_tolerance = 1; //                               Range at which submerged subs wil engage
+
+        // Goal-oriented gamestate
+        private bool regicide_victory = false;
+
+        private readonly List<string> m_ut_air_explore = new List<string>();
+
+        private readonly List<string> m_ut_unit_disband = new List<string>();
+
+        // UNIT TYPE CLASSIFICATIONS
+        private readonly List<string> m_ut_supply = new List<string>(); //                    Units that have paradrop range
+        private readonly List<string> m_ut_base = new List<string>(); //                      Base building units
+        private readonly List<string> m_ut_carrier = new List<string>(); //                    Carrier units
+        private readonly List<string> m_ut_carrier_escorts = new List<string>(); //            Any type that may escort a carrier
+        private readonly List<string> m_ut_carrier_groups = new List<string>(); //             Possible home groups for carried units
+        private readonly List<string> m_ut_city_retake = new List<string>(); //                These units are the types to pair up in 2s for retake.
+        private readonly List<string> m_ut_early_cq = new List<string>(); //                  Somewhat offensive types for early CQ
+        private readonly List<string> m_ut_early_ex = new List<string>(); //                  Units that expore but can't be productive early
+        private readonly List<string> m_ut_early_tr = new List<string>(); //                  Units that may be converted easily to transports early
+        private readonly List<string> m_ut_enemy_cap_air_support = new List<string>(); //      Possible air units for highest level supports
+        private readonly List<string> m_ut_enemy_cap_att = new List<string>(); //              Units that will work for enemy capture
+        private readonly List<string> m_ut_enemy_cap_att4tr = new List<string>(); //           Units for enemy captures
+        private readonly List<string> m_ut_enemy_cap_land_support = new List<string>(); //     Possible land units for highest level supports
+        private readonly List<string> m_ut_enemy_cap_sea_support = new List<string>();
+        private readonly List<string> m_ut_enemy_cap_tr = new List<string>(); //               Transports for enemy capture
+        private readonly List<string> m_ut_engineer = new List<string>(); //                  Engineering-ers
+        private readonly List<string> m_ut_fort = new List<string>(); //                      Fort type
+        private readonly List<string> m_ut_grnd_explore = new List<string>(); //              Ground units that may explore
+        private readonly List<string> m_ut_land_explore = new List<string>(); //              Land units that may explore
+        private readonly List<string> m_ut_neut_cap_att = new List<string>(); //              Units that will work for neutral capture
+        private readonly List<string> m_ut_neut_cap_att4tr = new List<string>(); //           Units for neutral captures
+        private readonly List<string> m_ut_neut_cap_tr = new List<string>(); //               Transports for neutral capture
+        private readonly List<string> m_ut_nuke = new List<string>(); //                      Nuke launcher
+        private readonly List<string> m_ut_placement = new List<string>(); //                 Surface units that should be kept in place
+        private readonly List<string> m_ut_ports = new List<string>(); //                     Port building units
+        private readonly List<string> m_ut_prod_halt = new List<string>(); //                 Units to stop production
+        private readonly List<string> m_ut_res_fac = new List<string>(); //                   Resource facility building units
+        private readonly List<string> m_ut_rocket = new List<string>(); //                    Rocket launcher
+        private readonly List<string> m_ut_satellite = new List<string>(); //                 Satellite units
+        private readonly List<string> m_ut_sea_explore = new List<string>(); //               Sea units that may explore
+        private readonly List<string> m_ut_selection = new List<string>(); //                 Units that may escort capital reserves
+        private readonly List<string> m_ut_sub_deep = new List<string>(); //                  Submarine that submerges deeply
+        private readonly List<string> m_ut_sub_submerged = new List<string>(); //             Current submerged subs
+        private readonly List<string> m_ut_sub_surface = new List<string>(); //               Submarine that is surface only
+        private readonly List<string> m_ut_sub_targets = new List<string>(); //               Acceptable stalking targets
+        private readonly List<string> m_ut_subs = new List<string>(); //                      Submarine type
+
+        /* Landmasses */
+        /* Dynamically alocated - Map Specific */
+        private ushort[] m_lm_opt = null; //                                   Optimum large landmass for a given type
+        private ushort[] m_sm_opt = null; //                                   Optimum small landmass for a given type
+        private bool eval_missions = false; //                                  Whether Threats Evaluated this turn
+        private int eval_count = 0; //                                         Counter for eval missions
+
+        /* Default Values for Properties */
+        private int m_threat_tolerance = 1; //                                    Amount of 'evil' into decisions (0-6 bad)
+        private int m_eval_start = 1; //                                             Eval air strength starting turn
+
+        private int m_losses_range = 1; //                                           How far away before we abandon loss reparing
+        private int m_exp_num_sea_sq_per_exp = 1; //                                 Maximum number of sea explorers per sea square
+        private int m_exp_num_add_cities = 1; //                                     Number of additional cities for secondary exploration
+        private int m_exp_num_land_units_exp = 1; //                                 Additional number of land units beyond cities
+        private int m_exp_num_land_units_exp_size = 1; //                            Additional multiplier size
+        private int m_max_range_base = 1; //                                         Max range to build a base
+        private int m_min_range_base = 1; //                                         Min range to build a base
+        private int m_pm_prod_tolerance = 1; //                                      Disband production type 1 if more than this
+        private int m_pm_idle_tolerance = 1; //                                      Disband idled land production after this number
+        private int m_pm_extra_prod_tolerance = 1; //                                Disband idled land production after this number
+        private int m_threat_eval_distance = 1; //                                   Turn range of enemies for detail analysis
+        private int m_threat_age = 1; //                                             Age out blinded intel older than
+        /// <summary>
+        /// Set to 3 both here and in the constructor.
+        /// </summary>
+        private int m_fudge_factor = 3; //                                           we take 300 seconds (3) to do nothing on a turn - better fudge
+        private bool m_lm_init = false; //                                           Have we initialized land masses?
+        private bool m_process_flip = false;
+        private readonly Dictionary<uint, SAIUnit>
+            m_reactors = new Dictionary<uint, SAIUnit>(); //                         The presorted structure of reacting AIUnits
+        private bool reactorsChanged_ = false;
+
+        private readonly Dictionary<uint, SAIUnit>
+            m_engineers = new Dictionary<uint, SAIUnit>(); //                        Complete list of engineers
+        private readonly Dictionary<string, bool>
+            mines_to_remove = new Dictionary<string, bool>(); //        Hashmap key is il those to remove, may be multiple mines
+        private readonly Dictionary<string, bool>
+            mines_i_own = new Dictionary<string, bool>(); //            Includes all mines not just removable ones
+        private readonly List<RoadData> m_road_work = new List<RoadData>(); //                         Inner map, longdist map    Roads I want to build this turn.
+        private readonly Dictionary<uint, SAIUnit>
+            m_oil_facilities = new Dictionary<uint, SAIUnit>(); //                   Oil Facilities
+        private readonly Dictionary<uint, SAIUnit>
+            m_bases = new Dictionary<uint, SAIUnit>(); //                            Air bases
+
+        private readonly Dictionary<uint, SAIUnit>
+            m_ports = new Dictionary<uint, SAIUnit>(); //                            Naval ports
+
+        private readonly Dictionary<uint, SAIUnit>
+            m_missiles = new Dictionary<uint, SAIUnit>(); //                         Missile launchers
+        private readonly Dictionary<uint, SAIUnit>
+            m_nukes = new Dictionary<uint, SAIUnit>(); //                            Nuclear Launchers
+
+        private readonly Dictionary<uint, SAIUnit>
+            m_forts = new Dictionary<uint, SAIUnit>(); //                            Forts
+
+        private readonly Dictionary<uint, SAIUnit>
+            m_carriers = new Dictionary<uint, SAIUnit>(); //                         Carriers
+
+        private readonly Dictionary<uint, SAIUnit>
+            m_subs = new Dictionary<uint, SAIUnit>(); //                             Submarine lists
+
+        private readonly Dictionary<uint, SAIUnit>
+            m_regicide_units = new Dictionary<uint, SAIUnit>(); //                   Regicide units
+
+        private readonly List<string> m_cap_types = new List<string>(); //                             Sequenced list of productionTypes to unassigned
+
+        private readonly List<string> m_imp_types = new List<string>();
+
+        private readonly List<string> m_bpts_types = new List<string>();
+
+        private readonly List<string> m_spare_types = new List<string>();
+
+        private readonly Dictionary<uint, SAIUnit> m_satellites = new Dictionary<uint, SAIUnit>();
+
+        private CLoc m_capital_loc = null; //                                  The capital's location
+
+        private bool capitalKill_ = false;
+
+        private bool importantCities_ = false;
+
+        private readonly List<CLoc> m_action_dq = new List<CLoc>();
+
+        /// <summary>
+        /// ====================================================================
+        /// P U B L I C  C O N S T R U C T O R
+        /// </summary>
+        public StandardAIPlayer(int position, string pname, string logpath, string logname, CDLLHints hints,
+            AIEventInterfaceI aiEvent, AICommandInterfaceI command,
+            AIQueryI query, AICheatI cheat, int logLevel)
+            : base(position, logpath, logname, aiEvent, command, query, cheat, logLevel)
         {
-            int dist = GetEvadeDistance(a_unit.unit_.utype_);
-            // Units with no evade distance stay where they are.
-            if (dist == 0)
-                return a_unit.unit_.getLoc().copy();
-            LandMass lm = LocBelongsToLM(a_unit.unit_.getLoc());
-            LandMass sm = LocBelongsToSM(a_unit.unit_.getLoc());
-            int bestRange = 0;
-            List<CLoc> bestLocs = new List<CLoc>();
-            for (int x = -dist; x <= dist; x++)
+            // The sub-logger wraps realLog_, which is available only after the base constructor
+            // call. The position goes into its name; for example, position 2 logs as "SAI
+            // Player:2".
+            elogger_ = new CSubLog("SAI Player:" + Convert.ToString(position), realLog_);
+            elogger_.info("D Logger Log Open: " + logpath + " " + logname);
+            elogger_.info(pname + " waking up");
+            aiLogging_ = true;
+            // The IMMUNE check below reads hints_, the result of copy() cast back to CDLLHints,
+            // not the hints argument.
+            hints_ = (CDLLHints)hints.copy();
+            pname_ = pname;
+            // Set our defaults
+            m_blank_count = -1;
+            // These reset exploration counters and progress flags to their starting values. Each
+            // matches its field initializer, so the constructor alone decides the state the first
+            // turn begins with.
+            m_exp_land = 0;
+            m_exp_ground = 0;
+            m_exp_air = 0;
+            m_exp_sea = 0;
+            m_fudge_factor = 3;
+            m_lm_init = false;
+            m_process_flip = false;
+            m_primary_exp_done = false;
+            m_first_tr_done = false;
+            m_early_start = false;
+            post_early_start = false;
+            m_capital_loc = null;
+            m_lm_opt = null;
+            m_sm_opt = null;
+
+            // Set first time default properties
+            eval_missions = true;
+            // eval_missions starts true and eval_count starts at 1 here. These replace the false
+            // and 0 given by their field initializers.
+            eval_count = 1;
+            // Every tuning property starts at 1 here and keeps that value until the properties
+            // script is loaded. This includes m_num_neutral_attackers, whose field initializer of
+            // 2 is replaced by this assignment.
+            m_carrier_portage = 1;
+            m_dir_assault_per = 1;
+            m_drain_limit = 1;
+            m_enemy_transports_max = 1;
+            m_enemy_transports_reg = 1;
+            m_neut_transports_reg = 1;
+            m_num_enemy_cap_attackers = 1;
+            m_num_naval_supp_max = 1;
+            m_num_naval_supp_reg = 1;
+            m_num_neutral_attackers = 1;
+            m_num_offshore_supp_max = 1;
+            m_num_offshore_supp_reg = 1;
+            m_sub_evade_count = 1;
+            m_sub_lurk_range = 1;
+            m_sub_stalk_count = 1;
+            m_sub_surface_range = 1;
+            m_submerge_tolerance = 1;
+            m_pri_exp_city_criteria = 1;
+            m_pri_exp_land_criteria = 1;
+
+            // The hint is read as a boolean string through EncodeUtil. Only when it is true does
+            // the player ask the cheat interface for drain immunity at its position and set
+            // iAmImmune_. Field initializers run before the constructor body, so the false
+            // initializer of iAmImmune_ does not undo this.
+            if (EncodeUtil.fromBoolString(hints_.hints_[AIPlayerData.IMMUNE].getValue()))
             {
-                for (int y = -dist; y <= dist; y++)
-                {
-                    CLoc xyloc = mapUtil_.getLocationFromAdjustment(a_unit.unit_.getLoc(), x, y);
-                    if (xyloc == null)
-                        continue;
-                    String xymap = map_.getMapLocation(xyloc);
-                    if (!a_unit.unit_.entry_.canMove(xymap))
-                        continue;
-                    if (a_unit.unit_.entry_.isLand() && (lm == null || !lm.HasLand(xyloc)))
-                        continue;
-                    if (a_unit.unit_.entry_.isSea() && (sm == null || !sm.HasLand(xyloc)))
-                        continue;
-                    int r = mapUtil_.getLocRange(xyloc, loc);
-                    if (r > bestRange)
-                    {
-                        bestLocs.Clear();
-                        bestRange = r;
-                        bestLocs.Add(xyloc);
-                    }
-                    else if (r == bestRange)
-                    {
-                        bestLocs.Add(xyloc);
-                    }
-                }
-            }
-            if (bestLocs.Count > 0)
-            {
-                int choice = random_.nextInt(bestLocs.Count);
-                return bestLocs[choice];
-            }
-            // Reached only when no square passed the filters.
-            return a_unit.unit_.getLoc();
-        }
-
-        private void FindClosestLandBetweenSea(LandMass sm, LandMass obj_lm, CLoc obj_loc, out CLoc land_loc, CLoc stg_loc)
-        {
-            List<CLoc> obj_edges = new List<CLoc>();
-            FindLandMassEdge(obj_lm, sm, obj_edges);
-            land_loc = null;
-            int rank = 0;
-            // perc is -50..49. When it is negative (about half the time), edges are ranked by
-            // range to staging plus range to the objective and the best is taken. Otherwise the
-            // objective is ignored and one of the five best by staging range is taken. Example:
-            // nextInt 73 gives perc 23 and l 2, the third entry.
-            int perc = random_.nextInt(100) - (50);
-            bool obj = true;
-            if (perc >= 0)
-            {
-                obj = false;
-                rank = perc / 10;
-            }
-            List<LocationValuePair> lplist = new List<LocationValuePair>();
-            for (int i = 0; i < obj_edges.Count; i++)
-            {
-                CLoc a = obj_edges[i];
-                int ra = mapUtil_.getLocRange(a, stg_loc);
-                int oa = 0;
-                if (obj)
-                {
-                    oa = mapUtil_.getLocRange(a, obj_loc);
-                }
-                lplist.Add(new LocationValuePair(a, null, ra + oa));
-            }
-
-            lplist.Sort(new LocValuePairSorter());
-            if (lplist.Count > 0)
-            {
-                LocationValuePair chosen = null;
-                // An l past the end falls back to the last, worst-scoring entry. With no edges A
-                // stays null.
-                if (rank >= lplist.Count)
-                    chosen = lplist[lplist.Count - 1];
-                else
-                    chosen = lplist[rank];
-                land_loc = chosen.loc_a;
-            }
-        }
-
-        private void FindClosestLandBetweenSea(LandMass sm, LandMass obj_lm, CLoc obj_loc, out CLoc land_loc, LandMass stg_lm, out CLoc stg_loc)
-        {
-            List<CLoc> obj_edges = new List<CLoc>();
-            List<CLoc> stg_edges = new List<CLoc>();
-
-            FindLandMassEdge(obj_lm, sm, obj_edges);
-            FindLandMassEdge(stg_lm, sm, stg_edges);
-
-            land_loc = null;
-            stg_loc = null;
-
-            int rank = 0;
-            // When m_dir_assault_per is in 0..100, the chance of weighing the objective is
-            // m_dir_assault_per out of 100. Otherwise l = perc % 10 picks among the ten best
-            // pairs; for example nextInt 57 with m_dir_assault_per 30 gives perc 27 and l 7.
-            int perc = random_.nextInt(100) - (m_dir_assault_per);
-            bool obj = true;
-            if (perc >= 0)
-            {
-                obj = false;
-                rank = perc % 10;
-            }
-            List<LocationValuePair> lplist = new List<LocationValuePair>();
-
-            // Every objective edge is paired with every staging edge, so the list holds
-            // obj_edges.Count * stg_edges.Count pairs. An empty side leaves A and stg_loc null.
-            for (int i = 0; i < obj_edges.Count; i++)
-            {
-                CLoc a = obj_edges[i];
-
-                for (int j = 0; j < stg_edges.Count; j++)
-                {
-                    CLoc s = stg_edges[j];
-
-                    int rs = mapUtil_.getLocRange(a, s);
-
-                    int oa = 0;
-                    if (obj)
-                    {
-                        oa = mapUtil_.getLocRange(a, obj_loc);
-                    }
-                    int os = 0;
-                    if (obj)
-                    {
-                        os = mapUtil_.getLocRange(s, obj_loc);
-                    }
-
-                    lplist.Add(new LocationValuePair(a, s, rs + oa + os));
-                }
-            }
-
-            lplist.Sort(new LocValuePairSorter());
-
-            if (lplist.Count > 0)
-            {
-                LocationValuePair chosen = null;
-                if (rank >= lplist.Count)
-                    chosen = lplist[lplist.Count - 1];
-                else
-                    chosen = lplist[rank];
-
-                land_loc = chosen.loc_a;
-                stg_loc = chosen.loc_b;
+                cheat_.immuneToDrain(position_);
+                iAmImmune_ = true;
             }
         }
 
         /// <summary>
-        /// Appends to edge the squares of for_lm that touch with_lm, skipping wasteland and mined
-        /// squares. edge must start empty. Only when no unmined edge exists are the mined edge
-        /// squares queued in mines_to_remove, once per key.
+        /// Whether the properties script has been loaded
         /// </summary>
-        private void FindLandMassEdge(LandMass for_lm, LandMass with_lm, List<CLoc> edge)
-        {
-            List<CLoc> mined_edge = new List<CLoc>();
-            foreach (String s in for_lm.m_land.Keys)
-            {
-                CLoc a = CLoc.fromKey(s);
-                if (LocHasWasteland(a)) continue;
-                if (LocConnectsToLM(a, with_lm))
-                {
-                    if (!LocHasMine(a))
-                        edge.Add(a);
-                    else
-                        mined_edge.Add(a);
-                }
-            }
-            if (edge.Count == 0 && mined_edge.Count > 0)
-            {
-                for (int r = 0; r < mined_edge.Count; r++)
-                {
-                    if (!mines_to_remove.ContainsKey(mined_edge[r].getKey()))
-                        mines_to_remove.Add(mined_edge[r].getKey(), true);
-                }
-            }
-        }
-
-        private void RemoveUnitFromMission(SAIUnit unit, CaptureMission cm)
-        {
-            List<SAIUnit> sv = new List<SAIUnit>();
-            sv.Add(unit);
-            RemoveUnitsFromMission(sv, cm);
-        }
+        private bool fileLoaded_ = false;
 
         /// <summary>
-        /// Units are removed even when their mission reference points elsewhere; the mismatch is
-        /// only logged. All of them are then unassigned.
+        /// Whether the ai does not participate in capturing important cities
+        /// as part of a strategic objective. it does its own thing
         /// </summary>
-        private void RemoveUnitsFromMission(List<SAIUnit> uv, CaptureMission cm)
-        {
-            for (int i = 0; i < uv.Count; i++)
-            {
-                SAIUnit sai = uv[i];
-                if (sai.m_mission_ref_id != cm.objective_uid)
-                {
-                    elogger_.info("Unit Refered Mission " + sai.unit_.gid_ + " r:" + sai.m_mission_ref_id + " does not contain obj " + cm.objective_uid);
-                }
-                RemoveFromUnitVector(sai, cm.attackers);
-                RemoveFromUnitVector(sai, cm.att_for_tr);
-                RemoveFromUnitVector(sai, cm.att_for_stg);
-                RemoveFromUnitVector(sai, cm.stg_transports);
-                RemoveFromUnitVector(sai, cm.att_transports);
-                RemoveFromUnitVector(sai, cm.air_supp);
-                RemoveFromUnitVector(sai, cm.land_supp);
-                RemoveFromUnitVector(sai, cm.land_supp_for_stg);
-                RemoveFromUnitVector(sai, cm.land_supp_for_tr);
-                RemoveFromUnitVector(sai, cm.sea_supp);
-            }
-            UnassignUnits(uv);
-        }
+        private bool iAmImmune_ = false;
 
         /// <summary>
-        /// Removes only the first entry that is the same object.
+        /// Critical to NOT reload twice.
         /// </summary>
-        private void RemoveFromUnitVector(SAIUnit sai, List<SAIUnit> uv)
+        private readonly bool reloader_ = false;
+
+        /// <summary>
+        /// Allows lexical blocks to disable aicommands
+        /// </summary>
+        private bool aiRestoreLock_ = false;
+
+        // -------------------------------------------------------------------------
+        /// <summary>
+        /// M A I N  G A M E  T U R N
+        ///     PROCESS ORDER: Q=Query C=Command
+        ///     ExploreUpdate(0)
+        ///         1. Explore LM
+        ///         2. Explore SM
+        ///     CURRENT UNIT EVALUATION(1)
+        ///         1. Process Reactions
+        ///     ACTION UNIT EVALUATION(2)
+        ///         1. Process Missions
+        ///     PROCESS UNASSIGNED
+        ///             1. Process Satellites
+        ///             2. Process Explore
+        ///             3. Process Captures
+        ///             4. Process Action Queue
+        ///             5. Process Unassigned
+        /// </summary>
+        protected override void runTurn()
         {
-            for (int i = 0; i < uv.Count; i++)
+            try
             {
-                if (sai == uv[i])
+                elogger_.info("Running Turn");
+                // FIRST TIME THROUGH
+
+                if (!fileLoaded_)
                 {
-                    uv.RemoveAt(i);
+                    // The properties script is loaded on the first turn, not in the constructor.
+                    // Until then, every property field holds the constructor's defaults. Loading
+                    // comes before the first interrupt check, so an interrupted first turn still
+                    // has the script loaded.
+                    elogger_.info("Loading File");
+                    LoadPropertiesScript(hints_.getValue(SCRIPT_FILE_NAME));
+                    // The flag is set only after LoadPropertiesScript returns. If loading throws,
+                    // fileLoaded_ stays false and the next runTurn tries to load the script again.
+                    fileLoaded_ = true;
+                }
+
+                // Interrupt
+                if (pollAllEvents())
+                {
+                    // On a pending event the turn stops here. ackHold is called and no later step
+                    // runs in this call. Every interrupt check below works the same way, so all
+                    // steps after the check that fires are skipped for this call.
+                    ackHold();
                     return;
                 }
-            }
-        }
 
-        /// <summary>
-        /// True when the unit object is in any of the mission's ten lists.
-        /// </summary>
-        private bool MissionHasUnit(CaptureMission cm, SAIUnit unit)
-        {
-            if (!UnitInVector(unit, cm.att_for_tr) &&
-                !UnitInVector(unit, cm.att_for_stg) &&
-                !UnitInVector(unit, cm.attackers) &&
-                !UnitInVector(unit, cm.stg_transports) &&
-                !UnitInVector(unit, cm.att_transports) &&
-                !UnitInVector(unit, cm.air_supp) &&
-                !UnitInVector(unit, cm.land_supp) &&
-                !UnitInVector(unit, cm.land_supp_for_stg) &&
-                !UnitInVector(unit, cm.land_supp_for_tr) &&
-                !UnitInVector(unit, cm.sea_supp))
-                return false;
-            return true;
-        }
+                // 0. Land Mass Exploration
+                setProgress(500);
+                // Count is read again on every pass. Any mass appended to the list during
+                // ExploreUpdate is therefore visited in this same loop. Land masses pass true
+                // here; sea masses pass false below.
+                for (var i = 0; i < m_land_masses.Count; i++)
+                    ExploreUpdate(m_land_masses[i], true);
 
-        private bool UnitInVector(SAIUnit unit, List<SAIUnit> uv)
-        {
-            for (int i = 0; i < uv.Count; i++)
-            {
-                SAIUnit sai = uv[i];
-                if (sai == unit)
-                    return true;
-            }
-            return false;
-        }
+                // Sea Masses
+                setProgress(700);
+                for (var i = 0; i < m_sea_masses.Count; i++)
+                    ExploreUpdate(m_sea_masses[i], false);
 
-        /// <summary>
-        /// CheckAttackSupport runs on every mission. When m_process_flip is set during a check, the
-        /// scan restarts from the first mission, and it ends after a full pass leaves the flag
-        /// clear.
-        /// </summary>
-        private void RunSupportMissions(Dictionary<uint, List<CaptureMission>> missions)
-        {
-            m_process_flip = false;
+                // Progress values rise from 500 to 9500 in step order. A step added between two
+                // others needs a value between theirs to keep the progress increasing.
+                setProgress(900);
+                // EarlyExploreCheck runs here and again as the last step of the turn. Squares
+                // uncovered by the steps in between are picked up before the turn ends.
+                EarlyExploreCheck();
 
-            while (true)
-            {
-
-
-                foreach (List<CaptureMission> ecml in missions.Values)
+                // Interrupt
+                if (pollAllEvents())
                 {
-                    foreach (CaptureMission ecm in ecml)
-                    {
-                        CheckAttackSupport(ecm);
-                        if (m_process_flip)
-                        {
-                            break;
-                        }
-                    }
-                    if (m_process_flip)
-                    {
-                        break;
-                    }
+                    ackHold();
+                    return;
                 }
-                if (!m_process_flip)
-                    break;
-                m_process_flip = false;
-            }
-        }
 
-        /// <summary>
-        /// Sends a mission's support units against spotted units near its attackers. Does nothing
-        /// without attackers or without any support units.
-        /// </summary>
-        private void CheckAttackSupport(CaptureMission ecm)
-        {
-            if (ecm.attackers.Count == 0) return;
-            if (ecm.air_supp.Count == 0 && ecm.sea_supp.Count == 0 && ecm.land_supp.Count == 0) return;
+                // 1. UPDATE CURRENT UNIT EVALUATION
+                setProgress(1000);
+                // Each repeat loop below has ResetLoopCounter in front of it, so the count that
+                // LoopCheck works on starts fresh for each step. Without the reset, one step's
+                // passes would count against the next step.
+                ResetLoopCounter();
 
-            List<ThreatStruct> lt = new List<ThreatStruct>();
-            // For each spotted unit other than the objective, the threat range is its distance to
-            // the closest attacker within m_threat_tolerance that could attack it by moving or by
-            // range fire. A spotted unit that no attacker qualifies for is not listed.
-            foreach (CUnit spot in spots_)
-            {
-                ThreatStruct ts = new ThreatStruct();
-                ts.range = int.MaxValue;
-                SAISighting ss = SAIGetAnySightingById(spot.gid_);
-                if (ss == ecm.objective)
-                    continue;
-                for (int i = 0; i < ecm.attackers.Count; i++)
+                // Interrupt 
+                if (pollAllEvents())
                 {
-                    SAIUnit sainit = ecm.attackers[i];
-                    int range = mapUtil_.getLocRange(ss.spot_.getLoc(), sainit.unit_.getLoc());
-                    if (range <= m_threat_tolerance)
-                    {
-                        if (range < ts.range)
-                        {
-                            bool move = sainit.unit_.entry_.canMoveCombat(ss.spot_.utype_);
-                            bool rf = (sainit.unit_.entry_.rfAttackCode() != "N");
-                            if (move || rf)
-                            {
-                                ts.etype = ss.spot_.utype_;
-                                ts.L = ss.spot_.getLoc().copy();
-                                ts.tid = ss.spot_.gid_;
-                                ts.range = range;
-                            }
-                        }
-                    }
+                    ackHold();
+                    return;
                 }
-                if (ts.range < int.MaxValue)
-                    lt.Add(ts);
-            }
-            lt.Sort(new ThreatSorter());
 
-            while (lt.Count > 0)
-            {
-                ThreatStruct ts = lt[0];
-                lt.RemoveAt(0);
-                // The threat may already be gone after an earlier strike.
-                if (SAIGetAnySightingById(ts.tid) == null)
-                    continue;
-                foreach (SAIUnit sainit in ecm.land_supp)
+                setProgress(1200);
+                // This loop uses the counter reset before the interrupt check above, since no
+                // reset sits between them. It ends when ProcessNoCites returns true or LoopCheck
+                // returns false.
+                while (!ProcessNoCites() && LoopCheck("ProcessNoCites"))
                 {
-                    if (sainit.unit_.entry_.rfAttackCode() != "N" && !sainit.unit_.fired_)
-                    {
-                        int range = mapUtil_.getLocRange(ts.L, sainit.unit_.getLoc());
-                        // The range must be strictly less than rfRange, and a unit that has
-                        // already fired is skipped.
-                        if (range < sainit.unit_.entry_.rfRange())
-                        {
-                            SetRangeFire(sainit.unit_.gid_, ts.L, true);
-                            if (SAIGetAnySightingById(ts.tid) == null)
-                            {
-                                break;
-                            }
-                        }
-                    }
                 }
-                bool cont = true;
-                // The air units are scanned from the start again after any unit ran into a
-                // sighting or returned UD or UDA. The loop ends after a pass with no such result,
-                // or once the threat is gone.
-                while (cont)
-                {
-                    cont = false;
-                    foreach (SAIUnit sainit in ecm.air_supp)
-                    {
-                        if (SAIGetAnySightingById(ts.tid) == null)
-                        {
-                            break;
-                        }
-                        int range = mapUtil_.getLocRange(sainit.unit_.getLoc(), ts.L);
-                        // A unit needs remaining moves of at least the range to the threat;
-                        // adjacent threats need no path.
-                        if (sainit.unit_.rmvs_ > 0 && range <= sainit.unit_.rmvs_)
-                        {
-                            if (sainit.unit_.entry_.canMoveCombat(ts.etype))
-                            {
-                                if (range == 1 || GetUnitPath(sainit, ts.L))
-                                {
-                                    bool mor = false;
-                                    // "MOR" means more orders are pending, so the unit keeps
-                                    // executing; any other unlisted code ends this unit's attempt.
-                                    while (true)
-                                    {
-                                        String code;
-                                        if (!mor)
-                                            code = GiveMoveToOrders(sainit, ts.L, true, "CheckAttackSupport");
-                                        else
-                                            code = ExecuteUnitOrders(sainit);
-                                        mor = false;
-                                        if (SightingCode(code))
-                                        {
-                                            // Repeats until EngageReactions reports true.
-                                            while (!EngageReactions(sainit.unit_.gid_))
-                                            {
 
-                                            }
-                                            cont = true;
-                                            break;
-                                        }
-                                        else if (code == "MOR")
-                                        {
-                                            mor = true;
-                                        }
-                                        else if (code == "UD" || code == "UDA")
-                                        {
-                                            cont = true;
-                                            break;
-                                        }
-                                        else
-                                        {
-                                            break;
-                                        }
-                                    }
-                                }
-                            }
-                        }
-                        if (cont)
-                        {
-                            break;
-                        }
-                    }
-                    if (!cont)
-                    {
-                        break;
-                    }
-                }
-            }
-        }
+                setProgress(1400);
+                // ROECheck runs twice per turn: here, before support and threat defence, and again
+                // after production. That way it also covers whatever the later steps changed.
+                ROECheck();
 
-        /// <summary>
-        /// Land missions are grouped by origin land mass and offshore missions by the objective's
-        /// uid. A mission whose objective sits on the land mass of its fr_id city is treated as a
-        /// land mission, and fr_ct_id is filled in so later code sees it that way.
-        /// </summary>
-        private void SortLandOrOffshore(CaptureMission cm, Dictionary<LandMass, List<CaptureMission>> land_missions, Dictionary<uint, List<CaptureMission>> offshore_missions)
-        {
-            LandMass org_lm = null;
-            if (cm.ct.fr_ct_id != 0)
-            {
-                org_lm = GetLandMass(SAIGetAnyUnitById(cm.ct.fr_ct_id).m_lm_id);
-            }
-            else
-            {
-                org_lm = GetLandMass(SAIGetAnyUnitById(cm.ct.fr_id).m_lm_id);
-            }
+                // Interrupt
+                if (pollAllEvents())
+                {
+                    ackHold();
+                    return;
+                }
 
-            if (cm.ct.fr_ct_id != 0 || org_lm.HasLand(cm.objective_loc))
-            {
-                if (cm.ct.fr_ct_id == 0)
-                    cm.ct.fr_ct_id = cm.ct.fr_id;
-                List<CaptureMission> lcm = null;
-                if (land_missions.ContainsKey(org_lm))
-                    lcm = land_missions[org_lm];
-                else
-                {
-                    lcm = new List<CaptureMission>();
-                    land_missions.Add(org_lm, lcm);
-                }
-                lcm.Add(cm);
-            }
-            else
-            {
-                List<CaptureMission> lcm = null;
-                if (offshore_missions.ContainsKey(cm.objective_uid))
-                    lcm = offshore_missions[cm.objective_uid];
-                else
-                {
-                    lcm = new List<CaptureMission>();
-                    offshore_missions.Add(cm.objective_uid, lcm);
-                }
-                lcm.Add(cm);
-            }
-        }
+                // Support for enemy captures
+                setProgress(1800);
+                // Only m_enemy_caps is given support missions in this method; m_neutral_caps is
+                // never passed. Support runs twice: here, before threat defence, and again just
+                // before ProcessEnemyCaptures.
+                RunSupportMissions(m_enemy_caps);
 
-        private int getEnemyMissionSizeLimit()
-        {
-            return 30;
-        }
+                // 3. HANDLE DEFENSE TO THREATS - both general and against capture missions
+                setProgress(2000);
+                ResetLoopCounter();
 
-        private int getNeutralMissionSizeLimit()
-        {
-            return 30;
-        }
+                // Interrupt
+                if (pollAllEvents())
+                {
+                    ackHold();
+                    return;
+                }
 
-        /// <summary>
-        /// Keeps at most size_limit objective keys, taking missions in order of increasing distance
-        /// from their own city, and returns true when any were dropped. caps.Count counts
-        /// objectives, not missions, so one kept objective can hold several missions. mx_dist is
-        /// left unchanged when nothing is culled.
-        /// </summary>
-        private bool CullCaptureMission(Dictionary<uint, List<CaptureMission>> caps, ref int mx_dist, int size_limit)
-        {
-            if (size_limit < caps.Count)
-            {
-                List<CMPair> lcm = new List<CMPair>();
-                foreach (KeyValuePair<uint, List<CaptureMission>> kvp in caps)
+                // The first reaction pass takes 0, and the pass near the end of the turn takes
+                // MAX_UINT_ID. Each argument should stay with its position in the turn.
+                while (!EngageReactions(0) && LoopCheck("EngageReactions"))
                 {
-                    foreach (CaptureMission cm in kvp.Value)
-                    {
-                        lcm.Add(new CMPair(kvp.Key, cm));
-                    }
                 }
-                caps.Clear();
-                mx_dist = 0;
-                // Each round does a linear search for the closest remaining mission; on equal
-                // distance the earlier one in lcm wins. Example: with 35 objectives and a limit of
-                // 30, missions are kept until the 30th distinct objective arrives.
-                while (size_limit > caps.Count && lcm.Count > 0)
-                {
-                    int low_i = 0;
-                    CMPair low_cmp = lcm[0];
-                    // dist_to_fr_city is int.MaxValue for same-land-mass missions, so those are
-                    // ranked by dist_to_fr_ct_city instead.
-                    int low_dist = low_cmp.cm_.ct.dist_to_fr_city;
-                    if (low_dist == int.MaxValue)
-                        low_dist = low_cmp.cm_.ct.dist_to_fr_ct_city;
-                    for (int i = 1; i < lcm.Count; i++)
-                    {
-                        CMPair cmp = lcm[i];
-                        int curr_dist = cmp.cm_.ct.dist_to_fr_city;
-                        if (curr_dist == int.MaxValue)
-                            curr_dist = cmp.cm_.ct.dist_to_fr_ct_city;
-                        if (curr_dist < low_dist)
-                        {
-                            low_i = i;
-                            low_dist = curr_dist;
-                            low_cmp = cmp;
-                        }
-                    }
-                    lcm.RemoveAt(low_i );
-                    if (!caps.ContainsKey(low_cmp.uid_))
-                        caps.Add(low_cmp.uid_, new List<CaptureMission>());
-                    caps[low_cmp.uid_].Add(low_cmp.cm_);
-                    // Missions come out in rising distance, so this ends as the distance of the
-                    // farthest kept mission.
-                    mx_dist = low_dist;
-                }
-                // Missions that did not make the cut release their units and are marked processed.
-                while (lcm.Count > 0)
-                {
-                    CMPair cmp = lcm[0];
-                    lcm.RemoveAt(0);
-                    ClearUnitsFromMission(cmp.cm_);
-                }
-                return true;
-            }
-            return false;
-        }
 
-        /// <summary>
-        /// Unassigns the units in every list but leaves the lists as they are, then marks the
-        /// mission processed.
-        /// </summary>
-        private void ClearUnitsFromMission(CaptureMission cm)
-        {
-            UnassignUnits(cm.att_for_tr);
-            UnassignUnits(cm.att_for_stg);
-            UnassignUnits(cm.attackers);
-            UnassignUnits(cm.stg_transports);
-            UnassignUnits(cm.att_transports);
-            UnassignUnits(cm.air_supp);
-            UnassignUnits(cm.land_supp);
-            UnassignUnits(cm.land_supp_for_stg);
-            UnassignUnits(cm.land_supp_for_tr);
-            UnassignUnits(cm.sea_supp);
-            cm.m_processed = true;
-        }
+                // Interrupt
+                setProgress(2200);
+                if (pollAllEvents())
+                {
+                    ackHold();
+                    return;
+                }
 
-        private void BuildCaptureTargets()
-        {
-            // The countdown runs on every call. Missions are rebuilt only when eval_missions is
-            // set, the countdown has run out, or there are no missions of either kind.
-            eval_count--;
-            if (!eval_missions && eval_count > 0 && (m_neutral_caps.Count > 0 || m_enemy_caps.Count > 0))
-                return;
-            eval_count = m_eval_start;
-            eval_missions = false;
+                // 4.2 Set the game for updates
+                PrepareForTurn();
 
-            List<SAISighting> city_sightings = new List<SAISighting>();
-            foreach (CUnit cu in spots_)
-            {
-                SAISighting sai = SAIGetAnySightingById(cu.gid_);
-                if (sai.spot_.entry_.isCity() && sai.spot_.owner_ != position_)
+                // Interrupt
+                setProgress(2400);
+                if (pollAllEvents())
                 {
-                    city_sightings.Add(sai);
+                    ackHold();
+                    return;
                 }
-            }
-            city_sightings.Sort(new OriginSightingSorter(mapUtil_, m_capital_loc));
-            // Sightings at the end of the sorted list are dropped. Example: m_fudge_factor 2 with
-            // 5 cities keeps at most 14.
-            while (city_sightings.Count > m_fudge_factor * m_cities.Count + 4)
-            {
-                city_sightings.RemoveAt(city_sightings.Count - 1);
-            }
-            Dictionary<LandMass, ControlledLm> LM_Handling = new Dictionary<LandMass, ControlledLm>();
-            for (int i = 0; i < m_cities.Count; i++)
-            {
-                SAIUnit sunit = m_cities[i];
-                LandMass lm = GetLandMass(sunit.m_lm_id);
-                ControlledLm clm = null;
-                if (LM_Handling.ContainsKey(lm))
-                    clm = LM_Handling[lm];
-                else
-                {
-                    clm = new ControlledLm(lm);
-                    LM_Handling.Add(lm, clm);
-                }
-                clm.m_controlled_cities.Add(sunit);
-            }
-            int mx_enemy_dist = int.MaxValue;
-            int mx_neutral_dist = int.MaxValue;
-            // Culling runs before new targets are added, and a side that was culled gets no new
-            // missions this round.
-            bool cull_enemy = CullCaptureMission(m_enemy_caps, ref mx_enemy_dist, getEnemyMissionSizeLimit());
-            bool cull_neutral = CullCaptureMission(m_neutral_caps, ref mx_neutral_dist, getNeutralMissionSizeLimit());
-            for (int i = 0; i < city_sightings.Count; i++)
-            {
-                SAISighting sai = city_sightings[i];
 
-                // Owner -1 marks a neutral city; any other owner is an enemy.
-                if (sai.spot_.owner_ != -1)
+                // 4.3 Handle Satellites
+                ResetLoopCounter();
+                while (!ProcessSatellites() && LoopCheck("ProcessSatellites"))
                 {
-                    if (cull_enemy)
-                        continue;
                 }
-                else
-                {
-                    if (cull_neutral)
-                        continue;
-                }
-                // There is one mission per target for each land mass on which we hold cities,
-                // launched from that land mass's closest city.
-                foreach (ControlledLm olm in LM_Handling.Values)
-                {
-                    Dictionary<uint, List<CaptureMission>> caps = null;
-                    bool cull = false;
-                    int mx_dist = 0;
-                    if (sai.spot_.owner_ == -1)
-                    {
-                        caps = m_neutral_caps;
-                        mx_dist = mx_neutral_dist;
-                        cull = cull_neutral;
-                    }
-                    else
-                    {
-                        caps = m_enemy_caps;
-                        mx_dist = mx_enemy_dist;
-                        cull = cull_enemy;
-                    }
 
-                    CaptureMission cm = null;
-                    if (caps.ContainsKey(sai.spot_.gid_))
-                    {
-                        List<CaptureMission> lcm = caps[sai.spot_.gid_];
-                        foreach (CaptureMission ecm in lcm)
-                        {
-                            if (olm.lm.IsId(ecm.org_lm_id))
-                            {
-                                cm = ecm;
-                                break;
-                            }
-                        }
-                    }
-                    // A mission from this land mass already exists for this target.
-                    if (cm != null)
-                        continue;
-                    int dist = Int32.MaxValue;
-                    SAIUnit sunit = null;
-                    for (int j = 0; j < olm.m_controlled_cities.Count; j++)
-                    {
-                        SAIUnit sai_c = olm.m_controlled_cities[j];
-                        int r = mapUtil_.getLocRange(sai_c.unit_.getLoc(), sai.spot_.getLoc());
-                        if (r < dist)
-                        {
-                            dist = r;
-                            sunit = sai_c;
-                        }
-                    }
-                    if (sunit == null)
-                        continue;
-                    if (mx_dist < dist && cull)
-                        continue;
-                    LandMass lm = GetLandMass(sai.m_lm_id);
-                    CaptureTarget ct = new CaptureTarget();
-                    ct.dist_to_fr_city = int.MaxValue;
-                    ct.dist_to_fr_ct_city = int.MaxValue;
-                    ct.fr_ct_id = 0;
-                    ct.fr_id = 0;
-                    ct.sref = sai.spot_.gid_;
-                    ct.sref_lm_id = sai.m_lm_id;
-                    // fr_ct_id is set only when the target shares the land mass of the launching
-                    // city. Otherwise fr_id is set and the mission needs a sea crossing.
-                    if (lm == olm.lm)
-                    {
-                        ct.dist_to_fr_ct_city = dist;
-                        ct.fr_ct_id = sunit.unit_.gid_;
-                    }
-                    else
-                    {
-                        ct.dist_to_fr_city = dist;
-                        ct.fr_id = sunit.unit_.gid_;
-                    }
-                    cm = new CaptureMission(sai, olm.lm.GetId());
-                    cm.ct = ct;
-
-                    // Sea-crossing missions are kept only when staging and landing squares can be
-                    // found.
-                    if (ct.fr_ct_id == 0)
-                    {
-                        if (!SetCaptureAreas(cm))
-                        {
-                            cm = null;
-                            continue;
-                        }
-                    }
-                    if (!caps.ContainsKey(ct.sref))
-                        caps.Add(ct.sref, new List<CaptureMission>());
-                    caps[ct.sref].Add(cm);
-                }
-            }
-            // The final cull trims to the limits again after new missions were added; the distance
-            // it reports is not needed.
-            int trash = 0;
-
-            CullCaptureMission(m_enemy_caps, ref trash, getEnemyMissionSizeLimit());
-            CullCaptureMission(m_neutral_caps, ref trash, getNeutralMissionSizeLimit());
-        }
-        /// <summary>
-        /// Picks staging and landing squares for a sea-crossing mission. Returns false when the
-        /// land masses share no sea or no usable square is found.
-        /// </summary>
-        private bool SetCaptureAreas(CaptureMission cm)
-        {
-            LandMass objlm = LocBelongsToLM(cm.objective_loc);
-            SAIUnit fr_city = SAIGetAnyUnitById(cm.ct.fr_id);
-            LandMass frlm = LocBelongsToLM(fr_city.unit_.getLoc());
-            LandMass sea = JoiningSeaMass(objlm, frlm);
-            if (sea == null)
-                return false;
-            bool found_land;
-            // The launching city touches the sea, so units stage right there.
-            if (sea.HasLand(fr_city.unit_.getLoc()) && frlm.HasLand(fr_city.unit_.getLoc()))
-            {
-                cm.m_staging_loc = fr_city.unit_.getLoc().copy();
-                FindClosestLandBetweenSea(sea, objlm, cm.objective_loc, out cm.m_landing_zone, cm.m_staging_loc);
-            }
-            else
-            {
-                CLoc port_loc = FindPortFor(frlm, sea);
-                if (port_loc != null)
+                // Interrupt
+                setProgress(2500);
+                if (pollAllEvents())
                 {
-                    cm.m_staging_loc = port_loc;
-                    FindClosestLandBetweenSea(sea, objlm, cm.objective_loc, out cm.m_landing_zone, cm.m_staging_loc);
+                    ackHold();
+                    return;
                 }
-                else
-                {
-                    // With no owned port-like city on this sea, the launching city is used for
-                    // staging anyway. Otherwise the staging square is the staging-side edge of the
-                    // best pair.
-                    if (!OwnedPortLikeCityOnSeaMass(sea))
-                    {
-                        cm.m_staging_loc = fr_city.unit_.getLoc().copy();
-                        FindClosestLandBetweenSea(sea, objlm, cm.objective_loc, out cm.m_landing_zone, cm.m_staging_loc);
-                    }
-                    else
-                    {
-                        FindClosestLandBetweenSea(sea, objlm, cm.objective_loc, out cm.m_landing_zone, frlm, out cm.m_staging_loc);
-                        if (cm.m_staging_loc == null)
-                            return false;
-                    }
-                }
-            }
-            // m_staging_loc_tr is where transports wait: the staging square itself when it lies in
-            // the sea or is a port.
-            if (sea.HasLand(cm.m_staging_loc) || PortAtLocation(cm.m_staging_loc))
-            {
-                cm.m_staging_loc_tr = cm.m_staging_loc;
-            }
-            else if (!OwnedPortLikeCityOnSeaMass(sea) && !cm.objective_loc.areEqual(cm.m_landing_zone))
-            {
-                cm.m_staging_loc_tr = cm.m_staging_loc;
-            }
-            else
-            {
-                found_land = false;
-                // Otherwise it is the first sea neighbour not already used as a transport staging
-                // area; finding none means failure.
-                for (int dir = 0; dir < 8; dir++)
-                {
-                    CLoc gxy = mapUtil_.getLocationFromAdjustment(cm.m_staging_loc, CMapUtil.XDir(dir), CMapUtil.YDir(dir));
-                    if (gxy == null)
-                        continue;
-                    if (sea.HasLand(gxy) && !TrStagingAreaInUse(gxy))
-                    {
-                        cm.m_staging_loc_tr = gxy;
-                        found_land = true;
-                        break;
-                    }
-                }
-                if (!found_land)
-                    return false;
-            }
 
-            found_land = false;
-            // Transports stop on a sea square next to the landing zone, and the objective's own
-            // square is never used.
-            for (int dir = 0; dir < 8; dir++)
-            {
-                CLoc gxy = mapUtil_.getLocationFromAdjustment(cm.m_landing_zone, CMapUtil.XDir(dir), CMapUtil.YDir(dir));
-                if (gxy == null)
-                    continue;
-                if (gxy.areEqual(cm.objective_loc))
-                    continue;
-                if (sea.HasLand(gxy))
+                // 4.5 Handle Exploration
+                ResetLoopCounter();
+                while (!ProcessExploration() && LoopCheck("ProcessExploration"))
                 {
-                    cm.m_landing_zone_tr = gxy;
-                    found_land = true;
-                    break;
                 }
-            }
-            if (!found_land)
-                return false;
 
-            // Exactly one bit is set: 2 when landing directly on the objective or staging from a
-            // port, otherwise 1.
-            cm.m_landing_type = 0;
-            if (cm.objective_loc.areEqual(cm.m_landing_zone))
-                cm.m_landing_type |= CaptureMission.NCM_LT_SEA_ONLY;
-            else if (PortAtLocation(cm.m_staging_loc_tr))
-                cm.m_landing_type |= CaptureMission.NCM_LT_SEA_ONLY;
-            else
-                cm.m_landing_type |= CaptureMission.NCM_LT_ANY;
-            return true;
+                // Interrupt
+                setProgress(3000);
+                if (pollAllEvents())
+                {
+                    ackHold();
+                    return;
+                }
+
+                // 4.8 Handle Submarines Specifically
+                ResetLoopCounter();
+                while (!ProcessSubs() && LoopCheck("ProcessSubs"))
+                {
+                }
+
+                // Interrupt
+                setProgress(3100);
+                if (pollAllEvents())
+                {
+                    ackHold();
+                    return;
+                }
+
+                // 4.9 Handle Regicide Specifically
+                ResetLoopCounter();
+                while (!ProcessRegicide() && LoopCheck("ProcessRegicide"))
+                {
+                }
+
+                // Interrupt
+                setProgress(3150);
+                if (pollAllEvents())
+                {
+                    ackHold();
+                    return;
+                }
+
+                // Support for enemy captures
+                RunSupportMissions(m_enemy_caps);
+
+                // 4.95 Handle Enemy Capture Missions
+                setProgress(3400);
+                if (pollAllEvents())
+                {
+                    ackHold();
+                    return;
+                }
+
+                ResetLoopCounter();
+                while (!ProcessEnemyCaptures() && LoopCheck("ProcessEnemyCaptures"))
+                {
+                }
+
+                // Interrupt
+                setProgress(4000);
+                if (pollAllEvents())
+                {
+                    ackHold();
+                    return;
+                }
+
+                // 4.96 Handle Neutral Capture Missions
+                ResetLoopCounter();
+                while (!ProcessNeutralCaptures() && LoopCheck("ProcessNeutralCaptures"))
+                {
+                }
+
+                setProgress(5000);
+                // No interrupt check comes before ActionEvaluation. Once neutral captures finish,
+                // it always runs.
+                ActionEvaluation();
+
+                // 5.1 Process all unassigned units
+                setProgress(6000);
+                if (pollAllEvents())
+                {
+                    ackHold();
+                    return;
+                }
+
+                ResetLoopCounter();
+                // Unassigned units are handled only after every mission step above, from
+                // satellites through neutral captures, has run.
+                while (!ProcessUnassigned() && LoopCheck("ProcessUnassigned"))
+                {
+                }
+
+                // 7.1 Carriers
+                setProgress(7000);
+                if (pollAllEvents())
+                {
+                    ackHold();
+                    return;
+                }
+
+                ResetLoopCounter();
+                while (!ProcessCarriers() && LoopCheck("ProcessCarriers"))
+                {
+                }
+
+                // 7.3 Process Engineers
+                setProgress(7200);
+                if (pollAllEvents())
+                {
+                    ackHold();
+                    return;
+                }
+
+                ResetLoopCounter();
+                while (!ProcessEngineering() && LoopCheck("ProcessEngineering"))
+                {
+                }
+
+                // 7.5 Process Missiles
+                setProgress(7500);
+                if (pollAllEvents())
+                {
+                    ackHold();
+                    return;
+                }
+
+                ResetLoopCounter();
+                while (!ProcessMissiles() && LoopCheck("ProcessMissiles"))
+                {
+                }
+
+                // 7.9 Production
+                setProgress(7800);
+                if (pollAllEvents())
+                {
+                    ackHold();
+                    return;
+                }
+
+                ResetLoopCounter();
+                // Production is the last processing loop. It comes after every unit step,
+                // carriers, engineering and missiles included.
+                while (!ProcessProduction() && LoopCheck("ProcessProduction"))
+                {
+                }
+
+                // Interrupt
+                setProgress(8500);
+                if (pollAllEvents())
+                {
+                    ackHold();
+                    return;
+                }
+
+                // 12 Go through processed units, effect ROE
+                ROECheck();
+
+                // 14 Handle Defense to new bases and other improvements
+                setProgress(9000);
+                if (pollAllEvents())
+                {
+                    ackHold();
+                    return;
+                }
+
+                ResetLoopCounter();
+                // This second reaction pass comes after production and the second ROECheck. It
+                // therefore sees the state those steps leave behind.
+                while (!EngageReactions(MAX_UINT_ID) && LoopCheck("EngageReactions"))
+                {
+                }
+
+                // Interrupt
+                setProgress(9500);
+                if (pollAllEvents())
+                {
+                    ackHold();
+                    return;
+                }
+
+                // 18 Explore Update - in case we missed any new squares above
+                EarlyExploreCheck();
+                // This line is reached only if no interrupt check fired and no step threw.
+                elogger_.info("Ending Turn");
+            }
+            catch (Exception e)
+            {
+                // Any exception from a step is logged to the diagnostic logger and then rethrown
+                // with "throw;". The caller still gets it with its original stack trace, and the
+                // rest of the turn is skipped.
+                elogger_.info(e);
+                throw;
+            }
         }
     }
-
 }
