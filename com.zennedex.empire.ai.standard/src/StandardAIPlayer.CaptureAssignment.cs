@@ -311,8 +311,8 @@ namespace com.zennedex.empire.ai.standard
                     while (tr_types.Count > 0 && transport_count < NumAllowedTR)
                     {
                         UnitQueryI ut = query_.unitQuery(tr_types[0]);
-                        // trf starts at 2 so a type that fails the drop filter is removed instead
-                        // of requested.
+                        // prod_res starts at SAI_REQ_NONE_AVAIL so a type that fails the drop filter is
+                        // removed instead of requested.
                         int prod_res = SAIConstants.SAI_REQ_NONE_AVAIL;
                         if ((!ut.canTransportDrop() || IsACityLoc(cm.m_staging_loc_tr)))
                         {

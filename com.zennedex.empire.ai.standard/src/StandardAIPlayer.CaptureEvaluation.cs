@@ -61,7 +61,7 @@ namespace com.zennedex.empire.ai.standard
             tr_prod_counts = new Dictionary<int, int>();
             offshore_att_prod_counts = new Dictionary<int, int>();
 
-            //offshore targets will be obtained from the land_scores dictionary
+            //offshore targets will be obtained from the land_missions dictionary
             foreach (List<CaptureMission> cm_list in land_missions.Values)
             {
                 //sort by origin proximity

@@ -106,7 +106,7 @@ namespace com.zennedex.empire.ai.standard
                             }
                             if (su2.unit_.host_ == transport.unit_.gid_)
                             {
-                                // Removing from sus breaks the foreach enumerator over it, so the
+                                // Removing from stg_list breaks the foreach enumerator over it, so the
                                 // pass has to end here with false instead of going on to the next
                                 // unit.
                                 tr_list.Add(su2);
@@ -606,7 +606,7 @@ namespace com.zennedex.empire.ai.standard
                     List<string> plane_types = GetUnitTypes(SAIAType.SAI_UT_CARRIER_GROUP);
                     if (plane_types.Count > 0)
                     {
-                        // rss and dnu carry state from one request to the next for this carrier,
+                        // req_res and dnu carry state from one request to the next for this carrier,
                         // and both start fresh for each carrier.
                         UM_Result umr = UM_RequestUnit("ProcessCarriers", plane_types[0], true, SAIConstants.NO_LM, false, ecc.unit_.getLoc(),req_res,dnu, basicRange);
                         SAIUnit newPlane = umr.saiu_;
